@@ -1,0 +1,603 @@
+using BackEndXNA;
+
+internal partial class Module1
+{
+    internal static int dl(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
+    {
+        a_outData[a_cntr] = a_storage.m_upperObjectDefinitionMemoryPos;
+        a_cntr++;
+        int definitionCount = a_storage.m_upperObjectDefinitionMemoryPos;
+        for (int index = 0; index < definitionCount; index++)
+        {
+            ObjectDefinition definition = a_storage.m_objectDefinitions[index];
+            int pos = db(definition.m_collissionBox, a_outData, a_cntr);
+            a_outData[pos] = definition.m_defId;
+            pos = cz(definition.m_interactionRadius, a_outData, pos + 1);
+            pos = cz(definition.m_interactionRadius2, a_outData, pos);
+
+            int name = definition.m_name;
+            for (int i = 0; i < 4; i++)
+            {
+                a_outData[pos] = (byte) name;
+                pos++;
+                name = name >> 8;
+            }
+
+            a_outData[pos] = definition.m_objectCapsLinkInstance;
+            pos++;
+            a_outData[pos] = definition.m_extendedTypeId;
+            pos++;
+
+            int flags = definition.m_flags;
+            for (int i = 0; i < 4; i++)
+            {
+                a_outData[pos] = (byte) flags;
+                pos++;
+                flags = flags >> 8;
+            }
+
+            a_outData[pos] = 3;
+            pos++;
+            for (int i = 0; i < 3; i++)
+            {
+                a_outData[pos] = definition.m_possibleBonusIdToLeave[i];
+                pos++;
+            }
+
+            a_outData[pos] = 3;
+            pos++;
+            for (int i = 0; i < 3; i++)
+            {
+                a_outData[pos] = definition.m_dropObjectIds[i];
+                pos++;
+            }
+
+            pos = cz(definition.m_startLifeLevels, a_outData, pos);
+            a_outData[pos] = definition.m_numberOfBonusIdsInList;
+            pos++;
+            a_outData[pos] = definition.m_numberOfDropObjects;
+            pos++;
+            a_outData[pos] = definition.m_startBehaviourPattern;
+            a_cntr = pos + 1;
+        }
+        return a_cntr;
+    }
+
+    internal static int dm(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
+    {
+        byte upperShipTypesMemoryPos = a_storage.m_upperShipTypesMemoryPos;
+        int shipTypeCount = upperShipTypesMemoryPos;
+        a_outData[a_cntr] = upperShipTypesMemoryPos;
+        a_cntr++;
+        for (int index = 0; index < shipTypeCount; index++)
+        {
+            ShipType type = a_storage.m_shipTypes[index];
+            a_outData[a_cntr] = type.m_objectCapsLinkInstance;
+            int pos = a_cntr + 1;
+
+            int shipName = type.m_shipName;
+            for (int i = 0; i < 4; i++)
+            {
+                a_outData[pos] = (byte) shipName;
+                pos++;
+                shipName = shipName >> 8;
+            }
+
+            pos = cz(type.m_startLifeLevels, a_outData, pos);
+            a_outData[pos] = type.m_shipTypeId;
+            Vector vector = type.m_collissionBox;
+            pos = cz(vector.m_x, a_outData, pos + 1);
+            pos = cz(vector.m_y, a_outData, pos);
+            a_cntr = cz(vector.m_z, a_outData, pos);
+        }
+        return a_cntr;
+    }
+
+    internal static int dn(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
+    {
+        int stringMemCnt = a_storage.m_stringMemCnt;
+        int pos = a_cntr;
+
+        int count = stringMemCnt;
+        for (int i = 0; i < 4; i++)
+        {
+            a_outData[pos] = (byte) count;
+            pos++;
+            count = count >> 8;
+        }
+
+        for (int index = 0; index != stringMemCnt; index++)
+        {
+            a_outData[pos] = (byte) a_storage.m_strings[index];
+            pos++;
+        }
+        return pos;
+    }
+
+    internal static int dp(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
+    {
+        a_cntr = df(a_storage, a_outData, a_cntr);
+        a_cntr = dg(a_storage, a_outData, a_cntr);
+        a_cntr = dh(a_storage, a_outData, a_cntr);
+        int pos = dk(a_storage, a_outData, a_cntr);
+
+        int randSeed1 = a_storage.m_randSeed1;
+        for (int i = 0; i < 4; i++)
+        {
+            a_outData[pos] = (byte) randSeed1;
+            pos++;
+            randSeed1 = randSeed1 >> 8;
+        }
+
+        int randSeed2 = a_storage.m_randSeed2;
+        for (int i = 0; i < 4; i++)
+        {
+            a_outData[pos] = (byte) randSeed2;
+            pos++;
+            randSeed2 = randSeed2 >> 8;
+        }
+
+        pos = cy(a_storage.m_currentTime, a_outData, pos);
+
+        int gameStateFlags = a_storage.m_gameStateFlags;
+        for (int i = 0; i < 4; i++)
+        {
+            a_outData[pos] = (byte) gameStateFlags;
+            pos++;
+            gameStateFlags = gameStateFlags >> 8;
+        }
+        return pos;
+    }
+
+    internal static int dq(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
+    {
+        int pos = a_cntr;
+
+        int width = 63;
+        for (int i = 0; i < 4; i++)
+        {
+            a_outData[pos] = (byte) width;
+            pos++;
+            width = width >> 8;
+        }
+
+        int height = 63;
+        for (int i = 0; i < 4; i++)
+        {
+            a_outData[pos] = (byte) height;
+            pos++;
+            height = height >> 8;
+        }
+
+        for (int y = 0; y < 63; y++)
+        {
+            for (int x = 0; x < 63; x++)
+            {
+                a_outData[pos] = (byte) cf(a_storage, x, y).m_tileNo;
+                pos++;
+            }
+        }
+        return pos;
+    }
+
+    internal static byte dr(ByteIter a_iter)
+    {
+        int pos = a_iter.m_pos;
+        byte value = a_iter.m_data[pos];
+        a_iter.m_pos = pos + 1;
+        return value;
+    }
+
+    internal static int ds(ByteIter a_iter)
+    {
+        int value = 0;
+        byte[] data = a_iter.m_data;
+        int pos = a_iter.m_pos;
+        for (int shift = 0; shift < 32; shift += 8)
+        {
+            byte current = data[pos];
+            pos++;
+            a_iter.m_pos = pos;
+            value = value | current << shift;
+        }
+        return value;
+    }
+
+    internal static int dt(ByteIter a_iter)
+    {
+        int value = 0;
+        byte[] data = a_iter.m_data;
+        int pos = a_iter.m_pos;
+        for (int shift = 0; shift < 32; shift += 8)
+        {
+            byte current = data[pos];
+            pos++;
+            a_iter.m_pos = pos;
+            value = value | current << shift;
+        }
+        return value;
+    }
+
+    internal static double du(ByteIter a_iter)
+    {
+        double whole = ds(a_iter) + 0d;
+        return ds(a_iter) / 1e+09 + whole;
+    }
+
+    internal static float dv(ByteIter a_iter)
+    {
+        float whole = ds(a_iter) + 0f;
+        return (float) ((float) ds(a_iter) / 1e+09 + whole);
+    }
+
+    internal static void dw(Vector a_vec, ByteIter a_iter)
+    {
+        a_vec.m_x = dv(a_iter);
+        a_vec.m_y = dv(a_iter);
+        a_vec.m_z = dv(a_iter);
+    }
+
+    internal static void dx(MovementValues a_mov, ByteIter a_iter)
+    {
+        a_mov.m_acceleration = dv(a_iter);
+        dw(a_mov.m_directionNSpeed, a_iter);
+        dw(a_mov.m_pos, a_iter);
+    }
+
+    internal static void dy(ObjectCaps a_caps, ByteIter a_iter)
+    {
+        a_caps.m_capsId = dr(a_iter);
+        a_caps.m_topSpeed = dv(a_iter);
+        a_caps.m_topAcceleration = dv(a_iter);
+        a_caps.m_shotTypeId = dr(a_iter);
+        a_caps.m_nameOfCaps = ds(a_iter);
+        a_caps.m_regenlifeLevels = dv(a_iter);
+        a_caps.m_simShotCount = dr(a_iter);
+        a_caps.m_shotIntervalInTicks = du(a_iter);
+        int factorCount = dr(a_iter);
+        for (int index = 0; index < factorCount; index++)
+        {
+            a_caps.m_armorFactors[index] = dv(a_iter);
+            a_caps.m_attackDamage[index] = dv(a_iter);
+            a_caps.m_damageStatsOnCollission[index] = dv(a_iter);
+        }
+    }
+
+    internal static void dz(ObjectInstance a_inst, ByteIter a_iter)
+    {
+        a_inst.m_behaviourPattern = dr(a_iter);
+        a_inst.m_previousPattern = dr(a_iter);
+        a_inst.m_movementPattern = dr(a_iter);
+        a_inst.m_creationTime = du(a_iter);
+        a_inst.m_currentLifeLevels = dv(a_iter);
+        dx(a_inst.m_currentMovement, a_iter);
+        a_inst.m_instanceId = ds(a_iter);
+        a_inst.m_nextInteractionTime = dt(a_iter);
+        a_inst.m_objectDefId = dr(a_iter);
+        a_inst.m_xtraByte = dr(a_iter);
+        a_inst.m_xtraInt = ds(a_iter);
+        a_inst.m_flags = dr(a_iter);
+        a_inst.m_lastShotTime = du(a_iter);
+        dw(a_inst.m_startDirection, a_iter);
+        dw(a_inst.m_startPosition, a_iter);
+        dy(a_inst.m_currentAccumulatedCaps, a_iter);
+    }
+
+    internal static void ea(PreAllocatedStorage a_storage, ByteIter a_iter)
+    {
+        a_storage.m_upperObjectInstanceMemoryPos = ds(a_iter);
+        for (int index = 0; index != a_storage.m_upperObjectInstanceMemoryPos; index++)
+        {
+            dz(a_storage.m_objectInstances[index].m_objectInstance, a_iter);
+        }
+
+        a_storage.m_objectInstanceFreeStackPos = ds(a_iter);
+        for (int index = 0; index != a_storage.m_objectInstanceFreeStackPos; index++)
+        {
+            a_storage.m_objectInstanceFreeStack[index] = ds(a_iter);
+        }
+    }
+
+    internal static void eb(PreAllocatedStorage a_storage, ByteIter a_iter)
+    {
+        byte upperPlayerMemoryPos = dr(a_iter);
+        a_storage.m_upperPlayerMemoryPos = upperPlayerMemoryPos;
+        int playerCount = upperPlayerMemoryPos;
+        for (int index = 0; index < playerCount; index++)
+        {
+            PlayerInstance instance = a_storage.m_players[index];
+            dx(instance.m_currentMovement, a_iter);
+            instance.m_instanceId = dr(a_iter);
+
+            int inventoryCount = ds(a_iter);
+            for (int slot = 0; slot != inventoryCount; slot++)
+            {
+                instance.m_inventory[slot] = ds(a_iter);
+            }
+
+            instance.m_objectCapsLinkInstanceId = dr(a_iter);
+            instance.m_shipTypeId = dr(a_iter);
+            instance.m_flags = dr(a_iter);
+            instance.m_lastPlayerUpdateTime = du(a_iter);
+            instance.m_lastShotTime = du(a_iter);
+            instance.m_currentLifeLevels = dv(a_iter);
+            instance.m_inventoryPos = dr(a_iter);
+            instance.m_startLifeLevels = dv(a_iter);
+            dy(instance.m_currentAccumulatedCaps, a_iter);
+
+            Vector vector = instance.m_shotDirection;
+            vector.m_x = 0f;
+            vector.m_y = 0f;
+            vector.m_z = 0f;
+        }
+    }
+
+    internal static void ec(PreAllocatedStorage a_storage, ByteIter a_iter)
+    {
+        a_storage.m_gemCnt = dr(a_iter);
+        for (int index = 0; index < a_storage.m_gemCnt; index++)
+        {
+            a_storage.m_gems[index] = ds(a_iter);
+            dw(a_storage.m_gemPos[index], a_iter);
+            a_storage.m_gemsRemoveTime[index] = du(a_iter);
+        }
+        a_storage.m_gemDef = dr(a_iter);
+        a_storage.m_gemsToEndLevel = dr(a_iter);
+    }
+
+    internal static void ed(PreAllocatedStorage a_storage, ByteIter a_iter)
+    {
+        a_storage.m_upperObjectCapsMemoryPos = dr(a_iter);
+        for (int index = 0; index < a_storage.m_upperObjectCapsMemoryPos; index++)
+        {
+            ObjectCapsLinkInstance instance = a_storage.m_objectCaps[index];
+            instance.m_nextLinkInstance = dr(a_iter);
+            instance.m_linkId = dr(a_iter);
+            instance.m_objectCapsId = dr(a_iter);
+        }
+    }
+
+    internal static void ee(PreAllocatedStorage a_storage, ByteIter a_iter)
+    {
+        ea(a_storage, a_iter);
+        eb(a_storage, a_iter);
+        ec(a_storage, a_iter);
+        ed(a_storage, a_iter);
+        a_storage.m_randSeed1 = ds(a_iter);
+        a_storage.m_randSeed2 = ds(a_iter);
+        a_storage.m_currentTime = du(a_iter);
+        a_storage.m_gameStateFlags = ds(a_iter);
+    }
+
+    internal static void ef(PreAllocatedStorage a_storage, ByteIter a_iter)
+    {
+        ds(a_iter);
+        ds(a_iter);
+        for (int y = 0; y < 63; y++)
+        {
+            for (int x = 0; x < 63; x++)
+            {
+                Tile tile = cf(a_storage, x, y);
+                tile.m_tileNo = (sbyte) dr(a_iter);
+            }
+        }
+    }
+
+    internal static void eg(PreAllocatedStorage a_storage, ByteIter a_iter)
+    {
+        byte upperBonusDefMemoryPos = dr(a_iter);
+        a_storage.m_upperBonusDefMemoryPos = upperBonusDefMemoryPos;
+        int bonusCount = upperBonusDefMemoryPos;
+        for (int index = 0; index < bonusCount; index++)
+        {
+            BonusDefinition bonus = a_storage.m_bonuses[index];
+            bonus.m_bonusId = dr(a_iter);
+            bonus.m_playerId = dr(a_iter);
+        }
+    }
+
+    internal static void eh(PreAllocatedStorage a_storage, ByteIter a_iter)
+    {
+        a_storage.m_upperObjectCapsDefsMemoryPos = dr(a_iter);
+        for (int index = 0; index < a_storage.m_upperObjectCapsDefsMemoryPos; index++)
+        {
+            dy(a_storage.m_objectCapsDefs[index], a_iter);
+        }
+    }
+
+    internal static void ei(PreAllocatedStorage a_storage, ByteIter a_iter)
+    {
+        byte upperObjectDefinitionMemoryPos = dr(a_iter);
+        a_storage.m_upperObjectDefinitionMemoryPos = upperObjectDefinitionMemoryPos;
+        int definitionCount = upperObjectDefinitionMemoryPos;
+        for (int index = 0; index < definitionCount; index++)
+        {
+            ObjectDefinition definition = a_storage.m_objectDefinitions[index];
+            dw(definition.m_collissionBox, a_iter);
+            definition.m_defId = dr(a_iter);
+            definition.m_interactionRadius = dv(a_iter);
+            definition.m_interactionRadius2 = dv(a_iter);
+            definition.m_name = ds(a_iter);
+            definition.m_objectCapsLinkInstance = dr(a_iter);
+            definition.m_extendedTypeId = dr(a_iter);
+            definition.m_flags = ds(a_iter);
+
+            int bonusCount = dr(a_iter);
+            for (int i = 0; i < bonusCount; i++)
+            {
+                definition.m_possibleBonusIdToLeave[i] = dr(a_iter);
+            }
+
+            int dropCount = dr(a_iter);
+            for (int i = 0; i < dropCount; i++)
+            {
+                definition.m_dropObjectIds[i] = dr(a_iter);
+            }
+
+            definition.m_startLifeLevels = dv(a_iter);
+            definition.m_numberOfBonusIdsInList = dr(a_iter);
+            definition.m_numberOfDropObjects = dr(a_iter);
+            definition.m_startBehaviourPattern = dr(a_iter);
+        }
+    }
+
+    internal static void ej(PreAllocatedStorage a_storage, ByteIter a_iter)
+    {
+        byte upperShipTypesMemoryPos = dr(a_iter);
+        a_storage.m_upperShipTypesMemoryPos = upperShipTypesMemoryPos;
+        int shipTypeCount = upperShipTypesMemoryPos;
+        for (int index = 0; index < shipTypeCount; index++)
+        {
+            ShipType type = a_storage.m_shipTypes[index];
+            type.m_objectCapsLinkInstance = dr(a_iter);
+            type.m_shipName = ds(a_iter);
+            type.m_startLifeLevels = dv(a_iter);
+            type.m_shipTypeId = dr(a_iter);
+            dw(type.m_collissionBox, a_iter);
+        }
+    }
+
+    internal static void ek(PreAllocatedStorage a_storage, ByteIter a_iter)
+    {
+        int stringMemCnt = ds(a_iter);
+        a_storage.m_stringMemCnt = stringMemCnt;
+        for (int index = 0; index != stringMemCnt; index++)
+        {
+            a_storage.m_strings[index] = (sbyte) dr(a_iter);
+        }
+    }
+
+    internal static int el(sbyte[] a_name, PreAllocatedStorage a_storage)
+    {
+        sbyte[] strArray = a_storage.m_strings;
+        int startPos = a_storage.m_stringMemCnt;
+        int index = 0;
+        sbyte current = a_name[0];
+        while (current != 0)
+        {
+            strArray[a_storage.m_stringMemCnt] = current;
+            a_storage.m_stringMemCnt++;
+            index++;
+            current = a_name[index];
+        }
+        strArray[a_storage.m_stringMemCnt] = 0;
+        a_storage.m_stringMemCnt++;
+        return startPos;
+    }
+
+    internal static byte em(PreAllocatedStorage a_storage)
+    {
+        byte upperShipTypesMemoryPos = a_storage.m_upperShipTypesMemoryPos;
+        ShipType type = a_storage.m_shipTypes[upperShipTypesMemoryPos];
+        upperShipTypesMemoryPos = (byte) (upperShipTypesMemoryPos + 1);
+        a_storage.m_upperShipTypesMemoryPos = upperShipTypesMemoryPos;
+        byte num = (byte) (upperShipTypesMemoryPos - 1);
+        type.m_shipTypeId = num;
+        return num;
+    }
+
+    internal static ShipType en(PreAllocatedStorage a_storage, byte a_shipId)
+    {
+        return a_storage.m_shipTypes[(int) a_shipId];
+    }
+
+    internal static byte eo(PreAllocatedStorage a_storage, sbyte[] a_name, float a_startLifeLevels, byte a_objectCapsId)
+    {
+        byte shipTypeId = em(a_storage);
+        ShipType type = a_storage.m_shipTypes[(int) shipTypeId];
+        type.m_objectCapsLinkInstance = a_objectCapsId;
+        type.m_shipName = el(a_name, a_storage);
+        Vector vector = type.m_collissionBox;
+        vector.m_x = 32f;
+        vector.m_y = 32f;
+        vector.m_z = 32f;
+        type.m_startLifeLevels = a_startLifeLevels;
+        return type.m_shipTypeId;
+    }
+
+    internal static byte ep(PreAllocatedStorage a_storage)
+    {
+        byte upperObjectCapsDefsMemoryPos = a_storage.m_upperObjectCapsDefsMemoryPos;
+        ObjectCaps caps = a_storage.m_objectCapsDefs[upperObjectCapsDefsMemoryPos];
+        upperObjectCapsDefsMemoryPos = (byte) (upperObjectCapsDefsMemoryPos + 1);
+        a_storage.m_upperObjectCapsDefsMemoryPos = upperObjectCapsDefsMemoryPos;
+        ci(caps);
+        byte num = (byte) (a_storage.m_upperObjectCapsDefsMemoryPos - 1);
+        caps.m_capsId = num;
+        return num;
+    }
+
+    internal static byte eq(PreAllocatedStorage a_storage, byte a_capsId)
+    {
+        byte upperObjectCapsMemoryPos = a_storage.m_upperObjectCapsMemoryPos;
+        ObjectCapsLinkInstance instance = a_storage.m_objectCaps[upperObjectCapsMemoryPos];
+        upperObjectCapsMemoryPos = (byte) (upperObjectCapsMemoryPos + 1);
+        a_storage.m_upperObjectCapsMemoryPos = upperObjectCapsMemoryPos;
+        instance.m_nextLinkInstance = 0;
+        instance.m_objectCapsId = a_capsId;
+        byte num = (byte) (a_storage.m_upperObjectCapsMemoryPos - 1);
+        instance.m_linkId = num;
+        return num;
+    }
+
+    internal static ObjectCapsLinkInstance er(PreAllocatedStorage a_storage, byte a_linkId)
+    {
+        return a_storage.m_objectCaps[(int) a_linkId];
+    }
+
+    internal static ObjectCaps es(PreAllocatedStorage a_storage, byte a_capsId)
+    {
+        return a_storage.m_objectCapsDefs[(int) a_capsId];
+    }
+
+    internal static ObjectCaps et(PreAllocatedStorage a_storage, byte a_linkId)
+    {
+        return a_storage.m_objectCapsDefs[a_storage.m_objectCaps[(int) a_linkId].m_objectCapsId];
+    }
+
+    internal static void eu(float[] a_array, int a_size)
+    {
+        for (int index = 0; index != a_size; index++)
+        {
+            a_array[index] = 0f;
+        }
+    }
+
+    internal static void ev(ObjectCaps a_caps, float a_fire, float a_electric, float a_lazer, float a_lightning, float a_phasing, float a_electroMagneticImpact, float a_electroMagneticPulse, float a_custom1, float a_custom2, float a_custom3)
+    {
+        float[] destinationArray = a_caps.m_attackDamage;
+        for (int index = 0; index < 11; index++)
+        {
+            destinationArray[index] = 0f;
+        }
+        destinationArray[1] = a_fire;
+        destinationArray[2] = a_electric;
+        destinationArray[3] = a_lazer;
+        destinationArray[4] = a_lightning;
+        destinationArray[5] = a_phasing;
+        destinationArray[6] = a_electroMagneticImpact;
+        destinationArray[7] = a_electroMagneticPulse;
+        destinationArray[8] = a_custom1;
+        destinationArray[9] = a_custom2;
+        destinationArray[10] = a_custom3;
+    }
+
+    internal static void ew(ObjectCaps a_caps, float a_fire, float a_electric, float a_lazer, float a_lightning, float a_phasing, float a_electroMagneticImpact, float a_electroMagneticPulse, float a_custom1, float a_custom2, float a_custom3)
+    {
+        float[] destinationArray = a_caps.m_armorFactors;
+        for (int index = 0; index < 11; index++)
+        {
+            destinationArray[index] = 0f;
+        }
+        destinationArray[1] = a_fire;
+        destinationArray[2] = a_electric;
+        destinationArray[3] = a_lazer;
+        destinationArray[4] = a_lightning;
+        destinationArray[5] = a_phasing;
+        destinationArray[6] = a_electroMagneticImpact;
+        destinationArray[7] = a_electroMagneticPulse;
+        destinationArray[8] = a_custom1;
+        destinationArray[9] = a_custom2;
+        destinationArray[10] = a_custom3;
+    }
+}

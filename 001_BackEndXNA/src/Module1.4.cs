@@ -1,0 +1,967 @@
+partial class Module1
+{
+    internal static void gl(BackEndXNA.PreAllocatedStorage a_storage, int a_tx, int a_ty, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        int currentObjectInstanceLinkInstanceId = cf(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
+
+        if (currentObjectInstanceLinkInstanceId != 0)
+        {
+            do {
+                BackEndXNA.ObjectInstanceLink l_link = a_storage.m_objectInstances[currentObjectInstanceLinkInstanceId];
+                if (currentObjectInstanceLinkInstanceId != a_obj.m_instanceId)
+                {
+                    int l_levelFlags;
+                    BackEndXNA.ObjectDefinition l_objDef;
+                    BackEndXNA.ObjectInstance l_curObj = l_link.m_objectInstance;
+                    l_objDef = a_storage.m_objectDefinitions[l_curObj.m_objectDefId];
+                    l_levelFlags = l_objDef.m_flags;
+                    if ((l_levelFlags & 8) == 0)
+                    {
+                        if ((l_levelFlags & 16) == 16)
+                        {
+                            if (fr(a_obj.m_currentMovement.m_pos, a_objDef.m_collissionBox, l_curObj.m_currentMovement.m_pos, l_objDef.m_collissionBox) != 0)
+                            {
+                                l_curObj.m_currentLifeLevels = gj(a_storage, l_curObj.m_currentLifeLevels, l_curObj.m_currentAccumulatedCaps, a_obj.m_currentAccumulatedCaps);
+                            }
+                        }
+                    }
+                }
+                currentObjectInstanceLinkInstanceId = l_link.m_nextObjectInstance;
+            }
+            while (currentObjectInstanceLinkInstanceId != 0);
+        }
+    }
+
+    internal static void gm(BackEndXNA.PreAllocatedStorage a_storage, int a_tx, int a_ty, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        int currentObjectInstanceLinkInstanceId = cf(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
+
+        if (currentObjectInstanceLinkInstanceId != 0)
+        {
+            do {
+                BackEndXNA.ObjectInstanceLink l_link = a_storage.m_objectInstances[currentObjectInstanceLinkInstanceId];
+                if (currentObjectInstanceLinkInstanceId != a_obj.m_instanceId)
+                {
+                    int l_levelFlags;
+                    BackEndXNA.ObjectDefinition l_objDef;
+                    BackEndXNA.ObjectInstance l_curObj = l_link.m_objectInstance;
+                    l_objDef = a_storage.m_objectDefinitions[l_curObj.m_objectDefId];
+                    l_levelFlags = l_objDef.m_flags;
+                    if ((l_levelFlags & 8) == 0)
+                    {
+                        if ((l_levelFlags & 1024) != 1024)
+                        {
+                            if ((l_levelFlags & 16) == 16)
+                            {
+                                if (fr(a_obj.m_currentMovement.m_pos, a_objDef.m_collissionBox, l_curObj.m_currentMovement.m_pos, l_objDef.m_collissionBox) != 0)
+                                {
+                                    BackEndXNA.ObjectCaps l_objCaps = l_curObj.m_currentAccumulatedCaps;
+                                    l_curObj.m_currentLifeLevels = gk(a_storage, l_curObj.m_currentLifeLevels, l_objCaps, a_obj.m_currentAccumulatedCaps);
+                                    a_obj.m_currentLifeLevels = gk(a_storage, a_obj.m_currentLifeLevels, a_obj.m_currentAccumulatedCaps, l_objCaps);
+                                }
+                            }
+                        }
+                    }
+                }
+                currentObjectInstanceLinkInstanceId = l_link.m_nextObjectInstance;
+            }
+            while (currentObjectInstanceLinkInstanceId != 0);
+        }
+    }
+
+    internal static void gn(BackEndXNA.PlayerInstance a_player, float a_lifeLevels)
+    {
+        if (a_player != null)
+        {
+            float l_playerLife;
+            if (a_lifeLevels > 0.0f)
+            {
+                if (a_lifeLevels < a_player.m_startLifeLevels)
+                {
+                    l_playerLife = a_lifeLevels;
+                }
+                else
+                {
+                    l_playerLife = a_player.m_startLifeLevels;
+                }
+            }
+            else
+            {
+                l_playerLife = 0.0f;
+            }
+            a_player.m_currentLifeLevels = l_playerLife;
+        }
+    }
+
+    internal static void go(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        BackEndXNA.PlayerInstance l_player;
+        BackEndXNA.ObjectCaps l_currentObjectCaps;
+        int l_objFlags = a_objDef.m_flags;
+
+        if ((l_objFlags & 16) == 16)
+        {
+            l_player = a_storage.m_players[1];
+
+            if (fr(l_player.m_currentMovement.m_pos, a_storage.m_shipTypes[l_player.m_shipTypeId].m_collissionBox, a_obj.m_currentMovement.m_pos, a_objDef.m_collissionBox) != 0)
+            {
+                Module1.gn(l_player, gk(a_storage, l_player.m_currentLifeLevels, l_player.m_currentAccumulatedCaps, a_obj.m_currentAccumulatedCaps));
+
+                if ((byte)(a_obj.m_flags & 1) == 1 || (a_storage.m_gameStateFlags & 2) == 2)
+                {
+                    a_obj.m_currentLifeLevels = gk(a_storage, a_obj.m_currentLifeLevels, a_obj.m_currentAccumulatedCaps, l_player.m_currentAccumulatedCaps);
+                }
+            }
+        }
+        if ((l_objFlags & 32) == 32)
+        {
+            int l_tx;
+            int l_ty;
+            BackEndXNA.Vector v = a_obj.m_currentMovement.m_pos;
+            l_tx = (int)((double)v.m_x * 0.0078125);
+            l_ty = (int)((double)v.m_z * 0.0078125);
+            gm(a_storage, l_tx, l_ty, a_obj, a_objDef);
+            gm(a_storage, l_tx + 1, l_ty, a_obj, a_objDef);
+            gm(a_storage, l_tx, l_ty + 1, a_obj, a_objDef);
+            gm(a_storage, l_tx + 1, l_ty + 1, a_obj, a_objDef);
+        }
+        if ((double)a_obj.m_currentLifeLevels < (double)a_objDef.m_startLifeLevels)
+        {
+            l_currentObjectCaps = a_obj.m_currentAccumulatedCaps;
+            if ((double)l_currentObjectCaps.m_regenlifeLevels > 0.0f)
+            {
+                a_obj.m_currentLifeLevels = (float)(l_currentObjectCaps.m_regenlifeLevels + a_obj.m_currentLifeLevels);
+                return;
+            }
+        }
+        if ((double)a_obj.m_currentLifeLevels >= 0.0f)
+        {
+            if ((double)(l_currentObjectCaps = a_obj.m_currentAccumulatedCaps).m_regenlifeLevels < 0.0f)
+            {
+                a_obj.m_currentLifeLevels = (float)(l_currentObjectCaps.m_regenlifeLevels + a_obj.m_currentLifeLevels);
+            }
+        }
+    }
+
+    internal static int gp(BackEndXNA.ObjectInstance a_obj, byte a_newPattern)
+    {
+        byte l_oldPattern = a_obj.m_movementPattern;
+
+        if (a_newPattern != l_oldPattern)
+        {
+            a_obj.m_previousPattern = l_oldPattern;
+            a_obj.m_movementPattern = a_newPattern;
+            return 1;
+        }
+        return 0;
+    }
+
+    internal static void gv(BackEndXNA.Vector a_destVector, BackEndXNA.Vector a_vector)
+    {
+        a_destVector.m_x = a_vector.m_x;
+        a_destVector.m_y = a_vector.m_y;
+        a_destVector.m_z = a_vector.m_z;
+    }
+
+    internal static void gx(BackEndXNA.ObjectInstance a_obj)
+    {
+        byte obj_movementPattern = a_obj.m_movementPattern;
+        if (obj_movementPattern != 10)
+        {
+            a_obj.m_previousPattern = obj_movementPattern;
+            a_obj.m_movementPattern = 10;
+        }
+    }
+
+    internal static void gy(BackEndXNA.ObjectInstance a_obj)
+    {
+        byte obj_movementPattern = a_obj.m_movementPattern;
+        if (obj_movementPattern != 10)
+        {
+            a_obj.m_previousPattern = obj_movementPattern;
+            a_obj.m_movementPattern = 10;
+            BackEndXNA.Vector l_vectorToCopyFrom = a_obj.m_currentMovement.m_pos;
+            BackEndXNA.Vector l_vectorToCopyTo = a_obj.m_startPosition;
+            l_vectorToCopyTo.m_x = l_vectorToCopyFrom.m_x;
+            l_vectorToCopyTo.m_y = l_vectorToCopyFrom.m_y;
+            l_vectorToCopyTo.m_z = l_vectorToCopyFrom.m_z;
+        }
+    }
+
+    internal static void gz(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        byte obj_movementPattern = a_obj.m_movementPattern;
+        if (obj_movementPattern != 8)
+        {
+            a_obj.m_previousPattern = obj_movementPattern;
+            a_obj.m_movementPattern = 8;
+        }
+    }
+
+    internal static void ha(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        byte obj_movementPattern = a_obj.m_movementPattern;
+        if (obj_movementPattern != 5)
+        {
+            a_obj.m_previousPattern = obj_movementPattern;
+            a_obj.m_movementPattern = 5;
+        }
+    }
+
+    internal static void hd(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
+    {
+        switch (a_enemyType - 1)
+        {
+            case 0:
+            {
+                gp(a_obj, 1);
+                break;
+            }
+            case 1:
+            {
+                gp(a_obj, 2);
+                break;
+            }
+            case 2:
+            {
+                gp(a_obj, 3);
+                break;
+            }
+            case 3:
+            {
+                gp(a_obj, 4);
+                break;
+            }
+            case 10:
+            {
+                gp(a_obj, 11);
+                break;
+            }
+            case 11:
+            {
+                gp(a_obj, 12);
+                break;
+            }
+        }
+    }
+
+    internal static void he(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
+    {
+        float l_distToPlayer;
+        float l_interactionRadius;
+
+        l_distToPlayer = gi(a_obj.m_currentMovement.m_pos, a_storage.m_players[1].m_currentMovement.m_pos);
+        l_interactionRadius = a_objDef.m_interactionRadius2;
+        if (l_distToPlayer < (double)l_interactionRadius * l_interactionRadius)
+        {
+            byte obj_movementPattern = a_obj.m_movementPattern;
+            if (obj_movementPattern != 8)
+            {
+                a_obj.m_previousPattern = obj_movementPattern;
+                a_obj.m_movementPattern = 8;
+                fk(a_obj);
+            }
+        }
+        else
+        {
+            Module1.hd(a_storage, a_obj, a_objDef, a_enemyType);
+        }
+    }
+
+    internal static void hf(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
+    {
+        byte obj_movementPattern = a_obj.m_movementPattern;
+        if (obj_movementPattern != 7)
+        {
+            a_obj.m_previousPattern = obj_movementPattern;
+            a_obj.m_movementPattern = 7;
+        }
+    }
+
+    internal static void hi(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
+    {
+        if (a_obj.m_currentLifeLevels < 175.0f)
+        {
+            byte obj_movementPattern = a_obj.m_movementPattern;
+            if (obj_movementPattern != 5)
+            {
+                a_obj.m_previousPattern = obj_movementPattern;
+                a_obj.m_movementPattern = 5;
+            }
+        }
+        else
+        {
+            Module1.he(a_storage, a_obj, a_objDef, a_enemyType);
+        }
+    }
+
+    internal static void hj(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
+    {
+        float l_distToPlayer;
+        float l_weaponInteractionRadius;
+        float l_defenseInteractionRadius;
+
+        l_distToPlayer = gi(a_obj.m_currentMovement.m_pos, a_storage.m_players[1].m_currentMovement.m_pos);
+        l_weaponInteractionRadius = a_objDef.m_interactionRadius;
+        l_defenseInteractionRadius = a_objDef.m_interactionRadius2;
+        if (l_distToPlayer < (l_weaponInteractionRadius * l_weaponInteractionRadius) * 0.800000011920929)
+        {
+            byte obj_movementPattern = a_obj.m_movementPattern;
+            if (obj_movementPattern != 6)
+            {
+                a_obj.m_previousPattern = obj_movementPattern;
+                a_obj.m_movementPattern = 6;
+            }
+        }
+        else if (l_distToPlayer < l_defenseInteractionRadius * l_defenseInteractionRadius)
+        {
+            byte obj_movementPattern = a_obj.m_movementPattern;
+            if (obj_movementPattern != 8)
+            {
+                a_obj.m_previousPattern = obj_movementPattern;
+                a_obj.m_movementPattern = 8;
+                fk(a_obj);
+            }
+        }
+        else
+        {
+            Module1.hd(a_storage, a_obj, a_objDef, a_enemyType);
+        }
+    }
+
+    internal static void hk(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
+    {
+        float l_distToPlayer;
+        float l_weaponInteractionRadius;
+
+        l_distToPlayer = gi(a_obj.m_currentMovement.m_pos, a_storage.m_players[1].m_currentMovement.m_pos);
+        l_weaponInteractionRadius = a_objDef.m_interactionRadius;
+        if (l_distToPlayer < (l_weaponInteractionRadius *  l_weaponInteractionRadius) * 0.6000000238418579)
+        {
+            byte obj_movementPattern = a_obj.m_movementPattern;
+            if (obj_movementPattern != 5)
+            {
+                a_obj.m_previousPattern = obj_movementPattern;
+                a_obj.m_movementPattern = 5;
+            }
+        }
+        else
+        {
+            Module1.hj(a_storage, a_obj, a_objDef, a_enemyType);
+        }
+    }
+
+    internal static void hl(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        if (a_obj.m_behaviourPattern == 0)
+        {
+            a_obj.m_previousPattern = 0;
+            a_obj.m_behaviourPattern = a_objDef.m_startBehaviourPattern;
+        }
+        switch (a_obj.m_behaviourPattern - 1)
+        {
+            case 0:
+                hd(a_storage, a_obj, a_objDef, 1);
+                return;
+            case 1:
+                hd(a_storage, a_obj, a_objDef, 2);
+                return;
+            case 2:
+                he(a_storage, a_obj, a_objDef, 1);
+                return;
+            case 3:
+                he(a_storage, a_obj, a_objDef, 2);
+                return;
+            case 4:
+                hi(a_storage, a_obj, a_objDef, 1);
+                return;
+            case 5:
+                hi(a_storage, a_obj, a_objDef, 2);
+                return;
+            case 6:
+                hj(a_storage, a_obj, a_objDef, 1);
+                return;
+            case 7:
+                hj(a_storage, a_obj, a_objDef, 2);
+                return;
+            case 8:
+                hk(a_storage, a_obj, a_objDef, 1);
+                return;
+            case 9:
+                hk(a_storage, a_obj, a_objDef, 2);
+                return;
+            case 10:
+                hd(a_storage, a_obj, a_objDef, 3);
+                return;
+            case 11:
+                hd(a_storage, a_obj, a_objDef, 4);
+                return;
+            case 12:
+                he(a_storage, a_obj, a_objDef, 3);
+                return;
+            case 13:
+                he(a_storage, a_obj, a_objDef, 4);
+                return;
+            case 14:
+                hi(a_storage, a_obj, a_objDef, 3);
+                return;
+            case 15:
+                hi(a_storage, a_obj, a_objDef, 4);
+                return;
+            case 16:
+                hj(a_storage, a_obj, a_objDef, 3);
+                return;
+            case 17:
+                hj(a_storage, a_obj, a_objDef, 4);
+                return;
+            case 18:
+                hk(a_storage, a_obj, a_objDef, 3);
+                return;
+            case 19:
+                hk(a_storage, a_obj, a_objDef, 4);
+                return;
+            case 20:
+                gq(a_storage, a_obj, a_objDef);
+                return;
+            case 21:
+                gr(a_storage, a_obj, a_objDef);
+                return;
+            case 22:
+            case 23:
+                return;
+            case 24:
+                gt(a_storage, a_obj, a_objDef);
+                return;
+            case 25:
+                gs(a_storage, a_obj, a_objDef);
+                return;
+            case 26:
+                gu(a_storage, a_obj, a_objDef);
+                return;
+            case 27:
+                hb(a_storage, a_obj, a_objDef);
+                return;
+            case 28:
+                gy(a_obj);
+                return;
+            case 29:
+                gz(a_storage, a_obj, a_objDef);
+                return;
+            case 30:
+                gw(a_storage, a_obj, a_objDef);
+                return;
+            case 31:
+                ha(a_storage, a_obj, a_objDef);
+                return;
+            case 32:
+                hd(a_storage, a_obj, a_objDef, 11);
+                return;
+            case 33:
+                hd(a_storage, a_obj, a_objDef, 12);
+                return;
+            case 34:
+                he(a_storage, a_obj, a_objDef, 11);
+                return;
+            case 35:
+                he(a_storage, a_obj, a_objDef, 12);
+                return;
+            case 36:
+                hi(a_storage, a_obj, a_objDef, 11);
+                return;
+            case 37:
+                hi(a_storage, a_obj, a_objDef, 12);
+                return;
+            case 38:
+                hj(a_storage, a_obj, a_objDef, 11);
+                return;
+            case 39:
+                hj(a_storage, a_obj, a_objDef, 12);
+                return;
+            case 40:
+                hk(a_storage, a_obj, a_objDef, 11);
+                return;
+            case 41:
+                hk(a_storage, a_obj, a_objDef, 12);
+                return;
+            case 42:
+            case 43:
+            case 44:
+            case 45:
+            case 46:
+            case 47:
+            case 48:
+            case 49:
+            case 50:
+            case 51:
+                hf(a_storage, a_obj);
+                return;
+            case 52:
+            case 53:
+            case 54:
+            case 55:
+            case 56:
+            case 57:
+            case 58:
+            case 59:
+            case 60:
+            case 61:
+                hg(a_storage, a_obj);
+                return;
+            case 62:
+            case 63:
+            case 64:
+            case 65:
+            case 66:
+            case 67:
+            case 68:
+            case 69:
+            case 70:
+            case 71:
+                hh(a_storage, a_obj);
+                return;
+        }
+    }
+
+    internal static byte hm(BackEndXNA.PreAllocatedStorage a_storage, byte a_maxNumber)
+    {
+        int rand1;
+        int rand2;
+        int l_newSeed1;
+
+        rand1 = a_storage.m_randSeed1;
+        l_newSeed1 = (rand1 >> 0x10) + (rand1 & 0xFFFF) * 36969;
+        a_storage.m_randSeed1 = l_newSeed1;
+        rand2 = a_storage.m_randSeed2;
+        rand1 = (rand2 >> 0x10) + (rand2 & 0xFFFF) * 18000;
+        a_storage.m_randSeed2 = rand1;
+        return (byte)((rand1 % a_maxNumber) + (l_newSeed1 * 0x10000));
+    }
+
+    internal static byte hn(BackEndXNA.PreAllocatedStorage a_storage, byte a_playerId)
+    {
+        BackEndXNA.BonusDefinition l_bonus;
+        byte upperBonusDefMemoryPos;
+        byte l_newBonusDefMemoryPos;
+
+        upperBonusDefMemoryPos = a_storage.m_upperBonusDefMemoryPos;
+        l_bonus = a_storage.m_bonuses[upperBonusDefMemoryPos];
+        l_newBonusDefMemoryPos = (byte)(upperBonusDefMemoryPos + 1);
+        a_storage.m_upperBonusDefMemoryPos = l_newBonusDefMemoryPos;
+        l_bonus.m_bonusId = (byte)(l_newBonusDefMemoryPos - 1);
+        l_bonus.m_playerId = a_playerId;
+        return l_bonus.m_bonusId;
+    }
+
+    internal static BackEndXNA.BonusDefinition ho(BackEndXNA.PreAllocatedStorage a_storage, byte a_bonusId)
+    {
+        return a_storage.m_bonuses[a_bonusId];
+    }
+
+    internal static void hp(BackEndXNA.PreAllocatedStorage a_storage, byte a_capsToAddTo, byte a_capsToAdd)
+    {
+        BackEndXNA.ObjectCapsLinkInstance[] m_objectCaps;
+        byte l_tempLinkId;
+        BackEndXNA.ObjectCapsLinkInstance l_tempLinkInstance;
+        BackEndXNA.ObjectCapsLinkInstance l_tempLinkToAdd;
+
+        m_objectCaps = a_storage.m_objectCaps;
+        l_tempLinkInstance = m_objectCaps[a_capsToAddTo];
+        l_tempLinkToAdd = m_objectCaps[a_capsToAdd];
+
+        l_tempLinkId = l_tempLinkInstance.m_nextLinkInstance;
+        if (l_tempLinkId != 0)
+        {
+            do
+            {
+                l_tempLinkInstance = m_objectCaps[l_tempLinkId];
+                l_tempLinkId = l_tempLinkInstance.m_nextLinkInstance;
+            }
+            while (l_tempLinkId != 0);
+        }
+        if (a_capsToAdd != 0)
+        {
+            do
+            {
+                if (ep(a_storage) != 0)
+                {
+                    l_tempLinkId = eq(a_storage, l_tempLinkToAdd.m_objectCapsId);
+                    if (l_tempLinkId != 0)
+                    {
+                        l_tempLinkInstance.m_nextLinkInstance = l_tempLinkId;
+                        l_tempLinkInstance = a_storage.m_objectCaps[l_tempLinkId];
+                        l_tempLinkInstance.m_nextLinkInstance  = 0;
+                    }
+                }
+                l_tempLinkId = l_tempLinkToAdd.m_nextLinkInstance;
+                if (l_tempLinkId != 0)
+                {
+                    l_tempLinkToAdd = m_objectCaps[l_tempLinkId];
+                }
+            }
+            while (l_tempLinkId != 0);
+        }
+    }
+
+    internal static void hq(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.PlayerInstance a_player, byte a_bonusId)
+    {
+        BackEndXNA.PlayerInstance l_bonusesPlayer;
+        byte l_curShipTypeId;
+
+        l_bonusesPlayer = a_storage.m_players[a_storage.m_bonuses[a_bonusId].m_playerId];
+
+        l_curShipTypeId = l_bonusesPlayer.m_shipTypeId;
+        if (l_curShipTypeId != 0)
+        {
+            a_player.m_shipTypeId = l_curShipTypeId;
+        }
+
+        Module1.gn(a_player, (l_bonusesPlayer.m_currentLifeLevels + a_player.m_currentLifeLevels));
+
+        Module1.hp(a_storage, a_player.m_objectCapsLinkInstanceId, l_bonusesPlayer.m_objectCapsLinkInstanceId);
+        fg(a_storage, a_player.m_currentAccumulatedCaps, a_player.m_objectCapsLinkInstanceId, (byte)0);
+    }
+
+    internal static sbyte hr(BackEndXNA.PlayerInstance a_player, int a_objInstanceId)
+    {
+        int l_inventoryCount;
+
+        if (a_player.m_inventoryPos < 16)
+        {
+            l_inventoryCount = 0;
+            int[] inventory = a_player.m_inventory;
+            while (inventory[l_inventoryCount] != 0)
+            {
+                l_inventoryCount = l_inventoryCount + 1;
+                if (l_inventoryCount == 16)
+                {
+                    return 0;
+                }
+            }
+            inventory[l_inventoryCount] = a_objInstanceId;
+            a_player.m_inventoryPos = (byte)(a_player.m_inventoryPos + 1);
+            return 1;
+        }
+        return 0;
+    }
+
+    internal static int hs(BackEndXNA.PreAllocatedStorage a_storage, int a_keyType, int a_keyCount)
+    {
+        BackEndXNA.PlayerInstance l_player;
+        int l_inventoryId;
+
+        l_player = a_storage.m_players[1];
+        int[] l_inventory = l_player.m_inventory;
+
+        int l_inventPos = 0;
+        do
+        {
+            l_inventoryId = l_inventory[l_inventPos];
+            if (l_inventoryId != 0)
+            {
+                byte l_curObjExtendedTypeId;
+
+                l_curObjExtendedTypeId = a_storage.m_objectDefinitions[a_storage.m_objectInstances[l_inventoryId].m_objectInstance.m_objectDefId].m_extendedTypeId;
+                if ((l_curObjExtendedTypeId >> 4) == a_keyType)
+                {
+                    a_keyCount--;
+                }
+            }
+            l_inventPos++;
+        }
+        while (l_inventPos != 16);
+
+        return a_keyCount <= 0 ? 1 : 0;
+    }
+
+    internal static void ht(BackEndXNA.PreAllocatedStorage a_storage, int a_keyType, int a_keyCount)
+    {
+        int l_reqCount;
+        int l_reqType;
+        BackEndXNA.PlayerInstance l_player;
+        int l_inventoryPos;
+        int l_inventoryId;
+
+        l_reqCount = a_keyCount;
+        l_reqType = a_keyType;
+        l_player = a_storage.m_players[1];
+        l_inventoryPos = 0;
+
+        while (true)
+        {
+            l_inventoryId = l_player.m_inventory[l_inventoryPos];
+            if (l_inventoryId != 0)
+            {
+                BackEndXNA.ObjectDefinition l_objCurDef;
+                byte l_curObjExtendedTypeId;
+                uint l_neededObjExtendedTypeId;
+
+                l_objCurDef = a_storage.m_objectDefinitions[a_storage.m_objectInstances[l_inventoryId].m_objectInstance.m_objectDefId];
+                l_curObjExtendedTypeId = l_objCurDef.m_extendedTypeId;
+                l_neededObjExtendedTypeId = (uint)(l_curObjExtendedTypeId >> 4);
+                if ((byte)l_neededObjExtendedTypeId == l_reqType)
+                {
+                    l_reqCount -= 1;
+                    iy(a_storage, l_inventoryPos);
+                    if (l_reqCount == 0)
+                    {
+                        break;
+                    }
+                }
+            }
+            l_inventoryPos += 1;
+            if (l_inventoryPos == 16)
+            {
+                break;
+            }
+        }
+    }
+
+    internal static void hu(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        int l_objInstanceId;
+        float l_currentLifeLevels;
+        int l_i;
+        int l_objDefId;
+        byte l_dropObjectId;
+        int l_objInListPosition;
+        int l_dropObjInstanceId;
+        BackEndXNA.Vector l_curObjMovementPos2;
+        BackEndXNA.Vector l_curObjStartPosition;
+        BackEndXNA.ObjectInstance l_dropObj;
+        byte l_numberOfBonusIdsInList;
+        byte l_gfxId;
+        uint l_objCells;
+        uint l_numberOfCells;
+        uint l_exCurObjCell;
+
+        a_obj.m_lastUpdateTime = a_storage.m_currentTime;
+        l_currentLifeLevels = a_obj.m_currentLifeLevels;
+        if (l_currentLifeLevels < 0.10000000149011612)
+        {
+            l_objInstanceId = a_obj.m_instanceId;
+            if (l_objInstanceId != 0)
+            {
+                l_i = l_objInstanceId;
+                a_obj.m_instanceId = 0;
+                if ((byte)(a_objDef.m_flags & 128) == 128)
+                {
+                    a_storage.m_gameStateFlags = a_storage.m_gameStateFlags | 0x4;
+                }
+                if ((a_objDef.m_flags & 256) == 256)
+                {
+                    l_exCurObjCell = a_objDef.m_extendedTypeId;
+                    l_numberOfCells = l_exCurObjCell & 15;
+                    l_objCells = l_exCurObjCell >> 4;
+                    if (hs(a_storage, (int)l_objCells, (int)l_numberOfCells) == 0)
+                    {
+                        a_obj.m_currentLifeLevels = a_objDef.m_startLifeLevels;
+                        a_obj.m_instanceId = l_i;
+                        return;
+                    }
+                    ht(a_storage, (int)l_objCells, (int)l_numberOfCells);
+                }
+                a_storage.m_deadObjectInstanceIds[a_storage.m_deadObjectCount] = l_i;
+                a_storage.m_deadObjectCount = a_storage.m_deadObjectCount + 1;
+                l_objDefId = a_objDef.m_flags;
+                if ((byte)(l_objDefId & 1) == 1)
+                {
+                    if ((byte)(a_obj.m_flags & 1) != 1 && (byte)(a_storage.m_gameStateFlags & 1) != 1)
+                    {
+                        a_obj.m_currentLifeLevels = a_objDef.m_startLifeLevels;
+                        a_obj.m_instanceId = l_i;
+                        return;
+                    }
+                    if ((byte)(l_objDefId & 8) == 8)
+                    {
+                        l_objInListPosition = hr(a_storage.m_players[1], l_i);
+                        if (l_objInListPosition != 0)
+                        {
+                            return;
+                        }
+                        a_obj.m_currentLifeLevels = a_objDef.m_startLifeLevels;
+                        a_obj.m_instanceId = l_i;
+                        return;
+                    }
+                }
+                l_numberOfBonusIdsInList = a_objDef.m_numberOfBonusIdsInList;
+                if (l_numberOfBonusIdsInList > 0)
+                {
+                    l_gfxId = a_objDef.m_possibleBonusIdToLeave[((uint)Module1.hm(a_storage, l_numberOfBonusIdsInList))];
+                    if (l_gfxId != 0)
+                    {
+                        Module1.hq(a_storage, a_storage.m_players[1], l_gfxId);
+                    }
+                }
+                l_numberOfCells = a_objDef.m_numberOfDropObjects;
+                if (l_numberOfCells > 0)
+                {
+                    l_objInListPosition = 0;
+                    if (0 != l_numberOfCells)
+                    {
+                        do
+                        {
+                            l_dropObjectId = a_objDef.m_dropObjectIds[l_objInListPosition];
+                            if (l_dropObjectId != 0)
+                            {
+                                l_dropObjInstanceId = Module1.fe(a_storage, l_dropObjectId);
+                                if (l_dropObjInstanceId != 0)
+                                {
+                                    l_dropObj = a_storage.m_objectInstances[l_dropObjInstanceId].m_objectInstance;
+                                    Module1.fh(a_storage, l_dropObj);
+                                    l_curObjMovementPos2 = a_obj.m_currentMovement.m_pos;
+                                    l_curObjStartPosition = l_dropObj.m_startPosition;
+                                    l_curObjStartPosition.m_x = l_curObjMovementPos2.m_x;
+                                    l_curObjStartPosition.m_y = l_curObjMovementPos2.m_y;
+                                    l_curObjStartPosition.m_z = l_curObjMovementPos2.m_z;
+                                    gv(l_dropObj.m_currentMovement.m_pos, l_curObjStartPosition);
+                                }
+                            }
+                            l_objInListPosition = l_objInListPosition + 1;
+                        }
+                        while (l_objInListPosition != a_objDef.m_numberOfDropObjects);
+                    }
+                }
+                a_obj.m_instanceId = l_i;
+                Module1.fj(a_storage, a_obj);
+            }
+        }
+    }
+
+    internal static void hv(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        int l_objInstanceId;
+        BackEndXNA.Vector l_newDirVector;
+        BackEndXNA.Vector l_objDefCurMovementPos;
+        BackEndXNA.Vector l_objCurMovementPos;
+        BackEndXNA.Vector l_objDestMovementPos = new BackEndXNA.Vector();
+        BackEndXNA.ObjectInstance l_newInstance;
+        BackEndXNA.ObjectCaps l_objCurCaps;
+        byte l_objShotTypeId;
+
+        l_objCurCaps = a_obj.m_currentAccumulatedCaps;
+        l_objShotTypeId = l_objCurCaps.m_shotTypeId;
+        if (l_objShotTypeId != 0)
+        {
+            if (a_storage.m_currentTime - a_obj.m_lastShotTime > l_objCurCaps.m_shotIntervalInTicks)
+            {
+                l_objInstanceId = fe(a_storage, l_objShotTypeId);
+                if (l_objInstanceId != 0)
+                {
+                    a_obj.m_lastShotTime = a_storage.m_currentTime;
+                    fh(a_storage, a_storage.m_objectInstances[l_objInstanceId].m_objectInstance);
+                    l_newInstance = a_storage.m_objectInstances[l_objInstanceId].m_objectInstance;
+                    gv(l_newInstance.m_currentMovement.m_pos, a_obj.m_currentMovement.m_pos);
+                    l_objDefCurMovementPos = a_storage.m_players[1].m_currentMovement.m_pos;
+                    l_objCurMovementPos = a_obj.m_currentMovement.m_pos;
+                    l_objDestMovementPos.m_x = l_objDefCurMovementPos.m_x - l_objCurMovementPos.m_x;
+                    l_objDestMovementPos.m_y = l_objDefCurMovementPos.m_y - l_objCurMovementPos.m_y;
+                    l_objDestMovementPos.m_z = l_objDefCurMovementPos.m_z - l_objCurMovementPos.m_z;
+
+                    // new speed along the direction to the player
+                    float l_newTopSpeed;
+                    float l_newSpeedX;
+                    l_newTopSpeed = (float)((double)l_newInstance.m_currentAccumulatedCaps.m_topSpeed *
+                            (double)ga((float)((double)l_objDestMovementPos.m_x * (double)l_objDestMovementPos.m_x +
+                            (double)l_objDestMovementPos.m_y * (double)l_objDestMovementPos.m_y +
+                            (double)l_objDestMovementPos.m_z * (double)l_objDestMovementPos.m_z)));
+                    l_newSpeedX = l_objDestMovementPos.m_x * l_newTopSpeed;
+                    l_objDestMovementPos.m_x = l_newSpeedX;
+                    l_objDestMovementPos.m_y *= l_newTopSpeed;
+                    l_objDestMovementPos.m_z *= l_newTopSpeed;
+                    l_newDirVector = l_newInstance.m_currentMovement.m_directionNSpeed;
+                    l_newDirVector.m_x = l_newSpeedX;
+                    l_newDirVector.m_y = l_objDestMovementPos.m_y;
+                    l_newDirVector.m_z = l_objDestMovementPos.m_z;
+                }
+            }
+        }
+    }
+
+
+    internal static void hw(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        BackEndXNA.PlayerInstance l_player;
+
+        l_player = a_storage.m_players[1];
+        Module1.gn(l_player, gj(a_storage, l_player.m_currentLifeLevels, l_player.m_currentAccumulatedCaps, a_obj.m_currentAccumulatedCaps));
+        if ((byte)(a_obj.m_flags & 1) == 1 || (a_storage.m_gameStateFlags & 2) == 2)
+        {
+            a_obj.m_currentLifeLevels = gj(a_storage, a_obj.m_currentLifeLevels, a_obj.m_currentAccumulatedCaps, l_player.m_currentAccumulatedCaps);
+        }
+    }
+
+    internal static void hx(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        int l_tx;
+        int l_ty;
+        BackEndXNA.PlayerInstance l_player;
+        int l_objLevelFlags;
+        float l_distanceToPlayer;
+        float l_enemyInteractionRadiusIsquared;
+
+        l_player = a_storage.m_players[1];
+        l_distanceToPlayer = gi(a_obj.m_currentMovement.m_pos, l_player.m_currentMovement.m_pos);
+        l_objLevelFlags = a_objDef.m_flags;
+        if (((byte)(l_objLevelFlags & 16) == 16) || ((byte)(l_objLevelFlags & 1) == 1))
+        {
+            if (a_obj.m_currentAccumulatedCaps.m_shotTypeId != 0)
+            {
+                l_enemyInteractionRadiusIsquared = a_objDef.m_interactionRadius2;
+                if (l_distanceToPlayer < (double)l_enemyInteractionRadiusIsquared * l_enemyInteractionRadiusIsquared)
+                {
+                    hv(a_storage, a_obj, a_objDef);
+                }
+            }
+            if (fr(l_player.m_currentMovement.m_pos, a_storage.m_shipTypes[l_player.m_shipTypeId].m_collissionBox, a_obj.m_currentMovement.m_pos, a_objDef.m_collissionBox) != 0)
+            {
+                hw(a_storage, a_obj, a_objDef);
+            }
+        }
+        if ((byte)(l_objLevelFlags & 32) == 32)
+        {
+            BackEndXNA.Vector vt34;
+            vt34 = a_obj.m_currentMovement.m_pos;
+            l_tx = (int)((double)vt34.m_x * 0.0078125);
+            l_ty = (int)((double)vt34.m_z * 0.0078125);
+            Module1.gl(a_storage, l_tx, l_ty, a_obj, a_objDef);
+            Module1.gl(a_storage, l_tx + 1, l_ty, a_obj, a_objDef);
+            Module1.gl(a_storage, l_tx, l_ty + 1, a_obj, a_objDef);
+            Module1.gl(a_storage, l_tx + 1, l_ty + 1, a_obj, a_objDef);
+        }
+    }
+
+    internal static void hy(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
+    {
+        if (a_obj.m_instanceId != 0)
+        {
+            BackEndXNA.ObjectDefinition l_objDef;
+            byte l_curObjDefId;
+            BackEndXNA.Vector l_playerStartPosV;
+
+            l_objDef = a_storage.m_objectDefinitions[l_curObjDefId = a_obj.m_objectDefId];
+            if (l_curObjDefId == 173)
+            {
+                l_playerStartPosV = a_storage.m_players[1].m_currentMovement.m_pos;
+                a_storage.m_exitDirectionX = a_obj.m_currentMovement.m_pos.m_x - l_playerStartPosV.m_x;
+                a_storage.m_exitDirectionY = a_obj.m_currentMovement.m_pos.m_y - l_playerStartPosV.m_y;
+                a_storage.m_exitDirectionZ = a_obj.m_currentMovement.m_pos.m_z - l_playerStartPosV.m_z;
+            }
+            Module1.gh(a_storage, a_obj, l_objDef);
+            Module1.hx(a_storage, a_obj, l_objDef);
+            Module1.go(a_storage, a_obj, l_objDef);
+            Module1.hl(a_storage, a_obj, l_objDef);
+            Module1.hu(a_storage, a_obj, l_objDef);
+        }
+    }
+
+    internal static void hz(BackEndXNA.PreAllocatedStorage a_storage, int a_objId)
+    {
+        int pos = a_storage.m_objectInstanceFreeStackPos;
+        a_storage.m_objectInstanceFreeStack[pos] = a_objId;
+        a_storage.m_objectInstanceFreeStackPos = pos + 1;
+    }
+
+    internal static void ia(BackEndXNA.PreAllocatedStorage a_storage)
+    {
+    }
+}

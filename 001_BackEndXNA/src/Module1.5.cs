@@ -1,0 +1,1025 @@
+using BackEndXNA;
+
+static partial class Module1
+{
+    internal static void ib(PreAllocatedStorage a_storage)
+    {        double t = a_storage.m_currentTime;
+        double closestGemDist = 1E+12;
+        
+        a_storage.m_closestKeyDirX = 0.0f;
+        a_storage.m_closestKeyDirY = 0.0f;
+        a_storage.m_closestKeyDirZ = 0.0f;
+
+        if (a_storage.m_editorMode != 0)
+        {
+            return;
+        }
+
+        int numberOfGems = a_storage.m_gemCnt;
+        int index = 0;
+
+        if (numberOfGems != 0)
+        {
+
+            do
+            {
+                int gemPos = a_storage.m_gems[index];
+
+                if (gemPos == 0)
+                {
+                    if (t - a_storage.m_gemsRemoveTime[index] > 1000.0)
+                    {
+                        int id = fe(a_storage, a_storage.m_gemDef);
+                        ObjectInstance temp = a_storage.m_objectInstances[id].m_objectInstance;
+
+                        temp.m_behaviourPattern = 0;
+                        temp.m_previousPattern = 0;
+                        temp.m_movementPattern = 0;
+                        temp.m_creationTime = 0.0;
+                        temp.m_currentLifeLevels = 100.0f;
+                        temp.m_nextInteractionTime = 0;
+                        temp.m_lastUpdateTime = 0.0;
+                        temp.m_xtraByte = 0;
+                        temp.m_xtraInt = index;
+                        temp.m_flags = 0;
+                        fh(a_storage, temp);
+
+                        ch(temp.m_currentMovement);
+                        Vector temp2 = a_storage.m_gemPos[index];
+                        MovementValues currentMo = temp.m_currentMovement;
+                        Vector currentPos = currentMo.m_pos;
+                        currentPos.m_x = temp2.m_x;
+                        currentPos.m_z = temp2.m_z;
+                        currentMo.m_acceleration = 0.0f;
+                        a_storage.m_gems[index] = temp.m_instanceId;
+                        
+                    }                   
+                }
+                else
+                {
+                    if (a_storage.m_objectInstances[gemPos].m_objectInstance.m_instanceId != 0)
+                    {
+                        PlayerInstance playerOne = a_storage.m_players[1];
+                        Vector gemVec = a_storage.m_gemPos[index];
+                        Vector playerPos = playerOne.m_currentMovement.m_pos;
+                        double gemDist = gi(gemVec, playerPos);
+
+                        if (gemDist < closestGemDist)
+                        {
+                            closestGemDist = gemDist;
+                            a_storage.m_closestKeyDirX = gemVec.m_x - playerPos.m_x;
+                            a_storage.m_closestKeyDirY = gemVec.m_y - playerOne.m_currentMovement.m_pos.m_y;
+                            a_storage.m_closestKeyDirZ = gemVec.m_z - playerOne.m_currentMovement.m_pos.m_z;
+                        }
+                    }
+                }
+
+                ++index;
+
+            } while (index != a_storage.m_gemCnt);
+        }
+    }
+
+    internal static void ic(PreAllocatedStorage a_storage)
+    {
+        int upperMemoryPos = a_storage.m_upperObjectInstanceMemoryPos;
+        int id = 1;
+
+        if (1 != upperMemoryPos)
+        {
+            do
+            {
+                hy(a_storage, a_storage.m_objectInstances[id].m_objectInstance);
+                ++id;
+            } while (id != upperMemoryPos);
+        }
+
+        ib(a_storage);
+
+        id  = 1;
+
+        if (1 != upperMemoryPos)
+        {
+            do
+            {
+                a_storage.m_objectInstances[id].m_nextObjectInstance = 0;
+                ++id;
+            } while (id != upperMemoryPos);
+        }
+    }
+
+    internal static void ig(PreAllocatedStorage a_storage, int x, int y, int a_instanceId)
+    {
+        int div;
+        int mod;
+        
+        if (x >= 0 && y >= 0)
+        {
+            mod = (x / -63 - y / 63 * 63 + y) * 63 + x;
+            int id = a_storage.m_tileMap[mod].m_objectInstanceLinkId;
+
+            if (id != 0)
+            {
+                ObjectInstanceLink[] f = a_storage.m_objectInstances;
+
+                do
+                {
+                    div = id;
+                    id = f[div].m_nextObjectInstance;
+                }
+                while (id != 0);
+
+                f[div].m_nextObjectInstance = a_instanceId;
+            }
+            else
+            {
+                a_storage.m_tileMap[mod].m_objectInstanceLinkId = a_instanceId;
+            }
+        }
+    }
+
+    internal static void ih(PreAllocatedStorage a_storage)
+    {
+        int mod;
+        int div;
+        int index;
+
+        int upperMemoryPos = a_storage.m_upperObjectInstanceMemoryPos;
+        int id = 1;
+        
+        Vector vec;
+
+        if (1 != upperMemoryPos)
+        {
+            do
+            {
+                ObjectInstanceLink[] arr = a_storage.m_objectInstances;
+                ObjectInstance temp = arr[id].m_objectInstance;
+                int tempId = temp.m_instanceId;
+
+                if (tempId != 0)
+                {
+                    vec = temp.m_currentMovement.m_pos;
+                    mod = (int)(vec.m_x * 0.0078125);
+                    div = (int)(vec.m_z * 0.0078125);
+                    int tempId2 = tempId;
+
+                    if (mod >= 0 && div >= 0)
+                    {
+                        index = (mod / -63 - div / 63 * 63 + div) * 63 + mod;
+                        int tempId3 = a_storage.m_tileMap[index].m_objectInstanceLinkId;
+
+                        if (tempId3 != 0)
+                        {
+                            ObjectInstanceLink tempLink;
+
+                            do
+                            {
+                                tempLink = arr[tempId3];
+                                tempId3 = tempLink.m_nextObjectInstance;
+                            }
+                            while (tempId3 != 0);
+
+                            tempLink.m_nextObjectInstance = tempId2;
+                        }
+                        else
+                        {
+                            a_storage.m_tileMap[index].m_objectInstanceLinkId = tempId2;
+                        }
+                    }
+                }
+                ++id;
+            } while (id != upperMemoryPos);
+        }
+    }
+
+    internal static void ii(PreAllocatedStorage a_storage, PlayerInstance a_player)
+    {
+        if (a_player.m_currentLifeLevels <= 0.20000000298023224)
+        {
+            a_storage.m_gameStateFlags = a_storage.m_gameStateFlags | 8;
+        }
+    }
+
+    internal static void ij(PreAllocatedStorage a_storage, PlayerInstance a_player)
+    {
+        double currentTime = a_storage.m_currentTime;
+
+        if ((double)a_player.m_currentLifeLevels < (double)a_storage.m_shipTypes[(int)a_player.m_shipTypeId].m_startLifeLevels && (double)a_player.m_currentLifeLevels < (double)a_player.m_startLifeLevels)
+        {
+            a_player.m_currentLifeLevels = (float)((double)(float)((double)a_player.m_currentAccumulatedCaps.m_regenlifeLevels * (double)(float)(currentTime - (double)a_player.m_lastPlayerUpdateTime)) + (double)a_player.m_currentLifeLevels);
+        }
+
+        a_player.m_lastPlayerUpdateTime = currentTime;
+    }
+
+    internal static int il(PreAllocatedStorage a_storage, Vector pos, Vector box, int gridX, int gridY)
+    {
+        int id = cf(a_storage, gridX, gridY).m_objectInstanceLinkId;
+
+        if (id != 0)
+        {
+            ObjectInstanceLink[] objInstanceLinkArr = a_storage.m_objectInstances;
+            ObjectDefinition[] objDefinitionArr = a_storage.m_objectDefinitions;
+            ObjectInstanceLink objInstanceLink;
+            ObjectInstance objInstance;
+            ObjectDefinition objDefinition;
+
+            do
+            {
+                objInstanceLink = objInstanceLinkArr[id];
+                objInstance = objInstanceLink.m_objectInstance;
+                objDefinition = objDefinitionArr[(int)objInstance.m_objectDefId];
+
+                int flags = objDefinition.m_flags;
+
+                if ((flags & 512) == 512 && fr(pos, box, objInstance.m_currentMovement.m_pos, objDefinition.m_collissionBox) != 0)
+                {
+                    if ((flags & 256) != 256)
+                    {
+                        return 1;
+                    }
+
+                    int num = (int)objDefinition.m_extendedTypeId;
+
+                    if (hs(a_storage, (byte)(num >> 4), (byte)(num & 15)) == 0)
+                    {
+                        return 1;
+                    }
+                }
+
+                id = objInstanceLink.m_nextObjectInstance;
+            } while (id != 0);
+        }
+
+        return 0;
+    }
+
+    internal static int im(PreAllocatedStorage a_storage, Vector a_box, int a_tileX, int a_tileY, PlayerInstance a_player)
+    {
+        Vector playerBox = new Vector();
+        Vector playerPos;
+        MovementValues playerValues;
+        Vector TileBox = new Vector();
+
+        playerBox.m_x = (float)(((float)a_tileX + 0.5) * 128.0);
+        playerBox.m_y = 0.0f;
+        playerBox.m_z = (float)(((float)a_tileY + 0.5) * 128.0);
+        TileBox.m_x = 128.0f;
+        TileBox.m_y = 1000.0f;
+        TileBox.m_z = 128.0f;
+
+        float tileX = playerBox.m_x;
+        float tileZ = playerBox.m_z;
+
+        playerValues = a_player.m_currentMovement;
+        playerPos = playerValues.m_pos;
+
+        if (fr(playerPos, a_box, playerBox, TileBox) == 0)
+        {
+            return 0;
+        }
+        int tileType = cf(a_storage, a_tileX, a_tileY).m_tileNo;
+
+        switch (tileType)
+        {
+            case 2:
+                Vector temp1 = playerValues.m_directionNSpeed;
+                temp1.m_x = 100.0f;
+                temp1.m_z = (float)((double)tileZ - (double)playerPos.m_z) * 0.5f;
+                return 1;
+            case 3:
+                Vector temp2 = playerValues.m_directionNSpeed;
+                temp2.m_x = -100.0f;
+                temp2.m_z = (float)((double)tileZ - (double)playerPos.m_z) * 0.5f;
+                return 1;
+            case 4:
+                Vector temp3 = playerValues.m_directionNSpeed;
+                temp3.m_z = 100.0f;
+                temp3.m_x = (float)((double)tileX - (double)playerPos.m_x) * 0.5f;
+                return 1;
+            case 5:
+                Vector temp4 = playerValues.m_directionNSpeed;
+                temp4.m_z = -100.0f;
+                temp4.m_x = (float)((double)tileX - (double)playerPos.m_x) * 0.5f;
+                return 1;
+        }
+
+        return 0;
+    }
+
+    internal static int io(PreAllocatedStorage a_storage, PlayerInstance a_player)
+    {
+        Vector playerBox = a_player.m_currentMovement.m_pos;
+        int tX = (int)((double)playerBox.m_x * 0.0078125 - 0.5);
+        int tY = (int)((double)playerBox.m_z * 0.0078125 - 0.5);
+        ShipType shipType = a_storage.m_shipTypes[(int)a_player.m_shipTypeId];
+        int wasPushed = im(a_storage, shipType.m_collissionBox, tX, tY, a_player);
+        int colTile = im(a_storage, shipType.m_collissionBox, tX + 1, tY, a_player);
+        colTile = colTile | wasPushed;
+        colTile = colTile | im(a_storage, shipType.m_collissionBox, tX, tY + 1, a_player);
+        return im(a_storage, shipType.m_collissionBox, tX + 1, tY + 1, a_player) | colTile;
+    }
+
+    internal static int ip(PreAllocatedStorage a_storage, Vector a_pos, Vector a_box, int gridX, int gridY, int playerWasPushed)
+    {
+        int pushed = fs(a_storage, a_pos, a_box, gridX, gridY, 1, playerWasPushed);
+        pushed = pushed | fs(a_storage, a_pos, a_box, gridX + 1, gridY, 1, playerWasPushed);
+        pushed = pushed | fs(a_storage, a_pos, a_box, gridX, gridY + 1, 1, playerWasPushed);
+        pushed = pushed | fs(a_storage, a_pos, a_box, gridX + 1, gridY + 1, 1, playerWasPushed);
+        return il(a_storage, a_pos, a_box, gridX, gridY + 1) | il(a_storage, a_pos, a_box, gridX + 1, gridY + 1) | il(a_storage, a_pos, a_box, gridX, gridY) | il(a_storage, a_pos, a_box, gridX + 1, gridY) | pushed;
+    }
+
+    internal static int iq(PreAllocatedStorage a_storage, PlayerInstance a_player, int playerWasPushed)
+    {
+        Vector playerBox = new Vector();
+        float lastTime = (float)(a_storage.m_currentTime - (double)a_player.m_lastPlayerUpdateTime);
+
+        ik(a_player);
+
+        if ((byte)(a_player.m_flags & 2) == 2)
+        {
+            return 1;
+        }
+
+        MovementValues currentMo = a_player.m_currentMovement;
+
+        playerBox.m_x = (float)((double)currentMo.m_directionNSpeed.m_x * (double)lastTime + (double)currentMo.m_pos.m_x);
+        
+        currentMo = a_player.m_currentMovement;
+
+        playerBox.m_y = (float)((double)currentMo.m_directionNSpeed.m_y * (double)lastTime + (double)currentMo.m_pos.m_y);
+
+        currentMo = a_player.m_currentMovement;
+
+        playerBox.m_z = (float)((double)currentMo.m_directionNSpeed.m_z * (double)lastTime + (double)currentMo.m_pos.m_z);
+
+        if (playerBox.m_x < 0.0f || playerBox.m_x > 8064.0)
+        {
+            playerBox.m_x = a_player.m_currentMovement.m_pos.m_x;
+        }
+        if (playerBox.m_y < 0.0f)
+        {
+            playerBox.m_y = a_player.m_currentMovement.m_pos.m_y;
+        }
+        if (playerBox.m_z < 0.0f || playerBox.m_z > 8064.0)
+        {
+            playerBox.m_z = a_player.m_currentMovement.m_pos.m_z;
+        }
+
+        ShipType shipType = a_storage.m_shipTypes[(int)a_player.m_shipTypeId];
+
+        int tX = (int)((double)playerBox.m_x * 0.0078125 - 0.5);
+        int tY = (int)((double)playerBox.m_z * 0.0078125 - 0.5);
+        int wasPushed = ip(a_storage, playerBox, shipType.m_collissionBox, tX, tY, playerWasPushed);
+
+        if (wasPushed != 0 && a_storage.m_editorMode == 0)
+        {
+            float originalX = playerBox.m_x;
+
+            playerBox.m_x = a_player.m_currentMovement.m_pos.m_x;
+            tX = (int)((double)playerBox.m_x * 0.0078125 - 0.5);
+            tY = (int)((double)playerBox.m_z * 0.0078125 - 0.5);
+            wasPushed = ip(a_storage, playerBox, shipType.m_collissionBox, tX, tY, playerWasPushed);
+
+            if (wasPushed == 0)
+            {
+                Vector pos = a_player.m_currentMovement.m_pos;
+
+                gv(pos, playerBox);
+                return 0;
+            }
+            else
+            {
+                playerBox.m_x = originalX;
+                playerBox.m_z = a_player.m_currentMovement.m_pos.m_z;
+                tX = (int)((double)playerBox.m_x * 0.0078125 - 0.5);
+                tY = (int)((double)playerBox.m_z * 0.0078125 - 0.5);
+                wasPushed = ip(a_storage, playerBox, shipType.m_collissionBox, tX, tY, playerWasPushed);
+
+                if (wasPushed != 0)
+                {
+                    return 1;
+                }
+
+                Vector pos = a_player.m_currentMovement.m_pos;
+
+                gv(pos, playerBox);
+                return 0;
+            }
+        }
+        else
+        {
+            Vector temp = a_player.m_currentMovement.m_pos;
+
+            temp.m_x = playerBox.m_x;
+            temp.m_y = playerBox.m_y;
+            temp.m_z = playerBox.m_z;
+
+            if (wasPushed != 0)
+            {
+                return 1;
+            }
+        }
+
+        return 0;
+    }
+
+    internal static void ir(float[] a_destFloats, float[] a_floats, int a_size)
+    {
+        int index = 0;
+
+        if (0 != a_size)
+        {
+            do
+            {
+                a_destFloats[index] = a_floats[index];
+                ++index;
+            } while (index != a_size);
+        }
+    }
+
+    internal static void it(int[] a_destBytes, int[] a_bytes, int a_size)
+    {
+        int pos = 0;
+
+        if (0 != a_size)
+        {
+            do
+            {
+                a_destBytes[pos] = a_bytes[pos];
+                ++pos;
+            } while (pos != a_size);
+        }
+    }
+
+    internal static void iu(byte[] a_destBytes, byte[] a_bytes, int a_size)
+    {
+        int pos = 0;
+        
+        if (0 != a_size)
+        {
+            do
+            {
+                a_destBytes[pos] = a_bytes[pos];
+                ++pos;
+            } while (pos != a_size);
+        }
+    }
+
+    internal static void iv(ObjectCaps a_destcaps, ObjectCaps a_caps)
+    {
+        int index;
+
+        int index2;
+
+        float[] fArr = a_caps.m_armorFactors;
+        float[] fArr2 = a_destcaps.m_armorFactors;
+        index = 0;
+
+        do
+        {
+            fArr2[index] = fArr[index];
+            ++index;
+        } while (index != 11);
+
+        float[] fArr5 = a_caps.m_attackDamage;
+        float[] fArr6 = a_destcaps.m_attackDamage;
+        index2 = 0;
+
+        do
+        {
+            fArr6[index2] = fArr5[index2];
+            ++index2;
+        } while (index2 != 11);
+
+        float[] fArr7 = a_caps.m_damageStatsOnCollission;
+        float[] fArr8 = a_destcaps.m_damageStatsOnCollission;
+        int index3 = 0;
+
+        do
+        {
+            fArr8[index3] = fArr7[index3];
+            ++index3;
+        } while (index3 != 11);
+
+        a_destcaps.m_regenlifeLevels = a_caps.m_regenlifeLevels;
+        a_destcaps.m_capsId = a_caps.m_capsId;
+        a_destcaps.m_nameOfCaps = a_caps.m_nameOfCaps;
+        a_destcaps.m_shotTypeId = a_caps.m_shotTypeId;
+        a_destcaps.m_topAcceleration = a_caps.m_topAcceleration;
+        a_destcaps.m_topSpeed = a_caps.m_topSpeed;
+    }
+
+    internal static void iw(MovementValues a_destVals, MovementValues a_vals)
+    {
+        a_destVals.m_acceleration = a_vals.m_acceleration;
+        
+        Vector pos;
+        Vector pos2;
+
+        Vector directionNSpeed = a_vals.m_directionNSpeed;
+        
+        pos = a_destVals.m_directionNSpeed;
+        pos.m_x = directionNSpeed.m_x;
+        pos.m_y = directionNSpeed.m_y;
+        pos.m_z = directionNSpeed.m_z;
+
+        Vector pos3 = a_vals.m_pos;
+
+        pos2 = a_destVals.m_pos;
+        pos2.m_x = pos3.m_x;
+        pos2.m_y = pos3.m_y;
+        pos2.m_z = pos3.m_z;
+    }
+
+    internal static int ix(PreAllocatedStorage a_storage, int a_tx, int a_ty, float a_x, float a_y)
+    {
+        int amountOfObjectsFound = 0;
+        int id = cf(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
+        Vector temp;
+        
+        if (id != 0)
+        {
+            do
+            {
+                ObjectInstanceLink objInstanceLink = a_storage.m_objectInstances[id];
+                ObjectInstance objInstance = objInstanceLink.m_objectInstance;
+                Vector objDefBox = a_storage.m_objectDefinitions[(int)objInstance.m_objectDefId].m_collissionBox;
+                float x = objDefBox.m_x * 0.5f;
+                float z = objDefBox.m_z * 0.5f;
+
+                temp = objInstance.m_currentMovement.m_pos;
+
+                if ((double)a_x >= (double)temp.m_x - (double)x && (double)a_x <= (double)temp.m_x + (double)x && (double)a_y >= (double)temp.m_z - (double)z && (double)a_y <= (double)temp.m_z + (double)z)
+                {
+                    objInstance.m_flags = (byte)((uint)objInstance.m_flags ^ 1U);
+                    ++amountOfObjectsFound;
+                }
+
+                id = objInstanceLink.m_nextObjectInstance;
+            } while (id != 0);
+        }
+
+        return amountOfObjectsFound;
+    }
+
+    internal static void iy(PreAllocatedStorage a_storage, int a_inventoryPos)
+    {
+        PlayerInstance playerOne = a_storage.m_players[1];
+
+        if (a_inventoryPos < 16)
+        {
+            int objId = playerOne.m_inventory[a_inventoryPos];
+
+            if (objId != 0)
+            {
+                ObjectInstance objInstance = a_storage.m_objectInstances[objId].m_objectInstance;
+                ObjectDefinition objDefinition = a_storage.m_objectDefinitions[(int)objInstance.m_objectDefId];
+                byte numOfBonusIds = objDefinition.m_numberOfBonusIdsInList;
+
+                if (numOfBonusIds > 0)
+                {
+                    int id = objDefinition.m_possibleBonusIdToLeave[(int)hm(a_storage, numOfBonusIds)];
+                    
+                    if(id != 0)
+                    {
+                        hq(a_storage, playerOne, (byte)id);
+                    }
+                }
+
+                objInstance.m_instanceId = playerOne.m_inventory[a_inventoryPos];
+                fj(a_storage, objInstance);
+                
+                playerOne.m_inventory[a_inventoryPos] = 0;
+
+                byte currentInvPos = playerOne.m_inventoryPos;
+
+                if (currentInvPos != 0)
+                {
+                    playerOne.m_inventoryPos = (byte)((uint)currentInvPos - 1U);
+                }
+            }
+        }
+    }
+
+    internal static void iz(PreAllocatedStorage a_storage, PlayerInstance a_player)
+    {
+        fg(a_storage, a_player.m_currentAccumulatedCaps, a_player.m_objectCapsLinkInstanceId, 1);
+    }
+
+    internal static void ja(PreAllocatedStorage a_storage, PlayerInstance a_player)
+    {
+        Vector temp = new Vector();
+        
+        ObjectInstance objInstance;
+
+        int id;
+        byte expectedPattern;
+
+        ObjectCaps accumulatedCaps = a_player.m_currentAccumulatedCaps;
+        byte shotId = accumulatedCaps.m_shotTypeId;
+
+        if ((byte)(a_player.m_flags & 1) != 0 && shotId != 0 && a_storage.m_currentTime - a_player.m_lastShotTime > accumulatedCaps.m_shotIntervalInTicks)
+        {
+            int spreadCnt = accumulatedCaps.m_simShotCount;
+            int simShotCount;
+
+            if (spreadCnt > 0)
+            {
+                simShotCount = spreadCnt;
+            }
+            else
+            {
+                simShotCount = 1;
+            }
+
+            for (int index = 0; index != simShotCount; ++index)
+            {
+                id = fe(a_storage, shotId);
+
+                if (id != 0)
+                {
+                    a_player.m_lastShotTime = a_storage.m_currentTime;
+                    objInstance = a_storage.m_objectInstances[id].m_objectInstance;
+                    fh(a_storage, objInstance);
+                    fg(a_storage, objInstance.m_currentAccumulatedCaps, a_storage.m_objectDefinitions[(int)shotId].m_objectCapsLinkInstance, 1);
+                    gv(objInstance.m_currentMovement.m_pos, a_player.m_currentMovement.m_pos);
+                    gv(temp, a_player.m_shotDirection);
+
+                    double y = temp.m_y;
+                    double x = temp.m_x;
+                    double z = temp.m_z;
+                    double tempCalc = ga((float)(x * x + y * y + z * z));
+                    float locX = (float)((double)temp.m_x * tempCalc);
+
+                    temp.m_x = locX;
+                    temp.m_y = (float)((double)temp.m_y * tempCalc);
+                    float locZ = (float)((double)temp.m_z * tempCalc);
+
+                    temp.m_z = locZ;
+
+                    expectedPattern = (byte)((byte)index * 64u - 1u);
+                    ObjectCaps objAccCaps = objInstance.m_currentAccumulatedCaps;
+                    Vector currentMovePos = objInstance.m_currentMovement.m_directionNSpeed;
+
+                    currentMovePos.m_x = (float)((double)cb(locX, locZ, expectedPattern) * (double)objAccCaps.m_topSpeed);
+                    currentMovePos.m_y = temp.m_y;
+                    currentMovePos.m_z = (float)((double)cc(temp.m_x, temp.m_z, expectedPattern) * (double)objAccCaps.m_topSpeed);
+
+                    switch (objInstance.m_behaviourPattern)
+                    {
+                        case 43:
+                            objInstance.m_behaviourPattern = (byte)(43 + (byte)index - (byte)index / 10 * 10);
+                            break;
+                        case 53:
+                            objInstance.m_behaviourPattern = (byte)(53 + (byte)index - (byte)index / 10 * 10);
+                            break;
+                        case 63:
+                            objInstance.m_behaviourPattern = (byte)(63 + (byte)index - (byte)index / 10 * 10);
+                            break;
+                    }
+                }
+            }
+        }
+    }
+
+    internal static void jb(PlayerInstance a_actualPlayer, float a_x, float a_y, float a_z, int a_calcShotDir)
+    {
+        Vector actualPos;
+        Vector dir;
+
+        MovementValues actualMove = a_actualPlayer.m_currentMovement;
+
+        actualPos = actualMove.m_pos;
+        dir = actualMove.m_directionNSpeed;
+        dir.m_x = (float)(((double)a_x - (double)actualPos.m_x) / 10.0);
+        dir.m_y = (float)(((double)a_y - (double)actualPos.m_y) / 10.0);
+        dir.m_z = (float)(((double)a_z - (double)actualPos.m_z) / 10.0);
+
+        if (a_calcShotDir != 0)
+        {
+            Vector temp = a_actualPlayer.m_shotDirection;
+
+            temp.m_x = dir.m_x;
+            temp.m_y = dir.m_y;
+            temp.m_z = dir.m_z;
+        }
+        
+        a_actualPlayer.m_flags = (byte)(a_actualPlayer.m_flags & 253u);
+    }
+
+    internal static unsafe int jc(sbyte* a_description, int* a_currentPos, sbyte** a_ptr1, sbyte* a_length)
+    {
+        int curPos = *a_currentPos;
+        sbyte* temp1 = a_description + curPos;
+
+        *a_ptr1 = temp1;
+
+        sbyte* temp2 = temp1;
+        sbyte temp3 = *temp2;
+
+        if (temp3 == 0)
+        {
+            return 0;
+        }
+        
+        while(temp3 != 13)
+        {
+            *a_currentPos = *a_currentPos + 1;
+            curPos = *a_currentPos;
+            temp2 = a_description + curPos;
+            temp3 = *temp2;
+
+            if (temp3 == 0)
+            {
+                break;
+            }
+        }
+
+        *a_length = (sbyte)(temp2 - *a_ptr1);
+        
+        return 1;
+    }
+
+    internal static unsafe int jd(sbyte* a_ptr, sbyte a_length, sbyte* a_key)
+    {
+        if (a_length != (sbyte)0)
+        {
+            sbyte temp1;
+            long temp2 = a_ptr - a_key;
+
+            do
+            {
+                temp1 = *a_key;
+
+                if (temp1 == 0)
+                {
+                    break;
+                }
+
+                if (*(a_key + temp2) != temp1)
+                {
+                    return 0;
+                }
+                
+                ++a_key;
+                a_length = (sbyte)((int)a_length - 1);
+            }
+            while (a_length != (sbyte)0);
+        }
+
+        int result;
+
+        if (a_key != null)
+        {
+            result = 1;
+        }
+        else
+        {
+            result = 0;
+        }
+
+        return result;
+    }
+
+    internal static byte je(sbyte a_char)
+    {
+        byte unsigneda_char = (byte)a_char;
+        byte temp = (byte)((int)unsigneda_char - 48);
+        byte result;
+        
+        if (10 > (uint)temp)
+        {
+            result = temp;
+        }
+        else
+        {
+            result = 0;
+        }
+
+        return result;
+    }
+
+    internal static unsafe byte jg(sbyte *a_ptr, sbyte a_length, sbyte a_sep)
+    {
+        sbyte temp1;
+        sbyte tempId;
+        uint id = 0;
+
+        while (a_length != (sbyte)0)
+        {
+            tempId = *a_ptr;
+
+            if (tempId == 0 || tempId == 13 || tempId == a_sep)
+            {
+                break;
+            }
+
+            --a_length;
+            ++a_ptr;
+        }
+
+        if (0 < (int) a_length && *a_ptr == 61)
+        {
+            ++a_ptr;
+            --a_length;
+
+            while (0 < (int) a_length)
+            {
+                temp1 = *a_ptr;
+
+                if (temp1 == 0 || temp1 == 13 || temp1 == 41)
+                {
+                    break;
+                }
+
+                byte temp2 = (byte)((byte)((uint)temp1 - 48u));
+                byte result;
+                byte temp3;
+
+                if (10 > temp2)
+                {
+                    temp3 = temp2;
+                }
+                else
+                {
+                    temp3 = 0;
+                }
+
+                result = temp3;
+                
+                id = id * 10u + result;
+                --a_length;
+                ++a_ptr;
+            }
+
+            return (byte)id;
+        }
+
+        return 0;
+    }
+
+    internal static unsafe float jh(sbyte* a_ptr, sbyte a_length)
+    {
+        sbyte y;
+        sbyte temp1;
+
+        float divider = 1.0f;
+        float multiplier = 1.0f;
+
+        float result = 0.0f;
+        float extraMultiplier = 10.0f;
+
+        while (a_length != (sbyte)0)
+        {
+            temp1 = *a_ptr;
+
+            if (temp1 == 0 || temp1 == 13 || temp1 == 61)
+            {
+                break;
+            }
+
+            --a_length;
+            ++a_ptr;
+        }
+
+        if(0 < (int)a_length && *a_ptr == 61)
+        {
+            ++a_ptr;
+            --a_length;
+
+            while (0 < (int)a_length)
+            {
+                y = *a_ptr;
+
+                if (y == 0 || y == 13 || y == 61)
+                {
+                    break;
+                }
+
+                if(y == 46)
+                {
+                    extraMultiplier = 1.0f;
+                    divider = 0.1f;
+                    multiplier = (float)((double)multiplier * 0.10000000149011612);
+                }
+                else
+                {
+                    byte temp2 = (byte)((byte)((uint)y - 48u));
+                    byte temp3;
+
+                    if (10 > temp2)
+                    {
+                        temp3 = temp2;
+                    }
+                    else
+                    {
+                        temp3 = 0;
+                    }
+
+                    byte temp4 = temp3;
+
+                    result = (float)((double)(uint)temp4 * (double)multiplier + (double)extraMultiplier * (double)result);
+                    multiplier = (float)((double)divider * (double)multiplier);
+                }
+
+                --a_length;
+                ++a_ptr;
+            }
+
+            return result;
+        }
+
+        return 0.0f;
+    }
+
+    internal static unsafe void ji(sbyte* a_out, sbyte[] a_input)
+    {
+        int index = 0;
+        sbyte temp1;
+        sbyte temp2 = a_input[0];
+
+        if (temp2 != (sbyte)0)
+        {
+            temp1 = temp2;
+
+            do
+            {
+                a_out[index] = temp1;
+                index = index + 1;
+                temp1 = a_input[index];
+            }
+            while (temp1 != (sbyte)0);
+        }
+    }
+
+    internal static byte jj(PreAllocatedStorage a_storage)
+    {
+        return (byte)((uint)hm(a_storage, 13) + 10u);
+    }
+
+    internal static byte jl(PreAllocatedStorage a_storage, byte a_shotTypeId, float a_shotTickSpeed, byte a_shotSpreadCnt, float a_lifeIncrease, float a_topSpeed)
+    {
+        int temp1;
+        byte capsLinkId = eq(a_storage, ep(a_storage));
+
+        ObjectCaps temp2 = a_storage.m_objectCapsDefs[(int)a_storage.m_objectCaps[(int)capsLinkId].m_objectCapsId];
+        
+        ew(temp2, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f);
+        ev(temp2, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+        ex(temp2, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+        temp2.m_nameOfCaps = 0;
+        temp2.m_shotTypeId = a_shotTypeId;
+        temp2.m_shotIntervalInTicks = a_shotTickSpeed;
+        temp2.m_simShotCount = a_shotSpreadCnt;
+        temp2.m_regenlifeLevels = 0.0f;
+        temp2.m_topSpeed = a_topSpeed;
+        byte playerId = ez(a_storage);
+        PlayerInstance player = a_storage.m_players[(int)playerId];
+        MovementValues movement = player.m_currentMovement;
+
+        movement.m_acceleration = 0.0f;
+        Vector direction = movement.m_directionNSpeed;
+        direction.m_x = 0.0f;
+        direction.m_y = 0.0f;
+        direction.m_z = 0.0f;
+        temp1 = 0;
+
+        do
+        {
+            player.m_inventory[temp1] = 0;
+            ++temp1;
+        } while (temp1 != 16);
+
+        player.m_objectCapsLinkInstanceId = capsLinkId;
+        player.m_shipTypeId = 0;
+        player.m_currentLifeLevels = a_lifeIncrease;
+
+        ObjectCaps accumulatedCaps = player.m_currentAccumulatedCaps;
+
+        accumulatedCaps.m_topSpeed = 0.0f;
+        player.m_flags = 0;
+
+        fg(a_storage, accumulatedCaps, capsLinkId, 1);
+
+        return hn(a_storage, player.m_instanceId);
+    }
+
+    internal static byte jm(PreAllocatedStorage a_storage)
+    {
+        byte capsLinkId = eq(a_storage, ep(a_storage));
+        ObjectCaps caps = a_storage.m_objectCapsDefs[(int)a_storage.m_objectCaps[(int)capsLinkId].m_objectCapsId];
+
+        ew(caps, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f);
+        ev(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+        ex(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+        caps.m_nameOfCaps = 0;
+        caps.m_shotTypeId = 0;
+        caps.m_shotIntervalInTicks = 0.0;
+        caps.m_regenlifeLevels = 0.0f;
+        caps.m_topSpeed = 20.0f;
+
+        return capsLinkId;
+    }
+}
