@@ -2,6 +2,11 @@ using BackEndXNA;
 
 internal partial class Module1
 {
+    internal static float bz(byte a_angle)
+    {
+        return (float)System.Math.Cos(a_angle * 2.0 * System.Math.PI / 256.0);
+    }
+
     internal static int dl(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
     {
         a_outData[a_cntr] = a_storage.m_upperObjectDefinitionMemoryPos;
@@ -10,10 +15,10 @@ internal partial class Module1
         for (int index = 0; index < definitionCount; index++)
         {
             ObjectDefinition definition = a_storage.m_objectDefinitions[index];
-            int pos = db(definition.m_collissionBox, a_outData, a_cntr);
+            int pos = WriteVector(definition.m_collissionBox, a_outData, a_cntr);
             a_outData[pos] = definition.m_defId;
-            pos = cz(definition.m_interactionRadius, a_outData, pos + 1);
-            pos = cz(definition.m_interactionRadius2, a_outData, pos);
+            pos = WriteFloat(definition.m_interactionRadius, a_outData, pos + 1);
+            pos = WriteFloat(definition.m_interactionRadius2, a_outData, pos);
 
             int name = definition.m_name;
             for (int i = 0; i < 4; i++)
@@ -52,7 +57,7 @@ internal partial class Module1
                 pos++;
             }
 
-            pos = cz(definition.m_startLifeLevels, a_outData, pos);
+            pos = WriteFloat(definition.m_startLifeLevels, a_outData, pos);
             a_outData[pos] = definition.m_numberOfBonusIdsInList;
             pos++;
             a_outData[pos] = definition.m_numberOfDropObjects;
@@ -83,12 +88,12 @@ internal partial class Module1
                 shipName = shipName >> 8;
             }
 
-            pos = cz(type.m_startLifeLevels, a_outData, pos);
+            pos = WriteFloat(type.m_startLifeLevels, a_outData, pos);
             a_outData[pos] = type.m_shipTypeId;
             Vector vector = type.m_collissionBox;
-            pos = cz(vector.m_x, a_outData, pos + 1);
-            pos = cz(vector.m_y, a_outData, pos);
-            a_cntr = cz(vector.m_z, a_outData, pos);
+            pos = WriteFloat(vector.m_x, a_outData, pos + 1);
+            pos = WriteFloat(vector.m_y, a_outData, pos);
+            a_cntr = WriteFloat(vector.m_z, a_outData, pos);
         }
         return a_cntr;
     }
@@ -116,10 +121,10 @@ internal partial class Module1
 
     internal static int dp(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
     {
-        a_cntr = df(a_storage, a_outData, a_cntr);
-        a_cntr = dg(a_storage, a_outData, a_cntr);
-        a_cntr = dh(a_storage, a_outData, a_cntr);
-        int pos = dk(a_storage, a_outData, a_cntr);
+        a_cntr = WriteObjectInstances(a_storage, a_outData, a_cntr);
+        a_cntr = WritePlayers(a_storage, a_outData, a_cntr);
+        a_cntr = WriteGems(a_storage, a_outData, a_cntr);
+        int pos = WriteObjectCapsLinks(a_storage, a_outData, a_cntr);
 
         int randSeed1 = a_storage.m_randSeed1;
         for (int i = 0; i < 4; i++)
@@ -137,7 +142,7 @@ internal partial class Module1
             randSeed2 = randSeed2 >> 8;
         }
 
-        pos = cy(a_storage.m_currentTime, a_outData, pos);
+        pos = WriteDouble(a_storage.m_currentTime, a_outData, pos);
 
         int gameStateFlags = a_storage.m_gameStateFlags;
         for (int i = 0; i < 4; i++)
@@ -173,7 +178,7 @@ internal partial class Module1
         {
             for (int x = 0; x < 63; x++)
             {
-                a_outData[pos] = (byte) cf(a_storage, x, y).m_tileNo;
+                a_outData[pos] = (byte) GetTile(a_storage, x, y).m_tileNo;
                 pos++;
             }
         }
@@ -377,7 +382,7 @@ internal partial class Module1
         {
             for (int x = 0; x < 63; x++)
             {
-                Tile tile = cf(a_storage, x, y);
+                Tile tile = GetTile(a_storage, x, y);
                 tile.m_tileNo = (sbyte) dr(a_iter);
             }
         }
@@ -521,7 +526,7 @@ internal partial class Module1
         ObjectCaps caps = a_storage.m_objectCapsDefs[upperObjectCapsDefsMemoryPos];
         upperObjectCapsDefsMemoryPos = (byte) (upperObjectCapsDefsMemoryPos + 1);
         a_storage.m_upperObjectCapsDefsMemoryPos = upperObjectCapsDefsMemoryPos;
-        ci(caps);
+        ClearObjectCaps(caps);
         byte num = (byte) (a_storage.m_upperObjectCapsDefsMemoryPos - 1);
         caps.m_capsId = num;
         return num;

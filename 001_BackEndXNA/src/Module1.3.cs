@@ -174,7 +174,7 @@ internal static void fg(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.Obj
 	{
 		if (a_resetCapsFirst != 0)
 		{
-			ci(a_accumulated);
+			ClearObjectCaps(a_accumulated);
 		}
 		a_accumulated.m_simShotCount = 1;
 		link = a_storage.m_objectCaps[a_objectCapsLinkId];
@@ -257,7 +257,7 @@ internal static void fh(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.Obj
 	a_obj.m_previousPattern = 0;
 	a_obj.m_creationTime = a_storage.m_currentTime;
 	a_obj.m_currentLifeLevels = definition.m_startLifeLevels;
-	ch(a_obj.m_currentMovement);
+	ClearMovement(a_obj.m_currentMovement);
 	a_obj.m_movementPattern = 0;
 	a_obj.m_nextInteractionTime = 0;
 	startPosition = a_obj.m_startPosition;
@@ -370,7 +370,7 @@ internal static int fp(BackEndXNA.PreAllocatedStorage a_storage, int a_tileX, in
 	byte tileNoUnsigned;
 	sbyte tileNo;
 	BackEndXNA.Vector direction;
-	tileNo = cf(a_storage, a_tileX, a_tileY).m_tileNo;
+	tileNo = GetTile(a_storage, a_tileX, a_tileY).m_tileNo;
 	if (!(tileNo > 9))
 	{
 		tileNoUnsigned = (byte)tileNo;
@@ -806,6 +806,10 @@ internal static void fy(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 		}
 	}
 }
+internal static float ga(float a_val)
+{
+	return (float)(1.0 / System.Math.Sqrt(a_val));
+}
 internal static unsafe void gb(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PlayerInstance a_player, float* a_dX, float* a_dY, float* a_dZ, float* a_dist)
 {
 	BackEndXNA.Vector playerPos;
@@ -833,8 +837,44 @@ internal static unsafe void gb(BackEndXNA.ObjectInstance a_obj, BackEndXNA.Objec
 	dZ = (*a_dZ);
 	(*a_dist) = (float)(dY * dY + dX * dX + dZ * dZ);
 }
+internal static unsafe void gc(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
+{
+	float dX = 0.0f;
+	float dY = 0.0f;
+	float dZ = 0.0f;
+	float dist = 0.0f;
+	float speed = 0.0f;
+	BackEndXNA.Vector direction;
+	gb(a_obj, a_objDef, a_storage.m_players[1], &dX, &dY, &dZ, &dist);
+	speed = (float)((double)a_obj.m_currentAccumulatedCaps.m_topSpeed * (double)ga(dist));
+	direction = a_obj.m_currentMovement.m_directionNSpeed;
+	direction.m_x = dX * speed;
+	direction.m_y = 0.0f;
+	direction.m_z = dZ * speed;
+	ft(a_obj, a_objDef, a_storage);
+}
+internal static void gd(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
+{
+	fx(0.0f, 0.0f, 0.0f, a_obj.m_currentMovement.m_directionNSpeed);
+}
 internal static void ge(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
 {
+	ft(a_obj, a_objDef, a_storage);
+}
+internal static unsafe void gf(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
+{
+	float dX = 0.0f;
+	float dY = 0.0f;
+	float dZ = 0.0f;
+	float dist = 0.0f;
+	float speed = 0.0f;
+	BackEndXNA.Vector direction;
+	gb(a_obj, a_objDef, a_storage.m_players[1], &dX, &dY, &dZ, &dist);
+	speed = (float)(-(double)a_obj.m_currentAccumulatedCaps.m_topSpeed * (double)ga(dist));
+	direction = a_obj.m_currentMovement.m_directionNSpeed;
+	direction.m_x = dX * speed;
+	direction.m_y = 0.0f;
+	direction.m_z = dZ * speed;
 	ft(a_obj, a_objDef, a_storage);
 }
 internal static void gg(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)

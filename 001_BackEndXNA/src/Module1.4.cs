@@ -2,7 +2,7 @@ partial class Module1
 {
     internal static void gl(BackEndXNA.PreAllocatedStorage a_storage, int a_tx, int a_ty, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
-        int currentObjectInstanceLinkInstanceId = cf(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
+        int currentObjectInstanceLinkInstanceId = GetTile(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
 
         if (currentObjectInstanceLinkInstanceId != 0)
         {
@@ -34,7 +34,7 @@ partial class Module1
 
     internal static void gm(BackEndXNA.PreAllocatedStorage a_storage, int a_tx, int a_ty, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
-        int currentObjectInstanceLinkInstanceId = cf(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
+        int currentObjectInstanceLinkInstanceId = GetTile(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
 
         if (currentObjectInstanceLinkInstanceId != 0)
         {
@@ -156,11 +156,51 @@ partial class Module1
         return 0;
     }
 
+    internal static void gq(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        gp(a_obj, 7);
+    }
+
+    internal static void gr(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        gp(a_obj, 9);
+    }
+
+    internal static void gs(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        gp(a_obj, 4);
+    }
+
+    internal static void gt(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        gp(a_obj, 3);
+    }
+
+    internal static void gu(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        gp(a_obj, 6);
+    }
+
     internal static void gv(BackEndXNA.Vector a_destVector, BackEndXNA.Vector a_vector)
     {
         a_destVector.m_x = a_vector.m_x;
         a_destVector.m_y = a_vector.m_y;
         a_destVector.m_z = a_vector.m_z;
+    }
+
+    internal static void gw(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        if (a_storage.m_currentTime >= a_obj.m_nextInteractionTime)
+        {
+            byte l_angle = hm(a_storage, 255);
+            float l_topSpeed = a_obj.m_currentAccumulatedCaps.m_topSpeed;
+            BackEndXNA.Vector l_direction = a_obj.m_currentMovement.m_directionNSpeed;
+            l_direction.m_x = bz(l_angle) * l_topSpeed;
+            l_direction.m_y = 0.0f;
+            l_direction.m_z = bz((byte)(l_angle + 64)) * l_topSpeed;
+            a_obj.m_nextInteractionTime = (int)(a_storage.m_currentTime + a_objDef.xtraFloat);
+        }
+        gp(a_obj, 9);
     }
 
     internal static void gx(BackEndXNA.ObjectInstance a_obj)
@@ -206,6 +246,11 @@ partial class Module1
             a_obj.m_previousPattern = obj_movementPattern;
             a_obj.m_movementPattern = 5;
         }
+    }
+
+    internal static void hb(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    {
+        gx(a_obj);
     }
 
     internal static void hd(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
@@ -276,6 +321,43 @@ partial class Module1
             a_obj.m_previousPattern = obj_movementPattern;
             a_obj.m_movementPattern = 7;
         }
+    }
+
+    internal static void hg(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
+    {
+        if (a_obj.m_movementPattern != 7)
+        {
+            hh(a_storage, a_obj);
+        }
+    }
+
+    internal static void hh(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
+    {
+        BackEndXNA.ObjectInstance l_target = null;
+        float l_closestDist = 0.0f;
+        BackEndXNA.Vector l_pos = a_obj.m_currentMovement.m_pos;
+
+        for (int i = 1; i < a_storage.m_upperObjectInstanceMemoryPos; i++)
+        {
+            BackEndXNA.ObjectInstance l_curObj = a_storage.m_objectInstances[i].m_objectInstance;
+            int l_flags = a_storage.m_objectDefinitions[l_curObj.m_objectDefId].m_flags;
+            if (l_curObj.m_instanceId != 0 && l_curObj.m_objectDefId > 149 && (l_flags & 16) == 16 && (l_flags & 1024) == 0)
+            {
+                float l_dist = gi(l_curObj.m_currentMovement.m_pos, l_pos);
+                if (l_target == null || l_dist < l_closestDist)
+                {
+                    l_target = l_curObj;
+                    l_closestDist = l_dist;
+                }
+            }
+        }
+        if (l_target != null)
+        {
+            BackEndXNA.Vector l_targetPos = l_target.m_currentMovement.m_pos;
+            float l_speed = a_obj.m_currentAccumulatedCaps.m_topSpeed * ga(l_closestDist);
+            fx((l_targetPos.m_x - l_pos.m_x) * l_speed, (l_targetPos.m_y - l_pos.m_y) * l_speed, (l_targetPos.m_z - l_pos.m_z) * l_speed, a_obj.m_currentMovement.m_directionNSpeed);
+        }
+        gp(a_obj, 7);
     }
 
     internal static void hi(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)

@@ -44,7 +44,7 @@ static partial class Module1
                         temp.m_flags = 0;
                         fh(a_storage, temp);
 
-                        ch(temp.m_currentMovement);
+                        ClearMovement(temp.m_currentMovement);
                         Vector temp2 = a_storage.m_gemPos[index];
                         MovementValues currentMo = temp.m_currentMovement;
                         Vector currentPos = currentMo.m_pos;
@@ -105,6 +105,19 @@ static partial class Module1
                 a_storage.m_objectInstances[id].m_nextObjectInstance = 0;
                 ++id;
             } while (id != upperMemoryPos);
+        }
+    }
+
+    internal static void ie(PreAllocatedStorage a_storage)
+    {
+        for (int i = 0; i < 3969; i++)
+        {
+            a_storage.m_tileMap[i].m_objectInstanceLinkId = 0;
+        }
+
+        for (int id = 0; id < a_storage.m_upperObjectInstanceMemoryPos; id++)
+        {
+            a_storage.m_objectInstances[id].m_nextObjectInstance = 0;
         }
     }
 
@@ -213,9 +226,29 @@ static partial class Module1
         a_player.m_lastPlayerUpdateTime = currentTime;
     }
 
+    internal static void ik(PlayerInstance a_player)
+    {
+        Vector dir = a_player.m_currentMovement.m_directionNSpeed;
+        float topSpeed = a_player.m_currentAccumulatedCaps.m_topSpeed;
+        float length2 = dir.m_x * dir.m_x + dir.m_y * dir.m_y + dir.m_z * dir.m_z;
+
+        if (length2 > topSpeed * topSpeed)
+        {
+            float scale = topSpeed * ga(length2);
+
+            dir.m_x *= scale;
+            dir.m_y *= scale;
+            dir.m_z *= scale;
+        }
+        else if (length2 < 1.0f)
+        {
+            a_player.m_flags = (byte)(a_player.m_flags | 2);
+        }
+    }
+
     internal static int il(PreAllocatedStorage a_storage, Vector pos, Vector box, int gridX, int gridY)
     {
-        int id = cf(a_storage, gridX, gridY).m_objectInstanceLinkId;
+        int id = GetTile(a_storage, gridX, gridY).m_objectInstanceLinkId;
 
         if (id != 0)
         {
@@ -279,7 +312,7 @@ static partial class Module1
         {
             return 0;
         }
-        int tileType = cf(a_storage, a_tileX, a_tileY).m_tileNo;
+        int tileType = GetTile(a_storage, a_tileX, a_tileY).m_tileNo;
 
         switch (tileType)
         {
@@ -536,7 +569,7 @@ static partial class Module1
     internal static int ix(PreAllocatedStorage a_storage, int a_tx, int a_ty, float a_x, float a_y)
     {
         int amountOfObjectsFound = 0;
-        int id = cf(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
+        int id = GetTile(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
         Vector temp;
         
         if (id != 0)
@@ -663,9 +696,9 @@ static partial class Module1
                     ObjectCaps objAccCaps = objInstance.m_currentAccumulatedCaps;
                     Vector currentMovePos = objInstance.m_currentMovement.m_directionNSpeed;
 
-                    currentMovePos.m_x = (float)((double)cb(locX, locZ, expectedPattern) * (double)objAccCaps.m_topSpeed);
+                    currentMovePos.m_x = (float)((double)RotateX(locX, locZ, expectedPattern) * (double)objAccCaps.m_topSpeed);
                     currentMovePos.m_y = temp.m_y;
-                    currentMovePos.m_z = (float)((double)cc(temp.m_x, temp.m_z, expectedPattern) * (double)objAccCaps.m_topSpeed);
+                    currentMovePos.m_z = (float)((double)RotateY(temp.m_x, temp.m_z, expectedPattern) * (double)objAccCaps.m_topSpeed);
 
                     switch (objInstance.m_behaviourPattern)
                     {

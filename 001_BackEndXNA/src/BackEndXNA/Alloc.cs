@@ -1,3 +1,5 @@
+using Unmanaged = Module1;
+
 namespace BackEndXNA
 {
     public class Alloc
@@ -29,7 +31,7 @@ namespace BackEndXNA
             PlayerInstance[] tempPlayers = new PlayerInstance[DEVICE_MEM_MAX_PLAYERS];
 
             pas.m_players = tempPlayers;
-            Unmanaged.BitFlip1024Inplace(tempPlayers);
+            Unmanaged.jw(tempPlayers);
             pas.m_upperBonusDefMemoryPos = 0;
             #endregion
 
@@ -49,7 +51,7 @@ namespace BackEndXNA
             #region objectCapsDefinitions and Instances
             ObjectCaps[] tempObjectCapsDefs = new ObjectCaps[DEVICE_MEM_MAX_OBJECTCAPS_DEFINITIONS];
             pas.m_objectCapsDefs = tempObjectCapsDefs;
-            Unmanaged.BitFlip512(tempObjectCapsDefs);
+            Unmanaged.ju(tempObjectCapsDefs);
 
             pas.m_upperObjectCapsDefsMemoryPos = 0;
 
@@ -68,13 +70,13 @@ namespace BackEndXNA
             ObjectDefinition[] tempObjectDefinitions = new ObjectDefinition[DEVICE_MEM_MAX_OBJECTDEFINITIONS];
 
             pas.m_objectDefinitions = tempObjectDefinitions;
-            Unmanaged.BitFlip256(tempObjectDefinitions);
+            Unmanaged.jx(tempObjectDefinitions);
             pas.m_upperObjectDefinitionMemoryPos = 0;
             #region objectInstances
 
             ObjectInstanceLink[] tempObjectInstances = new ObjectInstanceLink[DEVICE_MEM_MAX_OBJECT_COUNT];
             pas.m_objectInstances = tempObjectInstances;
-            Unmanaged.BitFlip2048(tempObjectInstances);
+            Unmanaged.jz(tempObjectInstances);
             pas.m_upperObjectInstanceMemoryPos = 0;
             
             pas.m_objectInstanceFreeStack = new int[DEVICE_MEM_MAX_OBJECT_COUNT];

@@ -1,3 +1,5 @@
+using Unmanaged = Module1;
+
 namespace BackEndXNA
 {
     public class ExposedFunctions
@@ -30,23 +32,23 @@ namespace BackEndXNA
 
 
             a_storage.m_deadObjectCount = 0;
-            Unmanaged.UpdatePlayerMovement(a_storage.m_players[1], a_x, a_y, a_z, a_calcShotDir);
+            Unmanaged.jb(a_storage.m_players[1], a_x, a_y, a_z, a_calcShotDir);
             if (a_storage.m_editorMode == 0)
             {
-                Unmanaged.MovementAndCollisionUpdate(a_storage);
+                Unmanaged.ic(a_storage);
             }
 
-            Unmanaged.UpdatePlayerStatistics(a_storage);
-            Unmanaged.UpdateWorldState(a_storage);
-            l_pointedObjectInstanceId = Unmanaged.UpdateObjectLief(a_storage, a_storage.m_players[1]);
-            Unmanaged.UpdateObjectBehaviours(a_storage, a_storage.m_players[1], l_pointedObjectInstanceId);
+            Unmanaged.ie(a_storage);
+            Unmanaged.ih(a_storage);
+            l_pointedObjectInstanceId = Unmanaged.io(a_storage, a_storage.m_players[1]);
+            Unmanaged.iq(a_storage, a_storage.m_players[1], l_pointedObjectInstanceId);
 
-            Unmanaged.CapsStorageLink(a_storage,
+            Unmanaged.fg(a_storage,
                 a_storage.m_players[1].m_currentAccumulatedCaps,
                 a_storage.m_players[1].m_objectCapsLinkInstanceId, 1);
 
-            Unmanaged.CheckRangeToGems(a_storage, a_storage.m_players[1]);
-            Unmanaged.CheckDeadOrAlive(a_storage, a_storage.m_players[1]);
+            Unmanaged.ij(a_storage, a_storage.m_players[1]);
+            Unmanaged.ja(a_storage, a_storage.m_players[1]);
             if (a_storage.m_players[1].m_currentLifeLevels <= 0.2f)
             {
                 a_storage.m_gameStateFlags = a_storage.m_gameStateFlags | GameState_GameOver;
@@ -58,7 +60,7 @@ namespace BackEndXNA
         public static void MockCode(PreAllocatedStorage a_storage, int a_skipInstanceCreation)
         {
 
-            Unmanaged.ResetStorage(a_storage);
+            Unmanaged.ClearStorage(a_storage);
             a_storage.m_randSeed1 = 55;
             a_storage.m_randSeed2 = 55123;
 
@@ -69,14 +71,14 @@ namespace BackEndXNA
             sbyte[] l_temp2 = new sbyte[10];
 
 
-            l_defId = Unmanaged.RandomNextObjectTypeId(a_storage);
+            l_defId = Unmanaged.ez(a_storage);
 
-            var l_procText1 = Unmanaged.AppendProceduralText(a_storage, -0.4f, 0.01f, 1.0f, 51, 0.0f, l_temp2);
-            var l_caps = Unmanaged.CreateObjectCaps(a_storage, l_temp1, 100.0f, l_procText1);
+            var l_procText1 = Unmanaged.ey(a_storage, -0.4f, 0.01f, 1.0f, 51, 0.0f, l_temp2);
+            var l_caps = Unmanaged.eo(a_storage, l_temp1, 100.0f, l_procText1);
 
-            Unmanaged.SetPlayerInstanceAttributes(a_storage.m_players[l_defId],
+            Unmanaged.fa(a_storage.m_players[l_defId],
                 l_caps,
-                Unmanaged.AppendProceduralText(a_storage, 1.0f, 1000.1f, 10.01f, 0, 0.1f, l_temp),
+                Unmanaged.ey(a_storage, 1.0f, 1000.1f, 10.01f, 0, 0.1f, l_temp),
                 1000.0f);
 
             //Set the speed for player to be something.
@@ -96,22 +98,22 @@ namespace BackEndXNA
 
             if (a_skipInstanceCreation == 0)
             {
-                Unmanaged.PopulateTestWorld(a_storage);
+                Unmanaged.ia(a_storage);
             }
 
-            Unmanaged.PopulateTestMap(a_storage, a_skipInstanceCreation);
+            Unmanaged.js(a_storage, a_skipInstanceCreation);
             a_storage.m_gameStateFlags = GameState_Started | GameState_GameOngoing;
         }
 
         public static int GetTileNo(PreAllocatedStorage a_storage, int a_x, int a_y)
         {
-            Tile l_tile = Unmanaged.GetTileFromMap(a_storage, a_x, a_y);
+            Tile l_tile = Unmanaged.GetTile(a_storage, a_x, a_y);
             return l_tile.m_tileNo;
         }
 
         public static int GetTileObjectInstanceLinkId(PreAllocatedStorage a_storage, int a_x, int a_y)
         {
-            Tile l_tile = Unmanaged.GetTileFromMap(a_storage, a_x, a_y);
+            Tile l_tile = Unmanaged.GetTile(a_storage, a_x, a_y);
             return l_tile.m_objectInstanceLinkId;
         }
 
@@ -130,11 +132,11 @@ namespace BackEndXNA
 
             l_tileX = (int)((a_x / 128.0f) - 0.5f);
             l_tileY = (int)((a_y / 128.0f) - 0.5f);
-            l_retVal = Unmanaged.ToggleAllObjectsSelectionAtTile(a_storage, l_tileX, l_tileY, a_x, a_y);
-            l_retVal += Unmanaged.ToggleAllObjectsSelectionAtTile(a_storage, l_tileX + 1, l_tileY, a_x, a_y);
+            l_retVal = Unmanaged.ix(a_storage, l_tileX, l_tileY, a_x, a_y);
+            l_retVal += Unmanaged.ix(a_storage, l_tileX + 1, l_tileY, a_x, a_y);
             l_tileY++;
-            l_retVal += Unmanaged.ToggleAllObjectsSelectionAtTile(a_storage, l_tileX, l_tileY, a_x, a_y);
-            l_retVal += Unmanaged.ToggleAllObjectsSelectionAtTile(a_storage, l_tileX + 1, l_tileY, a_x, a_y);
+            l_retVal += Unmanaged.ix(a_storage, l_tileX, l_tileY, a_x, a_y);
+            l_retVal += Unmanaged.ix(a_storage, l_tileX + 1, l_tileY, a_x, a_y);
             return l_retVal;
         }
 
@@ -193,7 +195,7 @@ namespace BackEndXNA
                 {
                     if (a_storage.m_objectInstances[l_instanceId].m_objectInstance.m_objectDefId != a_storage.m_gemDef)
                     {
-                        Unmanaged.RemoveFromInventory(a_storage, a_inventoryPos);
+                        Unmanaged.iy(a_storage, a_inventoryPos);
                         return 1;
                     }
                 }
@@ -355,12 +357,12 @@ namespace BackEndXNA
 
         public static void ResetStorage(PreAllocatedStorage a_storage)
         {
-            Unmanaged.ResetStorage(a_storage);
+            Unmanaged.ClearStorage(a_storage);
         }
 
         public static void SetTileNo(PreAllocatedStorage a_storage, int a_x, int a_z, byte a_tileNo)
         {
-            Unmanaged.GetTileFromMap(a_storage, a_x, a_z).m_tileNo = (sbyte)a_tileNo;
+            Unmanaged.GetTile(a_storage, a_x, a_z).m_tileNo = (sbyte)a_tileNo;
         }
 
         public static void SetEditorMode(PreAllocatedStorage a_storage, int a_editorMode)
@@ -377,7 +379,7 @@ namespace BackEndXNA
 
 
             byte l_def_id = (byte)a_defId;
-            int l_objId = Unmanaged.GetObjectInstanceById(a_storage, l_def_id);
+            int l_objId = Unmanaged.fe(a_storage, l_def_id);
 
             l_inst = a_storage.m_objectInstances[l_objId].m_objectInstance;
             l_inst.m_behaviourPattern = ObjectInstanceBehaviourPattern_None;
@@ -391,9 +393,9 @@ namespace BackEndXNA
             l_inst.m_xtraInt = 0xFF;
             l_inst.m_flags = 0;
 
-            Unmanaged.UpdateObjectLight(a_storage, l_inst);
+            Unmanaged.fh(a_storage, l_inst);
             MovementValues l_mov = l_inst.m_currentMovement;
-            Unmanaged.ResetMovement(l_mov);
+            Unmanaged.ClearMovement(l_mov);
 
             Vector l_pos = l_mov.m_pos;
             l_pos.m_x = (float)a_x;
@@ -404,7 +406,7 @@ namespace BackEndXNA
             l_mov.m_directionNSpeed.m_z = 0.0f;
 
 
-            Unmanaged.DisableProperties(l_inst);
+            Unmanaged.fk(l_inst);
             ObjectDefinition l_def = a_storage.m_objectDefinitions[l_def_id];
             byte l_pattern = l_def.m_startBehaviourPattern;
 
@@ -449,7 +451,7 @@ namespace BackEndXNA
 
 
 
-            Unmanaged.CapsStorageLink(a_storage, l_inst.m_currentAccumulatedCaps,
+            Unmanaged.fg(a_storage, l_inst.m_currentAccumulatedCaps,
                 a_storage.m_objectDefinitions[l_inst.m_objectDefId].m_objectCapsLinkInstance, 1);
 
 
@@ -470,7 +472,7 @@ namespace BackEndXNA
         public static void DeleteObjectInstance(PreAllocatedStorage a_storage, int a_instance)
         {
             ObjectInstance l_inst = a_storage.m_objectInstances[a_instance].m_objectInstance;
-            Unmanaged.DeleteObjectInstance(a_storage, l_inst);
+            Unmanaged.fj(a_storage, l_inst);
         }
 
 
@@ -479,7 +481,7 @@ namespace BackEndXNA
             ByteIter l_iter = new ByteIter();
             l_iter.m_data = a_inData;
             l_iter.m_pos = 0;
-            Unmanaged.DeSerializeTileMap(a_storage, l_iter);
+            Unmanaged.ef(a_storage, l_iter);
             return l_iter.m_pos;
         }
 
@@ -489,7 +491,7 @@ namespace BackEndXNA
             ByteIter l_iter = new ByteIter();
             l_iter.m_data = a_inData;
             l_iter.m_pos = 0;
-            Unmanaged.DeSerializeObjectInstances(a_storage, l_iter);
+            Unmanaged.ea(a_storage, l_iter);
             return l_iter.m_pos;
         }
 
@@ -500,36 +502,36 @@ namespace BackEndXNA
             ByteIter l_iter = new ByteIter();
             l_iter.m_data = a_inData;
             l_iter.m_pos = 0;
-            Unmanaged.DeSerializeObjectInstances(a_storage, l_iter);
-            Unmanaged.DeSerializeObjectCapsStorage(a_storage, l_iter);
-            Unmanaged.DeSerializeObjectCapsStorageEx(a_storage, l_iter);
-            Unmanaged.DeSerializeObjectCaps(a_storage, l_iter);
-            Unmanaged.DeSerializeObjectDefs(a_storage, l_iter);
-            Unmanaged.DeSerializeGameState(a_storage, l_iter);
-            Unmanaged.DeSerializeTileMap(a_storage, l_iter);
+            Unmanaged.ea(a_storage, l_iter);
+            Unmanaged.eg(a_storage, l_iter);
+            Unmanaged.ej(a_storage, l_iter);
+            Unmanaged.eh(a_storage, l_iter);
+            Unmanaged.ei(a_storage, l_iter);
+            Unmanaged.ee(a_storage, l_iter);
+            Unmanaged.ef(a_storage, l_iter);
             return l_iter.m_pos;
         }
 
         public static int SerializeTiles(PreAllocatedStorage a_storage, byte[] a_outData)
         {
-            return Unmanaged.SerializeTileMap(a_storage, a_outData, 0);
+            return Unmanaged.dq(a_storage, a_outData, 0);
         }
 
         public static int SerializeInstances(PreAllocatedStorage a_storage, byte[] a_outData)
         {
-            return Unmanaged.SerializeObjectInstances(a_storage, a_outData, 0);
+            return Unmanaged.WriteObjectInstances(a_storage, a_outData, 0);
         }
         public static int SerializeAll(PreAllocatedStorage a_storage, byte[] a_outData)
         {
             int l_pos;
 
-            l_pos = Unmanaged.SerializeObjectInstances(a_storage, a_outData, 0);
-            l_pos = Unmanaged.SerializeObjectCapsStorage(a_storage, a_outData, l_pos);
-            l_pos = Unmanaged.SerializeObjectCapsStorageEx(a_storage, a_outData, l_pos);
-            l_pos = Unmanaged.SerializeObjectCaps(a_storage, a_outData, l_pos);
-            l_pos = Unmanaged.SerializeObjectDefinition(a_storage, a_outData, l_pos);
-            l_pos = Unmanaged.SerializeGameState(a_storage, a_outData, l_pos);
-            return Unmanaged.SerializeTileMap(a_storage, a_outData, l_pos);
+            l_pos = Unmanaged.WriteObjectInstances(a_storage, a_outData, 0);
+            l_pos = Unmanaged.WriteBonuses(a_storage, a_outData, l_pos);
+            l_pos = Unmanaged.dm(a_storage, a_outData, l_pos);
+            l_pos = Unmanaged.WriteObjectCapsDefs(a_storage, a_outData, l_pos);
+            l_pos = Unmanaged.dl(a_storage, a_outData, l_pos);
+            l_pos = Unmanaged.dp(a_storage, a_outData, l_pos);
+            return Unmanaged.dq(a_storage, a_outData, l_pos);
         }
 
         public static int GetLivingObjectCount(PreAllocatedStorage a_storage)
@@ -567,7 +569,7 @@ namespace BackEndXNA
 
         public static int SerializeObjectCapsStorageEx(PreAllocatedStorage a_storage, byte[] a_outData)
         {
-            return Unmanaged.SerializeObjectCapsStorageEx(a_storage, a_outData, 0);
+            return Unmanaged.dm(a_storage, a_outData, 0);
         }
 
 
@@ -576,7 +578,7 @@ namespace BackEndXNA
             ByteIter l_iter = new ByteIter();
             l_iter.m_data = a_inData;
             l_iter.m_pos = 0;
-            Unmanaged.DeSerializeObjectCapsStorageEx(a_storage, l_iter);
+            Unmanaged.ej(a_storage, l_iter);
         }
     }
 }

@@ -1,0 +1,8 @@
+namespace BackEndXNA
+{
+    public class ByteIter
+    {
+        public byte[] m_data;
+        public int m_pos;
+    }
+}
