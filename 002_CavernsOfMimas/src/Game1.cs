@@ -391,7 +391,7 @@ namespace CavernsOfMimas
             graphics.IsFullScreen = true;
             graphics.PreferredBackBufferHeight = (int)maxRes.Y;
             graphics.PreferredBackBufferWidth = (int)maxRes.X;
-            graphics.PreferMultiSampling = true;
+            graphics.PreferMultiSampling = false;
             graphics.GraphicsProfile = IsHiDefAvailable() ? GraphicsProfile.HiDef : GraphicsProfile.Reach;
             __LOG__();
             m_usingShaders = GfxQuality.SimpleShaders;
@@ -483,7 +483,7 @@ namespace CavernsOfMimas
             __LOG__();
             // With a single entry in the list, every m_level % m_levelName.Count lookup selects
             // this same file.
-            string levelArchiveDirectory = @".\levels\";
+            string levelArchiveDirectory = @"levels/";
             m_levelName.Add(levelArchiveDirectory+"level8.lvl");
             __LOG__();
             if(m_levelsPlayed >= 0)

@@ -1,0 +1,13 @@
+namespace CavernsOfMimas
+{
+    public static class Program
+    {
+        static void Main(string[] args)
+        {
+            using (Game1 game = new Game1())
+            {
+                game.Run();
+            }
+        }
+    }
+}
