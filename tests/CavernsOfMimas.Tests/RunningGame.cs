@@ -50,9 +50,15 @@ namespace CavernsOfMimas.Tests
             return count;
         }
 
+        readonly Dictionary<int, List<(int X, int Y, int W, int H)>> m_patches = new Dictionary<int, List<(int X, int Y, int W, int H)>>();
+
         // Bounding boxes (x, y, width, height) of the separate patches of one colour.
         public List<(int X, int Y, int W, int H)> Patches(int colour)
         {
+            if (m_patches.TryGetValue(colour, out var known))
+            {
+                return known;
+            }
             var seen = new bool[Width * Height];
             var patches = new List<(int, int, int, int)>();
             for (int start = 0; start < Width * Height; start++)
@@ -80,6 +86,7 @@ namespace CavernsOfMimas.Tests
                 }
                 patches.Add((minX, minY, maxX - minX + 1, maxY - minY + 1));
             }
+            m_patches[colour] = patches;
             return patches;
         }
     }
