@@ -837,7 +837,7 @@ internal static unsafe void gb(BackEndXNA.ObjectInstance a_obj, BackEndXNA.Objec
 	dZ = (*a_dZ);
 	(*a_dist) = (float)(dY * dY + dX * dX + dZ * dZ);
 }
-internal static unsafe void gc(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
+internal static unsafe void gc(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage, float a_away = 1.0f)
 {
 	float dX = 0.0f;
 	float dY = 0.0f;
@@ -846,7 +846,7 @@ internal static unsafe void gc(BackEndXNA.ObjectInstance a_obj, BackEndXNA.Objec
 	float speed = 0.0f;
 	BackEndXNA.Vector direction;
 	gb(a_obj, a_objDef, a_storage.m_players[1], &dX, &dY, &dZ, &dist);
-	speed = (float)((double)a_obj.m_currentAccumulatedCaps.m_topSpeed * (double)ga(dist));
+	speed = (float)((double)a_away * (double)a_obj.m_currentAccumulatedCaps.m_topSpeed * (double)ga(dist));
 	direction = a_obj.m_currentMovement.m_directionNSpeed;
 	direction.m_x = dX * speed;
 	direction.m_y = 0.0f;
@@ -861,21 +861,9 @@ internal static void ge(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 {
 	ft(a_obj, a_objDef, a_storage);
 }
-internal static unsafe void gf(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
+internal static void gf(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
 {
-	float dX = 0.0f;
-	float dY = 0.0f;
-	float dZ = 0.0f;
-	float dist = 0.0f;
-	float speed = 0.0f;
-	BackEndXNA.Vector direction;
-	gb(a_obj, a_objDef, a_storage.m_players[1], &dX, &dY, &dZ, &dist);
-	speed = (float)(-(double)a_obj.m_currentAccumulatedCaps.m_topSpeed * (double)ga(dist));
-	direction = a_obj.m_currentMovement.m_directionNSpeed;
-	direction.m_x = dX * speed;
-	direction.m_y = 0.0f;
-	direction.m_z = dZ * speed;
-	ft(a_obj, a_objDef, a_storage);
+	gc(a_obj, a_objDef, a_storage, -1.0f);
 }
 internal static void gg(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
 {
