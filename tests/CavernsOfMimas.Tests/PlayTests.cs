@@ -142,14 +142,13 @@ namespace CavernsOfMimas.Tests
                 game.Key("Escape");
                 Assert.True(game.WaitFor(s => s.Count(Colour.QuitSign) == 400 * 200));
                 game.Click(cx - 100, cy);
-                int largest = 0, last = 0;
+                int largest = 0;
                 bool shrank = false;
                 Assert.True(game.WaitFor(s =>
                 {
                     int size = s.Patches(Colour.Skull).Where(p => p.X < cx && p.X + p.W > cx && p.Y < cy && p.Y + p.H > cy).Select(p => p.W).DefaultIfEmpty(0).First();
                     shrank |= size > 0 && size < largest;
                     largest = Math.Max(largest, size);
-                    last = size;
                     return game.PanelShown(s);
                 }, 30));
                 Assert.True(largest > 100);
