@@ -116,13 +116,18 @@ namespace CavernsOfMimas.Tests
 
         public static string Run(string file, string arguments)
         {
+            return System.Text.Encoding.Latin1.GetString(RunBytes(file, arguments));
+        }
+
+        static byte[] RunBytes(string file, string arguments)
+        {
             var info = new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             using (Process p = Process.Start(info))
             {
                 var output = new System.IO.MemoryStream();
                 p.StandardOutput.BaseStream.CopyTo(output);
                 p.WaitForExit();
-                return System.Text.Encoding.Latin1.GetString(output.ToArray());
+                return output.ToArray();
             }
         }
 
@@ -142,8 +147,7 @@ namespace CavernsOfMimas.Tests
 
         public Screen Shot()
         {
-            byte[] rgb = System.Text.Encoding.Latin1.GetBytes(Run("import", "-window root -depth 8 rgb:-"));
-            return new Screen(rgb, Width, Height);
+            return new Screen(RunBytes("import", "-window root -depth 8 rgb:-"), Width, Height);
         }
 
         // Waits until a screenshot satisfies the condition; the last screenshot is kept in Last.
