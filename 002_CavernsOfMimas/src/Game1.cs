@@ -1622,10 +1622,14 @@ namespace CavernsOfMimas
                     
                     // Qualities that use the full-screen lighting pass need a white tint, two
                     // back-buffer-sized targets, and a projection in pixel coordinates on both
-                    // effects.
+                    // effects. The targets and textures of an earlier choice are released first.
                     if(m_usingShaders > GfxQuality.SimpleShaders)
                     {
                         m_ingameBaseColourWithoutShader = new Color(1f, 1f, 1f, 1f);
+                        ShaderRenderTarget?.Dispose();
+                        ShaderRenderTarget2?.Dispose();
+                        ShaderTexture?.Dispose();
+                        ScreenNormalsAndHeight?.Dispose();
                         ShaderRenderTarget = new RenderTarget2D(graphics.GraphicsDevice, graphics.GraphicsDevice.PresentationParameters.BackBufferWidth, graphics.GraphicsDevice.PresentationParameters.BackBufferHeight, false,
                             graphics.GraphicsDevice.PresentationParameters.BackBufferFormat, graphics.GraphicsDevice.PresentationParameters.DepthStencilFormat);
 
@@ -1902,9 +1906,10 @@ namespace CavernsOfMimas
                                             AddLight(new Vector3((float)a_drawRef.pos.X, 0.5f, (float)a_drawRef.pos.Y), Color.Blue);
                                             // Bonuses animate through a ten-frame strip of
                                             // 33-pixel frames, one frame every two ticks. At
-                                            // m_tick 7 that is frame 3, at source X = 99.
+                                            // m_tick 7 that is frame 3, at source X = 99. Only
+                                            // 146, the bonus that takes life, uses the bad strip.
                                             sourceRect = new Rectangle((m_tick / 2 % 10) * 33, 0, 33, 33);
-                                            texture = ((defId != 64) ? m_spinBonuses[0] : m_spinBonuses[1]);
+                                            texture = ((defId != 146) ? m_spinBonuses[0] : m_spinBonuses[1]);
                                             a_drawRef.rotation = 0;
                                             textureTranslationX = 16;
                                             textureTranslationY = 16;
@@ -2585,7 +2590,12 @@ namespace CavernsOfMimas
                 testBlendState.ColorSourceBlend = BlendState.AlphaBlend.ColorSourceBlend;
                 InGameGfxDrawActualDrawing(gameTime, testBlendState );
                 // A RenderTarget2D is itself a Texture2D, so these assignments replace the
-                // textures created in GraphicsSelect with the targets themselves.
+                // textures created in GraphicsSelect, released here, with the targets themselves.
+                if (ShaderTexture != ShaderRenderTarget)
+                {
+                    ShaderTexture.Dispose();
+                    ScreenNormalsAndHeight.Dispose();
+                }
                 ShaderTexture = ShaderRenderTarget;
                 ScreenNormalsAndHeight = ShaderRenderTarget2;
                 base.GraphicsDevice.SetRenderTarget(originalTarget);

@@ -101,6 +101,17 @@ namespace CavernsOfMimas.Tests
                 Assert.True(game.WaitFor(s => game.QualityPictureShown(s) && s.Count(Colour.Logo) == 0));
                 game.Click(game.Width / 2, 242);
                 Assert.True(game.WaitFor(game.PanelShown));
+                // Going back and choosing a lit quality again releases what the choice before made.
+                long before = 0;
+                for (int i = 0; i < 8; i++)
+                {
+                    before = i == 2 ? game.Memory : before;
+                    game.Click(game.Width * 3 / 10, game.Height - 10);
+                    Assert.True(game.WaitFor(s => game.QualityPictureShown(s) && s.Count(Colour.Logo) == 0));
+                    game.Click(game.Width / 2, 308);
+                    Assert.True(game.WaitFor(game.PanelShown));
+                }
+                Assert.InRange(game.Memory - before, long.MinValue, 25 << 20);
             }
         }
     }

@@ -114,6 +114,16 @@ namespace CavernsOfMimas.Tests
 
         public bool HasExited => m_process.WaitForExit(0);
 
+        // The game's resident memory in bytes.
+        public long Memory
+        {
+            get
+            {
+                m_process.Refresh();
+                return m_process.WorkingSet64;
+            }
+        }
+
         public static string Run(string file, string arguments)
         {
             return System.Text.Encoding.Latin1.GetString(RunBytes(file, arguments));
