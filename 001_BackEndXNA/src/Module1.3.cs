@@ -899,10 +899,10 @@ internal static void gh(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.Obj
 	switch (a_obj.m_movementPattern - 1)
 	{
 	case 0:
-		fv(a_obj, a_objDef, a_storage, 3);
+		fv(a_obj, a_objDef, a_storage, 1);
 		break;
 	case 1:
-		fv(a_obj, a_objDef, a_storage, 2);
+		fv(a_obj, a_objDef, a_storage, 0);
 		break;
 	case 2:
 		fy(a_obj, a_objDef, a_storage, 1);

@@ -851,6 +851,7 @@ partial class Module1
                     {
                         a_obj.m_currentLifeLevels = a_objDef.m_startLifeLevels;
                         a_obj.m_instanceId = l_i;
+                        a_storage.m_deadObjectCount = a_storage.m_deadObjectCount - 1;
                         return;
                     }
                     if ((byte)(l_objDefId & 8) == 8)
@@ -862,6 +863,7 @@ partial class Module1
                         }
                         a_obj.m_currentLifeLevels = a_objDef.m_startLifeLevels;
                         a_obj.m_instanceId = l_i;
+                        a_storage.m_deadObjectCount = a_storage.m_deadObjectCount - 1;
                         return;
                     }
                 }

@@ -804,7 +804,7 @@ static partial class Module1
 
         int result;
 
-        if (a_key != null)
+        if (*a_key == 0)
         {
             result = 1;
         }

@@ -106,6 +106,9 @@ namespace BackEndXNA.Tests
                 Assert.Equal(0, ExposedFunctions.UseInventoryObjectOnPlayer(world.Storage, slot));
             }
             Assert.Single(world.Live(171, 171));
+            // The gem left lying is touched again on the next update, but not reported dead.
+            world.Stay(1);
+            Assert.Equal(0, ExposedFunctions.DeadObjectCount(world.Storage));
         }
 
         [Fact]

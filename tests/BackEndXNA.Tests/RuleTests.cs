@@ -53,6 +53,21 @@ namespace BackEndXNA.Tests
             Assert.Equal(middleStart, DistanceToPlayer(world, middle));
             Assert.Equal(8, world.Object(far).m_movementPattern);
             Assert.True(DistanceToPlayer(world, far) < farStart);
+
+            // Behaviour 1 patrols along x and turns m_xtraInt (255) away from where it started.
+            world.Storage.m_objectDefinitions[151].m_startBehaviourPattern = 1;
+            int sentry = world.Add(2000, 2000, 151);
+            world.Object(sentry).m_currentMovement.m_directionNSpeed.m_x = 40f;
+            float minX = 2000f, maxX = 2000f;
+            for (int i = 0; i < 80; i++)
+            {
+                world.Stay(1);
+                minX = Math.Min(minX, world.Object(sentry).m_currentMovement.m_pos.m_x);
+                maxX = Math.Max(maxX, world.Object(sentry).m_currentMovement.m_pos.m_x);
+            }
+            Assert.Equal(1, world.Object(sentry).m_movementPattern);
+            Assert.InRange(maxX, 2255f, 2280f);
+            Assert.InRange(minX, 1720f, 1745f);
         }
 
         [Fact]
