@@ -2,12 +2,12 @@ using BackEndXNA;
 
 internal partial class Module1
 {
-    internal static float bz(byte a_angle)
+    internal static float CosByteAngle(byte a_angle)
     {
         return (float)System.Math.Cos(a_angle * 2.0 * System.Math.PI / 256.0);
     }
 
-    internal static int dl(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
+    internal static int WriteObjectDefinitions(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
     {
         a_outData[a_cntr] = a_storage.m_upperObjectDefinitionMemoryPos;
         a_cntr++;
@@ -68,7 +68,7 @@ internal partial class Module1
         return a_cntr;
     }
 
-    internal static int dm(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
+    internal static int WriteShipTypes(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
     {
         byte upperShipTypesMemoryPos = a_storage.m_upperShipTypesMemoryPos;
         int shipTypeCount = upperShipTypesMemoryPos;
@@ -98,7 +98,7 @@ internal partial class Module1
         return a_cntr;
     }
 
-    internal static int dn(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
+    internal static int WriteStrings(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
     {
         int stringMemCnt = a_storage.m_stringMemCnt;
         int pos = a_cntr;
@@ -119,7 +119,7 @@ internal partial class Module1
         return pos;
     }
 
-    internal static int dp(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
+    internal static int WriteGameState(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
     {
         a_cntr = WriteObjectInstances(a_storage, a_outData, a_cntr);
         a_cntr = WritePlayers(a_storage, a_outData, a_cntr);
@@ -154,7 +154,7 @@ internal partial class Module1
         return pos;
     }
 
-    internal static int dq(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
+    internal static int WriteTileMap(PreAllocatedStorage a_storage, byte[] a_outData, int a_cntr)
     {
         int pos = a_cntr;
 
@@ -185,7 +185,7 @@ internal partial class Module1
         return pos;
     }
 
-    internal static byte dr(ByteIter a_iter)
+    internal static byte ReadByte(ByteIter a_iter)
     {
         int pos = a_iter.m_pos;
         byte value = a_iter.m_data[pos];
@@ -193,7 +193,7 @@ internal partial class Module1
         return value;
     }
 
-    internal static int ds(ByteIter a_iter)
+    internal static int ReadInt(ByteIter a_iter)
     {
         int value = 0;
         byte[] data = a_iter.m_data;
@@ -208,7 +208,7 @@ internal partial class Module1
         return value;
     }
 
-    internal static int dt(ByteIter a_iter)
+    internal static int ReadInt32(ByteIter a_iter)
     {
         int value = 0;
         byte[] data = a_iter.m_data;
@@ -223,112 +223,112 @@ internal partial class Module1
         return value;
     }
 
-    internal static double du(ByteIter a_iter)
+    internal static double ReadDouble(ByteIter a_iter)
     {
-        double whole = ds(a_iter) + 0d;
-        return ds(a_iter) / 1e+09 + whole;
+        double whole = ReadInt(a_iter) + 0d;
+        return ReadInt(a_iter) / 1e+09 + whole;
     }
 
-    internal static float dv(ByteIter a_iter)
+    internal static float ReadFloat(ByteIter a_iter)
     {
-        float whole = ds(a_iter) + 0f;
-        return (float) ((float) ds(a_iter) / 1e+09 + whole);
+        float whole = ReadInt(a_iter) + 0f;
+        return (float) ((float) ReadInt(a_iter) / 1e+09 + whole);
     }
 
-    internal static void dw(Vector a_vec, ByteIter a_iter)
+    internal static void ReadVector(Vector a_vec, ByteIter a_iter)
     {
-        a_vec.m_x = dv(a_iter);
-        a_vec.m_y = dv(a_iter);
-        a_vec.m_z = dv(a_iter);
+        a_vec.m_x = ReadFloat(a_iter);
+        a_vec.m_y = ReadFloat(a_iter);
+        a_vec.m_z = ReadFloat(a_iter);
     }
 
-    internal static void dx(MovementValues a_mov, ByteIter a_iter)
+    internal static void ReadMovement(MovementValues a_mov, ByteIter a_iter)
     {
-        a_mov.m_acceleration = dv(a_iter);
-        dw(a_mov.m_directionNSpeed, a_iter);
-        dw(a_mov.m_pos, a_iter);
+        a_mov.m_acceleration = ReadFloat(a_iter);
+        ReadVector(a_mov.m_directionNSpeed, a_iter);
+        ReadVector(a_mov.m_pos, a_iter);
     }
 
-    internal static void dy(ObjectCaps a_caps, ByteIter a_iter)
+    internal static void ReadObjectCaps(ObjectCaps a_caps, ByteIter a_iter)
     {
-        a_caps.m_capsId = dr(a_iter);
-        a_caps.m_topSpeed = dv(a_iter);
-        a_caps.m_topAcceleration = dv(a_iter);
-        a_caps.m_shotTypeId = dr(a_iter);
-        a_caps.m_nameOfCaps = ds(a_iter);
-        a_caps.m_regenlifeLevels = dv(a_iter);
-        a_caps.m_simShotCount = dr(a_iter);
-        a_caps.m_shotIntervalInTicks = du(a_iter);
-        int factorCount = dr(a_iter);
+        a_caps.m_capsId = ReadByte(a_iter);
+        a_caps.m_topSpeed = ReadFloat(a_iter);
+        a_caps.m_topAcceleration = ReadFloat(a_iter);
+        a_caps.m_shotTypeId = ReadByte(a_iter);
+        a_caps.m_nameOfCaps = ReadInt(a_iter);
+        a_caps.m_regenlifeLevels = ReadFloat(a_iter);
+        a_caps.m_simShotCount = ReadByte(a_iter);
+        a_caps.m_shotIntervalInTicks = ReadDouble(a_iter);
+        int factorCount = ReadByte(a_iter);
         for (int index = 0; index < factorCount; index++)
         {
-            a_caps.m_armorFactors[index] = dv(a_iter);
-            a_caps.m_attackDamage[index] = dv(a_iter);
-            a_caps.m_damageStatsOnCollission[index] = dv(a_iter);
+            a_caps.m_armorFactors[index] = ReadFloat(a_iter);
+            a_caps.m_attackDamage[index] = ReadFloat(a_iter);
+            a_caps.m_damageStatsOnCollission[index] = ReadFloat(a_iter);
         }
     }
 
-    internal static void dz(ObjectInstance a_inst, ByteIter a_iter)
+    internal static void ReadObjectInstance(ObjectInstance a_inst, ByteIter a_iter)
     {
-        a_inst.m_behaviourPattern = dr(a_iter);
-        a_inst.m_previousPattern = dr(a_iter);
-        a_inst.m_movementPattern = dr(a_iter);
-        a_inst.m_creationTime = du(a_iter);
-        a_inst.m_currentLifeLevels = dv(a_iter);
-        dx(a_inst.m_currentMovement, a_iter);
-        a_inst.m_instanceId = ds(a_iter);
-        a_inst.m_nextInteractionTime = dt(a_iter);
-        a_inst.m_objectDefId = dr(a_iter);
-        a_inst.m_xtraByte = dr(a_iter);
-        a_inst.m_xtraInt = ds(a_iter);
-        a_inst.m_flags = dr(a_iter);
-        a_inst.m_lastShotTime = du(a_iter);
-        dw(a_inst.m_startDirection, a_iter);
-        dw(a_inst.m_startPosition, a_iter);
-        dy(a_inst.m_currentAccumulatedCaps, a_iter);
+        a_inst.m_behaviourPattern = ReadByte(a_iter);
+        a_inst.m_previousPattern = ReadByte(a_iter);
+        a_inst.m_movementPattern = ReadByte(a_iter);
+        a_inst.m_creationTime = ReadDouble(a_iter);
+        a_inst.m_currentLifeLevels = ReadFloat(a_iter);
+        ReadMovement(a_inst.m_currentMovement, a_iter);
+        a_inst.m_instanceId = ReadInt(a_iter);
+        a_inst.m_nextInteractionTime = ReadInt32(a_iter);
+        a_inst.m_objectDefId = ReadByte(a_iter);
+        a_inst.m_xtraByte = ReadByte(a_iter);
+        a_inst.m_xtraInt = ReadInt(a_iter);
+        a_inst.m_flags = ReadByte(a_iter);
+        a_inst.m_lastShotTime = ReadDouble(a_iter);
+        ReadVector(a_inst.m_startDirection, a_iter);
+        ReadVector(a_inst.m_startPosition, a_iter);
+        ReadObjectCaps(a_inst.m_currentAccumulatedCaps, a_iter);
     }
 
-    internal static void ea(PreAllocatedStorage a_storage, ByteIter a_iter)
+    internal static void ReadObjectInstances(PreAllocatedStorage a_storage, ByteIter a_iter)
     {
-        a_storage.m_upperObjectInstanceMemoryPos = ds(a_iter);
+        a_storage.m_upperObjectInstanceMemoryPos = ReadInt(a_iter);
         for (int index = 0; index != a_storage.m_upperObjectInstanceMemoryPos; index++)
         {
-            dz(a_storage.m_objectInstances[index].m_objectInstance, a_iter);
+            ReadObjectInstance(a_storage.m_objectInstances[index].m_objectInstance, a_iter);
         }
 
-        a_storage.m_objectInstanceFreeStackPos = ds(a_iter);
+        a_storage.m_objectInstanceFreeStackPos = ReadInt(a_iter);
         for (int index = 0; index != a_storage.m_objectInstanceFreeStackPos; index++)
         {
-            a_storage.m_objectInstanceFreeStack[index] = ds(a_iter);
+            a_storage.m_objectInstanceFreeStack[index] = ReadInt(a_iter);
         }
     }
 
-    internal static void eb(PreAllocatedStorage a_storage, ByteIter a_iter)
+    internal static void ReadPlayers(PreAllocatedStorage a_storage, ByteIter a_iter)
     {
-        byte upperPlayerMemoryPos = dr(a_iter);
+        byte upperPlayerMemoryPos = ReadByte(a_iter);
         a_storage.m_upperPlayerMemoryPos = upperPlayerMemoryPos;
         int playerCount = upperPlayerMemoryPos;
         for (int index = 0; index < playerCount; index++)
         {
             PlayerInstance instance = a_storage.m_players[index];
-            dx(instance.m_currentMovement, a_iter);
-            instance.m_instanceId = dr(a_iter);
+            ReadMovement(instance.m_currentMovement, a_iter);
+            instance.m_instanceId = ReadByte(a_iter);
 
-            int inventoryCount = ds(a_iter);
+            int inventoryCount = ReadInt(a_iter);
             for (int slot = 0; slot != inventoryCount; slot++)
             {
-                instance.m_inventory[slot] = ds(a_iter);
+                instance.m_inventory[slot] = ReadInt(a_iter);
             }
 
-            instance.m_objectCapsLinkInstanceId = dr(a_iter);
-            instance.m_shipTypeId = dr(a_iter);
-            instance.m_flags = dr(a_iter);
-            instance.m_lastPlayerUpdateTime = du(a_iter);
-            instance.m_lastShotTime = du(a_iter);
-            instance.m_currentLifeLevels = dv(a_iter);
-            instance.m_inventoryPos = dr(a_iter);
-            instance.m_startLifeLevels = dv(a_iter);
-            dy(instance.m_currentAccumulatedCaps, a_iter);
+            instance.m_objectCapsLinkInstanceId = ReadByte(a_iter);
+            instance.m_shipTypeId = ReadByte(a_iter);
+            instance.m_flags = ReadByte(a_iter);
+            instance.m_lastPlayerUpdateTime = ReadDouble(a_iter);
+            instance.m_lastShotTime = ReadDouble(a_iter);
+            instance.m_currentLifeLevels = ReadFloat(a_iter);
+            instance.m_inventoryPos = ReadByte(a_iter);
+            instance.m_startLifeLevels = ReadFloat(a_iter);
+            ReadObjectCaps(instance.m_currentAccumulatedCaps, a_iter);
 
             Vector vector = instance.m_shotDirection;
             vector.m_x = 0f;
@@ -337,142 +337,142 @@ internal partial class Module1
         }
     }
 
-    internal static void ec(PreAllocatedStorage a_storage, ByteIter a_iter)
+    internal static void ReadGems(PreAllocatedStorage a_storage, ByteIter a_iter)
     {
-        a_storage.m_gemCnt = dr(a_iter);
+        a_storage.m_gemCnt = ReadByte(a_iter);
         for (int index = 0; index < a_storage.m_gemCnt; index++)
         {
-            a_storage.m_gems[index] = ds(a_iter);
-            dw(a_storage.m_gemPos[index], a_iter);
-            a_storage.m_gemsRemoveTime[index] = du(a_iter);
+            a_storage.m_gems[index] = ReadInt(a_iter);
+            ReadVector(a_storage.m_gemPos[index], a_iter);
+            a_storage.m_gemsRemoveTime[index] = ReadDouble(a_iter);
         }
-        a_storage.m_gemDef = dr(a_iter);
-        a_storage.m_gemsToEndLevel = dr(a_iter);
+        a_storage.m_gemDef = ReadByte(a_iter);
+        a_storage.m_gemsToEndLevel = ReadByte(a_iter);
     }
 
-    internal static void ed(PreAllocatedStorage a_storage, ByteIter a_iter)
+    internal static void ReadObjectCapsLinks(PreAllocatedStorage a_storage, ByteIter a_iter)
     {
-        a_storage.m_upperObjectCapsMemoryPos = dr(a_iter);
+        a_storage.m_upperObjectCapsMemoryPos = ReadByte(a_iter);
         for (int index = 0; index < a_storage.m_upperObjectCapsMemoryPos; index++)
         {
             ObjectCapsLinkInstance instance = a_storage.m_objectCaps[index];
-            instance.m_nextLinkInstance = dr(a_iter);
-            instance.m_linkId = dr(a_iter);
-            instance.m_objectCapsId = dr(a_iter);
+            instance.m_nextLinkInstance = ReadByte(a_iter);
+            instance.m_linkId = ReadByte(a_iter);
+            instance.m_objectCapsId = ReadByte(a_iter);
         }
     }
 
-    internal static void ee(PreAllocatedStorage a_storage, ByteIter a_iter)
+    internal static void ReadGameState(PreAllocatedStorage a_storage, ByteIter a_iter)
     {
-        ea(a_storage, a_iter);
-        eb(a_storage, a_iter);
-        ec(a_storage, a_iter);
-        ed(a_storage, a_iter);
-        a_storage.m_randSeed1 = ds(a_iter);
-        a_storage.m_randSeed2 = ds(a_iter);
-        a_storage.m_currentTime = du(a_iter);
-        a_storage.m_gameStateFlags = ds(a_iter);
+        ReadObjectInstances(a_storage, a_iter);
+        ReadPlayers(a_storage, a_iter);
+        ReadGems(a_storage, a_iter);
+        ReadObjectCapsLinks(a_storage, a_iter);
+        a_storage.m_randSeed1 = ReadInt(a_iter);
+        a_storage.m_randSeed2 = ReadInt(a_iter);
+        a_storage.m_currentTime = ReadDouble(a_iter);
+        a_storage.m_gameStateFlags = ReadInt(a_iter);
     }
 
-    internal static void ef(PreAllocatedStorage a_storage, ByteIter a_iter)
+    internal static void ReadTileMap(PreAllocatedStorage a_storage, ByteIter a_iter)
     {
-        ds(a_iter);
-        ds(a_iter);
+        ReadInt(a_iter);
+        ReadInt(a_iter);
         for (int y = 0; y < 63; y++)
         {
             for (int x = 0; x < 63; x++)
             {
                 Tile tile = GetTile(a_storage, x, y);
-                tile.m_tileNo = (sbyte) dr(a_iter);
+                tile.m_tileNo = (sbyte) ReadByte(a_iter);
             }
         }
     }
 
-    internal static void eg(PreAllocatedStorage a_storage, ByteIter a_iter)
+    internal static void ReadBonuses(PreAllocatedStorage a_storage, ByteIter a_iter)
     {
-        byte upperBonusDefMemoryPos = dr(a_iter);
+        byte upperBonusDefMemoryPos = ReadByte(a_iter);
         a_storage.m_upperBonusDefMemoryPos = upperBonusDefMemoryPos;
         int bonusCount = upperBonusDefMemoryPos;
         for (int index = 0; index < bonusCount; index++)
         {
             BonusDefinition bonus = a_storage.m_bonuses[index];
-            bonus.m_bonusId = dr(a_iter);
-            bonus.m_playerId = dr(a_iter);
+            bonus.m_bonusId = ReadByte(a_iter);
+            bonus.m_playerId = ReadByte(a_iter);
         }
     }
 
-    internal static void eh(PreAllocatedStorage a_storage, ByteIter a_iter)
+    internal static void ReadObjectCapsDefs(PreAllocatedStorage a_storage, ByteIter a_iter)
     {
-        a_storage.m_upperObjectCapsDefsMemoryPos = dr(a_iter);
+        a_storage.m_upperObjectCapsDefsMemoryPos = ReadByte(a_iter);
         for (int index = 0; index < a_storage.m_upperObjectCapsDefsMemoryPos; index++)
         {
-            dy(a_storage.m_objectCapsDefs[index], a_iter);
+            ReadObjectCaps(a_storage.m_objectCapsDefs[index], a_iter);
         }
     }
 
-    internal static void ei(PreAllocatedStorage a_storage, ByteIter a_iter)
+    internal static void ReadObjectDefinitions(PreAllocatedStorage a_storage, ByteIter a_iter)
     {
-        byte upperObjectDefinitionMemoryPos = dr(a_iter);
+        byte upperObjectDefinitionMemoryPos = ReadByte(a_iter);
         a_storage.m_upperObjectDefinitionMemoryPos = upperObjectDefinitionMemoryPos;
         int definitionCount = upperObjectDefinitionMemoryPos;
         for (int index = 0; index < definitionCount; index++)
         {
             ObjectDefinition definition = a_storage.m_objectDefinitions[index];
-            dw(definition.m_collissionBox, a_iter);
-            definition.m_defId = dr(a_iter);
-            definition.m_interactionRadius = dv(a_iter);
-            definition.m_interactionRadius2 = dv(a_iter);
-            definition.m_name = ds(a_iter);
-            definition.m_objectCapsLinkInstance = dr(a_iter);
-            definition.m_extendedTypeId = dr(a_iter);
-            definition.m_flags = ds(a_iter);
+            ReadVector(definition.m_collissionBox, a_iter);
+            definition.m_defId = ReadByte(a_iter);
+            definition.m_interactionRadius = ReadFloat(a_iter);
+            definition.m_interactionRadius2 = ReadFloat(a_iter);
+            definition.m_name = ReadInt(a_iter);
+            definition.m_objectCapsLinkInstance = ReadByte(a_iter);
+            definition.m_extendedTypeId = ReadByte(a_iter);
+            definition.m_flags = ReadInt(a_iter);
 
-            int bonusCount = dr(a_iter);
+            int bonusCount = ReadByte(a_iter);
             for (int i = 0; i < bonusCount; i++)
             {
-                definition.m_possibleBonusIdToLeave[i] = dr(a_iter);
+                definition.m_possibleBonusIdToLeave[i] = ReadByte(a_iter);
             }
 
-            int dropCount = dr(a_iter);
+            int dropCount = ReadByte(a_iter);
             for (int i = 0; i < dropCount; i++)
             {
-                definition.m_dropObjectIds[i] = dr(a_iter);
+                definition.m_dropObjectIds[i] = ReadByte(a_iter);
             }
 
-            definition.m_startLifeLevels = dv(a_iter);
-            definition.m_numberOfBonusIdsInList = dr(a_iter);
-            definition.m_numberOfDropObjects = dr(a_iter);
-            definition.m_startBehaviourPattern = dr(a_iter);
+            definition.m_startLifeLevels = ReadFloat(a_iter);
+            definition.m_numberOfBonusIdsInList = ReadByte(a_iter);
+            definition.m_numberOfDropObjects = ReadByte(a_iter);
+            definition.m_startBehaviourPattern = ReadByte(a_iter);
         }
     }
 
-    internal static void ej(PreAllocatedStorage a_storage, ByteIter a_iter)
+    internal static void ReadShipTypes(PreAllocatedStorage a_storage, ByteIter a_iter)
     {
-        byte upperShipTypesMemoryPos = dr(a_iter);
+        byte upperShipTypesMemoryPos = ReadByte(a_iter);
         a_storage.m_upperShipTypesMemoryPos = upperShipTypesMemoryPos;
         int shipTypeCount = upperShipTypesMemoryPos;
         for (int index = 0; index < shipTypeCount; index++)
         {
             ShipType type = a_storage.m_shipTypes[index];
-            type.m_objectCapsLinkInstance = dr(a_iter);
-            type.m_shipName = ds(a_iter);
-            type.m_startLifeLevels = dv(a_iter);
-            type.m_shipTypeId = dr(a_iter);
-            dw(type.m_collissionBox, a_iter);
+            type.m_objectCapsLinkInstance = ReadByte(a_iter);
+            type.m_shipName = ReadInt(a_iter);
+            type.m_startLifeLevels = ReadFloat(a_iter);
+            type.m_shipTypeId = ReadByte(a_iter);
+            ReadVector(type.m_collissionBox, a_iter);
         }
     }
 
-    internal static void ek(PreAllocatedStorage a_storage, ByteIter a_iter)
+    internal static void ReadStrings(PreAllocatedStorage a_storage, ByteIter a_iter)
     {
-        int stringMemCnt = ds(a_iter);
+        int stringMemCnt = ReadInt(a_iter);
         a_storage.m_stringMemCnt = stringMemCnt;
         for (int index = 0; index != stringMemCnt; index++)
         {
-            a_storage.m_strings[index] = (sbyte) dr(a_iter);
+            a_storage.m_strings[index] = (sbyte) ReadByte(a_iter);
         }
     }
 
-    internal static int el(sbyte[] a_name, PreAllocatedStorage a_storage)
+    internal static int AddString(sbyte[] a_name, PreAllocatedStorage a_storage)
     {
         sbyte[] strArray = a_storage.m_strings;
         int startPos = a_storage.m_stringMemCnt;
@@ -490,7 +490,7 @@ internal partial class Module1
         return startPos;
     }
 
-    internal static byte em(PreAllocatedStorage a_storage)
+    internal static byte AllocateShipType(PreAllocatedStorage a_storage)
     {
         byte upperShipTypesMemoryPos = a_storage.m_upperShipTypesMemoryPos;
         ShipType type = a_storage.m_shipTypes[upperShipTypesMemoryPos];
@@ -501,17 +501,17 @@ internal partial class Module1
         return num;
     }
 
-    internal static ShipType en(PreAllocatedStorage a_storage, byte a_shipId)
+    internal static ShipType GetShipType(PreAllocatedStorage a_storage, byte a_shipId)
     {
         return a_storage.m_shipTypes[(int) a_shipId];
     }
 
-    internal static byte eo(PreAllocatedStorage a_storage, sbyte[] a_name, float a_startLifeLevels, byte a_objectCapsId)
+    internal static byte CreateShipType(PreAllocatedStorage a_storage, sbyte[] a_name, float a_startLifeLevels, byte a_objectCapsId)
     {
-        byte shipTypeId = em(a_storage);
+        byte shipTypeId = AllocateShipType(a_storage);
         ShipType type = a_storage.m_shipTypes[(int) shipTypeId];
         type.m_objectCapsLinkInstance = a_objectCapsId;
-        type.m_shipName = el(a_name, a_storage);
+        type.m_shipName = AddString(a_name, a_storage);
         Vector vector = type.m_collissionBox;
         vector.m_x = 32f;
         vector.m_y = 32f;
@@ -520,7 +520,7 @@ internal partial class Module1
         return type.m_shipTypeId;
     }
 
-    internal static byte ep(PreAllocatedStorage a_storage)
+    internal static byte AllocateObjectCaps(PreAllocatedStorage a_storage)
     {
         byte upperObjectCapsDefsMemoryPos = a_storage.m_upperObjectCapsDefsMemoryPos;
         ObjectCaps caps = a_storage.m_objectCapsDefs[upperObjectCapsDefsMemoryPos];
@@ -532,7 +532,7 @@ internal partial class Module1
         return num;
     }
 
-    internal static byte eq(PreAllocatedStorage a_storage, byte a_capsId)
+    internal static byte CreateObjectCapsLink(PreAllocatedStorage a_storage, byte a_capsId)
     {
         byte upperObjectCapsMemoryPos = a_storage.m_upperObjectCapsMemoryPos;
         ObjectCapsLinkInstance instance = a_storage.m_objectCaps[upperObjectCapsMemoryPos];
@@ -545,22 +545,22 @@ internal partial class Module1
         return num;
     }
 
-    internal static ObjectCapsLinkInstance er(PreAllocatedStorage a_storage, byte a_linkId)
+    internal static ObjectCapsLinkInstance GetObjectCapsLink(PreAllocatedStorage a_storage, byte a_linkId)
     {
         return a_storage.m_objectCaps[(int) a_linkId];
     }
 
-    internal static ObjectCaps es(PreAllocatedStorage a_storage, byte a_capsId)
+    internal static ObjectCaps GetObjectCaps(PreAllocatedStorage a_storage, byte a_capsId)
     {
         return a_storage.m_objectCapsDefs[(int) a_capsId];
     }
 
-    internal static ObjectCaps et(PreAllocatedStorage a_storage, byte a_linkId)
+    internal static ObjectCaps GetLinkedObjectCaps(PreAllocatedStorage a_storage, byte a_linkId)
     {
         return a_storage.m_objectCapsDefs[a_storage.m_objectCaps[(int) a_linkId].m_objectCapsId];
     }
 
-    internal static void eu(float[] a_array, int a_size)
+    internal static void ClearFloats(float[] a_array, int a_size)
     {
         for (int index = 0; index != a_size; index++)
         {
@@ -568,7 +568,7 @@ internal partial class Module1
         }
     }
 
-    internal static void ev(ObjectCaps a_caps, float a_fire, float a_electric, float a_lazer, float a_lightning, float a_phasing, float a_electroMagneticImpact, float a_electroMagneticPulse, float a_custom1, float a_custom2, float a_custom3)
+    internal static void SetCapsDamage(ObjectCaps a_caps, float a_fire, float a_electric, float a_lazer, float a_lightning, float a_phasing, float a_electroMagneticImpact, float a_electroMagneticPulse, float a_custom1, float a_custom2, float a_custom3)
     {
         float[] destinationArray = a_caps.m_attackDamage;
         for (int index = 0; index < 11; index++)
@@ -587,7 +587,7 @@ internal partial class Module1
         destinationArray[10] = a_custom3;
     }
 
-    internal static void ew(ObjectCaps a_caps, float a_fire, float a_electric, float a_lazer, float a_lightning, float a_phasing, float a_electroMagneticImpact, float a_electroMagneticPulse, float a_custom1, float a_custom2, float a_custom3)
+    internal static void SetCapsArmorLevels(ObjectCaps a_caps, float a_fire, float a_electric, float a_lazer, float a_lightning, float a_phasing, float a_electroMagneticImpact, float a_electroMagneticPulse, float a_custom1, float a_custom2, float a_custom3)
     {
         float[] destinationArray = a_caps.m_armorFactors;
         for (int index = 0; index < 11; index++)

@@ -1,6 +1,6 @@
 partial class Module1
 {
-internal static void ex(BackEndXNA.ObjectCaps a_caps, float a_fire, float a_electric, float a_lazer, float a_lightning, float a_phasing, float a_electroMagneticImpact, float a_electroMagneticPulse, float a_custom1, float a_custom2, float a_custom3)
+internal static void SetCapsCollisionDamage(BackEndXNA.ObjectCaps a_caps, float a_fire, float a_electric, float a_lazer, float a_lightning, float a_phasing, float a_electroMagneticImpact, float a_electroMagneticPulse, float a_custom1, float a_custom2, float a_custom3)
 {
 	float[] damageStats;
 	int i;
@@ -22,16 +22,16 @@ internal static void ex(BackEndXNA.ObjectCaps a_caps, float a_fire, float a_elec
 	damageStats[9] = a_custom2;
 	damageStats[10] = a_custom3;
 }
-internal static byte ey(BackEndXNA.PreAllocatedStorage a_storage, float a_armorVal, float a_attackDamage, float a_collissionDamage, byte a_shotType, float a_regenlifeLevel, sbyte[] a_name)
+internal static byte CreateObjectCaps(BackEndXNA.PreAllocatedStorage a_storage, float a_armorVal, float a_attackDamage, float a_collissionDamage, byte a_shotType, float a_regenlifeLevel, sbyte[] a_name)
 {
 	byte capsLinkId;
 	BackEndXNA.ObjectCaps caps;
-	capsLinkId = eq(a_storage, ep(a_storage));
+	capsLinkId = CreateObjectCapsLink(a_storage, AllocateObjectCaps(a_storage));
 	caps = a_storage.m_objectCapsDefs[a_storage.m_objectCaps[capsLinkId].m_objectCapsId];
-	ew(caps, a_armorVal, a_armorVal, a_armorVal, a_armorVal, a_armorVal, a_armorVal, a_armorVal, a_armorVal, a_armorVal, a_armorVal);
-	ev(caps, 0.0f, 0.0f, a_attackDamage, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
-	ex(caps, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage);
-	caps.m_nameOfCaps = el(a_name, a_storage);
+	SetCapsArmorLevels(caps, a_armorVal, a_armorVal, a_armorVal, a_armorVal, a_armorVal, a_armorVal, a_armorVal, a_armorVal, a_armorVal, a_armorVal);
+	SetCapsDamage(caps, 0.0f, 0.0f, a_attackDamage, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+	SetCapsCollisionDamage(caps, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage, a_collissionDamage);
+	caps.m_nameOfCaps = AddString(a_name, a_storage);
 	caps.m_shotTypeId = a_shotType;
 	caps.m_shotIntervalInTicks = 30.0;
 	caps.m_simShotCount = 1;
@@ -39,7 +39,7 @@ internal static byte ey(BackEndXNA.PreAllocatedStorage a_storage, float a_armorV
 	caps.m_topSpeed = 30.0f;
 	return capsLinkId;
 }
-internal static byte ez(BackEndXNA.PreAllocatedStorage a_storage)
+internal static byte AllocatePlayer(BackEndXNA.PreAllocatedStorage a_storage)
 {
 	BackEndXNA.PlayerInstance player;
 	byte pos;
@@ -52,7 +52,7 @@ internal static byte ez(BackEndXNA.PreAllocatedStorage a_storage)
 	player.m_instanceId = pos;
 	return pos;
 }
-internal static byte fa(BackEndXNA.PlayerInstance a_player, byte a_shipId, byte objectCapsId, float a_lifeLevels)
+internal static byte SetPlayerInstanceAttributes(BackEndXNA.PlayerInstance a_player, byte a_shipId, byte objectCapsId, float a_lifeLevels)
 {
 	BackEndXNA.MovementValues movement;
 	BackEndXNA.Vector direction;
@@ -77,7 +77,7 @@ internal static byte fa(BackEndXNA.PlayerInstance a_player, byte a_shipId, byte 
 	a_player.m_flags = 0;
 	return a_player.m_instanceId;
 }
-internal static byte fb(BackEndXNA.PreAllocatedStorage a_storage)
+internal static byte AllocateObjectDefinition(BackEndXNA.PreAllocatedStorage a_storage)
 {
 	BackEndXNA.ObjectDefinition definition;
 	byte pos;
@@ -90,17 +90,17 @@ internal static byte fb(BackEndXNA.PreAllocatedStorage a_storage)
 	definition.m_defId = pos;
 	return pos;
 }
-internal static BackEndXNA.ObjectDefinition fc(BackEndXNA.PreAllocatedStorage a_storage, byte a_objDefId)
+internal static BackEndXNA.ObjectDefinition GetObjectDefinition(BackEndXNA.PreAllocatedStorage a_storage, byte a_objDefId)
 {
 	return a_storage.m_objectDefinitions[a_objDefId];
 }
-internal static byte fd(BackEndXNA.PreAllocatedStorage a_storage, sbyte[] a_name, byte a_objectCapsLinkInstance, byte a_startPattern, byte a_bonusId, byte a_dropObjectId, float a_lifeLevels, int a_flags)
+internal static byte CreateObjectDefinition(BackEndXNA.PreAllocatedStorage a_storage, sbyte[] a_name, byte a_objectCapsLinkInstance, byte a_startPattern, byte a_bonusId, byte a_dropObjectId, float a_lifeLevels, int a_flags)
 {
 	byte defId;
 	BackEndXNA.ObjectDefinition definition;
 	BackEndXNA.Vector box;
 	int i;
-	defId = fb(a_storage);
+	defId = AllocateObjectDefinition(a_storage);
 	definition = a_storage.m_objectDefinitions[defId];
 	box = definition.m_collissionBox;
 	box.m_x = 32.0f;
@@ -108,7 +108,7 @@ internal static byte fd(BackEndXNA.PreAllocatedStorage a_storage, sbyte[] a_name
 	box.m_z = 32.0f;
 	definition.m_interactionRadius = 90.0f;
 	definition.m_interactionRadius2 = 128.0f;
-	definition.m_name = el(a_name, a_storage);
+	definition.m_name = AddString(a_name, a_storage);
 	definition.m_objectCapsLinkInstance = a_objectCapsLinkInstance;
 	i = 0;
 	do
@@ -124,7 +124,7 @@ internal static byte fd(BackEndXNA.PreAllocatedStorage a_storage, sbyte[] a_name
 	definition.m_flags = a_flags;
 	return definition.m_defId;
 }
-internal static int fe(BackEndXNA.PreAllocatedStorage a_storage, byte a_defId)
+internal static int AllocateObjectInstance(BackEndXNA.PreAllocatedStorage a_storage, byte a_defId)
 {
 	int upperPos;
 	int instanceId;
@@ -156,11 +156,11 @@ internal static int fe(BackEndXNA.PreAllocatedStorage a_storage, byte a_defId)
 	instance.m_objectDefId = a_defId;
 	return instanceId;
 }
-internal static double ff(BackEndXNA.PreAllocatedStorage a_storage)
+internal static double GetCurrentTime(BackEndXNA.PreAllocatedStorage a_storage)
 {
 	return a_storage.m_currentTime;
 }
-internal static void fg(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectCaps a_accumulated, byte a_objectCapsLinkId, byte a_resetCapsFirst)
+internal static void AccumulateCaps(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectCaps a_accumulated, byte a_objectCapsLinkId, byte a_resetCapsFirst)
 {
 	BackEndXNA.ObjectCaps caps;
 	byte shotCount;
@@ -247,7 +247,7 @@ internal static void fg(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.Obj
 		} while (a_objectCapsLinkId != 0);
 	}
 }
-internal static void fh(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
+internal static void ResetObjectInstance(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
 {
 	BackEndXNA.Vector startPosition;
 	BackEndXNA.Vector startDirection;
@@ -268,13 +268,13 @@ internal static void fh(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.Obj
 	startDirection.m_x = 0.0f;
 	startDirection.m_y = 0.0f;
 	startDirection.m_z = 0.0f;
-	fg(a_storage, a_obj.m_currentAccumulatedCaps, definition.m_objectCapsLinkInstance, 1);
+	AccumulateCaps(a_storage, a_obj.m_currentAccumulatedCaps, definition.m_objectCapsLinkInstance, 1);
 }
-internal static BackEndXNA.ObjectInstance fi(BackEndXNA.PreAllocatedStorage a_storage, int a_objId)
+internal static BackEndXNA.ObjectInstance GetObjectInstance(BackEndXNA.PreAllocatedStorage a_storage, int a_objId)
 {
 	return a_storage.m_objectInstances[a_objId].m_objectInstance;
 }
-internal static void fj(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
+internal static void FreeObjectInstance(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
 {
 	int instanceId;
 	int freeStackPos;
@@ -285,7 +285,7 @@ internal static void fj(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.Obj
 	freeStackPos = freeStackPos + 1;
 	a_storage.m_objectInstanceFreeStackPos = freeStackPos;
 }
-internal static void fk(BackEndXNA.ObjectInstance a_obj)
+internal static void StoreStartMovement(BackEndXNA.ObjectInstance a_obj)
 {
 	BackEndXNA.MovementValues movement;
 	BackEndXNA.Vector direction;
@@ -307,7 +307,7 @@ internal static void fk(BackEndXNA.ObjectInstance a_obj)
 		startDirection.m_z = direction.m_z;
 	}
 }
-internal static void fl(BackEndXNA.MovementValues a_dest, BackEndXNA.MovementValues a_src)
+internal static void CopyMovement(BackEndXNA.MovementValues a_dest, BackEndXNA.MovementValues a_src)
 {
 	a_dest.m_acceleration = a_src.m_acceleration;
 	BackEndXNA.Vector destDirection;
@@ -325,11 +325,11 @@ internal static void fl(BackEndXNA.MovementValues a_dest, BackEndXNA.MovementVal
 	destPosition.m_y = srcPosition.m_y;
 	destPosition.m_z = srcPosition.m_z;
 }
-internal static int fm(BackEndXNA.PreAllocatedStorage a_storage, float a_lifeLevels, BackEndXNA.MovementValues a_currentMovement, byte a_defId)
+internal static int CreateObjectInstance(BackEndXNA.PreAllocatedStorage a_storage, float a_lifeLevels, BackEndXNA.MovementValues a_currentMovement, byte a_defId)
 {
 	int instanceId;
 	BackEndXNA.ObjectInstance instance;
-	instanceId = fe(a_storage, a_defId);
+	instanceId = AllocateObjectInstance(a_storage, a_defId);
 	instance = a_storage.m_objectInstances[instanceId].m_objectInstance;
 	instance.m_behaviourPattern = 0;
 	instance.m_previousPattern = 0;
@@ -341,18 +341,18 @@ internal static int fm(BackEndXNA.PreAllocatedStorage a_storage, float a_lifeLev
 	instance.m_xtraByte = 0;
 	instance.m_xtraInt = 0;
 	instance.m_flags = 0;
-	fh(a_storage, instance);
-	fl(instance.m_currentMovement, a_currentMovement);
+	ResetObjectInstance(a_storage, instance);
+	CopyMovement(instance.m_currentMovement, a_currentMovement);
 	return instance.m_instanceId;
 }
-internal static void fn(BackEndXNA.PreAllocatedStorage a_storage, int a_x, int a_y, byte a_tileNo, int a_objectLinkId)
+internal static void SetTile(BackEndXNA.PreAllocatedStorage a_storage, int a_x, int a_y, byte a_tileNo, int a_objectLinkId)
 {
 	BackEndXNA.Tile tile;
 	tile = a_storage.m_tileMap[(a_y - a_x / 63) * 63 + a_x];
 	tile.m_objectInstanceLinkId = a_objectLinkId;
 	tile.m_tileNo = (sbyte)a_tileNo;
 }
-internal static int fo(byte a_tileNo)
+internal static int IsPushTile(byte a_tileNo)
 {
 	int result;
 	if ((byte)(a_tileNo + 254) <= 3)
@@ -365,7 +365,7 @@ internal static int fo(byte a_tileNo)
 	}
 	return result;
 }
-internal static int fp(BackEndXNA.PreAllocatedStorage a_storage, int a_tileX, int a_tileY, int a_player, int a_playerWasPushed)
+internal static int IsBlockingTile(BackEndXNA.PreAllocatedStorage a_storage, int a_tileX, int a_tileY, int a_player, int a_playerWasPushed)
 {
 	byte tileNoUnsigned;
 	sbyte tileNo;
@@ -419,7 +419,7 @@ internal static int fp(BackEndXNA.PreAllocatedStorage a_storage, int a_tileX, in
 	}
 	return 0;
 }
-internal static float fq(float a_val)
+internal static float Abs(float a_val)
 {
 	float result = 0.0f;
 	if (a_val < 0.0f)
@@ -432,7 +432,7 @@ internal static float fq(float a_val)
 	}
 	return result;
 }
-internal static int fr(BackEndXNA.Vector a_pos1, BackEndXNA.Vector a_box1, BackEndXNA.Vector a_pos2, BackEndXNA.Vector a_box2)
+internal static int BoxesOverlap(BackEndXNA.Vector a_pos1, BackEndXNA.Vector a_box1, BackEndXNA.Vector a_pos2, BackEndXNA.Vector a_box2)
 {
 	float delta = 0.0f;
 	float distance = 0.0f;
@@ -477,7 +477,7 @@ internal static int fr(BackEndXNA.Vector a_pos1, BackEndXNA.Vector a_box1, BackE
 	}
 	return 1;
 }
-internal static int fs(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.Vector a_pos, BackEndXNA.Vector a_box, int a_tileX, int a_tileY, int a_player, int a_playerWasPushed)
+internal static int CollidesWithTile(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.Vector a_pos, BackEndXNA.Vector a_box, int a_tileX, int a_tileY, int a_player, int a_playerWasPushed)
 {
 	BackEndXNA.Vector tilePos;
 	BackEndXNA.Vector tileBox;
@@ -491,19 +491,19 @@ internal static int fs(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.Vect
 	tileBox.m_x = 128.0f;
 	tileBox.m_y = 1000.0f;
 	tileBox.m_z = 128.0f;
-	overlaps = fr(a_pos, a_box, tilePos, tileBox);
+	overlaps = BoxesOverlap(a_pos, a_box, tilePos, tileBox);
 	if (overlaps == 0)
 	{
 		return 0;
 	}
-	blocked = fp(a_storage, a_tileX, a_tileY, a_player, a_playerWasPushed);
+	blocked = IsBlockingTile(a_storage, a_tileX, a_tileY, a_player, a_playerWasPushed);
 	if (blocked == 0)
 	{
 		return 0;
 	}
 	return overlaps;
 }
-internal static int ft(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
+internal static int MoveObject(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
 {
 	BackEndXNA.Vector target;
 	BackEndXNA.Vector direction;
@@ -533,10 +533,10 @@ internal static int ft(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinit
 		{
 			tileX = (int)(target.m_x * 0.0078125 - 0.5);
 			tileZ = (int)(target.m_z * 0.0078125 - 0.5);
-			collides = fs(a_storage, target, a_objDef.m_collissionBox, tileX, tileZ, 0, 0);
-			collides = collides | fs(a_storage, target, a_objDef.m_collissionBox, tileX + 1, tileZ, 0, 0);
-			collides = collides | fs(a_storage, target, a_objDef.m_collissionBox, tileX, tileZ + 1, 0, 0);
-			if ((fs(a_storage, target, a_objDef.m_collissionBox, tileX + 1, tileZ + 1, 0, 0) | collides) == 0)
+			collides = CollidesWithTile(a_storage, target, a_objDef.m_collissionBox, tileX, tileZ, 0, 0);
+			collides = collides | CollidesWithTile(a_storage, target, a_objDef.m_collissionBox, tileX + 1, tileZ, 0, 0);
+			collides = collides | CollidesWithTile(a_storage, target, a_objDef.m_collissionBox, tileX, tileZ + 1, 0, 0);
+			if ((CollidesWithTile(a_storage, target, a_objDef.m_collissionBox, tileX + 1, tileZ + 1, 0, 0) | collides) == 0)
 			{
 				position = a_obj.m_currentMovement.m_pos;
 				position.m_x = target.m_x;
@@ -562,7 +562,7 @@ internal static int ft(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinit
 	}
 	return 0;
 }
-internal static float fu(float a_val)
+internal static float AbsoluteValue(float a_val)
 {
 	float result = 0.0f;
 	if (a_val < 0.0f)
@@ -575,7 +575,7 @@ internal static float fu(float a_val)
 	}
 	return result;
 }
-internal static void fv(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage, int a_horisontalSentry)
+internal static void SentryMovement(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage, int a_horisontalSentry)
 {
 	int distance = 0;
 	float absDelta = 0.0f;
@@ -626,22 +626,22 @@ internal static void fv(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 				direction.m_z = -direction.m_z;
 			}
 		}
-		ft(a_obj, a_objDef, a_storage);
+		MoveObject(a_obj, a_objDef, a_storage);
 	}
 	else
 	{
-		if (ft(a_obj, a_objDef, a_storage) == 0)
+		if (MoveObject(a_obj, a_objDef, a_storage) == 0)
 		{
 			direction = a_obj.m_currentMovement.m_directionNSpeed;
 			direction.m_x = -direction.m_x;
 			direction.m_z = -direction.m_z;
 			distance = 0;
-			if (ft(a_obj, a_objDef, a_storage) == 0)
+			if (MoveObject(a_obj, a_objDef, a_storage) == 0)
 			{
 				while (distance < 100)
 				{
 					distance = distance + 1;
-					if (ft(a_obj, a_objDef, a_storage) != 0)
+					if (MoveObject(a_obj, a_objDef, a_storage) != 0)
 					{
 						break;
 					}
@@ -650,14 +650,14 @@ internal static void fv(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 		}
 	}
 }
-internal static void fw(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.Vector a_step1, BackEndXNA.Vector a_step2, byte a_xtraByte, byte a_xtraBytefallback)
+internal static void TryStep(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.Vector a_step1, BackEndXNA.Vector a_step2, byte a_xtraByte, byte a_xtraBytefallback)
 {
 	BackEndXNA.Vector direction;
 	direction = a_obj.m_currentMovement.m_directionNSpeed;
 	direction.m_x = a_step1.m_x;
 	direction.m_y = a_step1.m_y;
 	direction.m_z = a_step1.m_z;
-	if (ft(a_obj, a_objDef, a_storage) != 0)
+	if (MoveObject(a_obj, a_objDef, a_storage) != 0)
 	{
 		a_obj.m_xtraByte = a_xtraByte;
 		return;
@@ -666,18 +666,18 @@ internal static void fw(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 	direction.m_x = a_step2.m_x;
 	direction.m_y = a_step2.m_y;
 	direction.m_z = a_step2.m_z;
-	if (ft(a_obj, a_objDef, a_storage) == 0)
+	if (MoveObject(a_obj, a_objDef, a_storage) == 0)
 	{
 		a_obj.m_xtraByte = a_xtraBytefallback;
 	}
 }
-internal static void fx(float a_x, float a_y, float a_z, BackEndXNA.Vector a_vec)
+internal static void SetVector(float a_x, float a_y, float a_z, BackEndXNA.Vector a_vec)
 {
 	a_vec.m_x = a_x;
 	a_vec.m_y = a_y;
 	a_vec.m_z = a_z;
 }
-internal static void fy(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage, int a_leftRotating)
+internal static void FollowWallMovement(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage, int a_leftRotating)
 {
 	BackEndXNA.ObjectCapsLinkInstance capsLink;
 	BackEndXNA.ObjectCaps caps;
@@ -709,7 +709,7 @@ internal static void fy(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 			step2.m_x = 0.0f;
 			step2.m_y = 0.0f;
 			step2.m_z = negativeSpeed;
-			fw(a_obj, a_objDef, a_storage, step1, step2, 2, 4);
+			TryStep(a_obj, a_objDef, a_storage, step1, step2, 2, 4);
 			break;
 		case 1:
 			step1.m_x = 0.0f;
@@ -718,7 +718,7 @@ internal static void fy(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 			step2.m_x = -topSpeed;
 			step2.m_y = 0.0f;
 			step2.m_z = 0.0f;
-			fw(a_obj, a_objDef, a_storage, step1, step2, 3, 1);
+			TryStep(a_obj, a_objDef, a_storage, step1, step2, 3, 1);
 			break;
 		case 2:
 			step1.m_x = topSpeed;
@@ -727,7 +727,7 @@ internal static void fy(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 			step2.m_x = 0.0f;
 			step2.m_y = 0.0f;
 			step2.m_z = topSpeed;
-			fw(a_obj, a_objDef, a_storage, step1, step2, 4, 2);
+			TryStep(a_obj, a_objDef, a_storage, step1, step2, 4, 2);
 			break;
 		case 3:
 			step1.m_x = 0.0f;
@@ -736,14 +736,14 @@ internal static void fy(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 			step2.m_x = topSpeed;
 			step2.m_y = 0.0f;
 			step2.m_z = 0.0f;
-			fw(a_obj, a_objDef, a_storage, step1, step2, 1, 3);
+			TryStep(a_obj, a_objDef, a_storage, step1, step2, 1, 3);
 			break;
 		default:
 			direction = a_obj.m_currentMovement.m_directionNSpeed;
 			direction.m_x = -topSpeed;
 			direction.m_y = 0.0f;
 			direction.m_z = 0.0f;
-			if (ft(a_obj, a_objDef, a_storage) != 0)
+			if (MoveObject(a_obj, a_objDef, a_storage) != 0)
 			{
 				break;
 			}
@@ -762,7 +762,7 @@ internal static void fy(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 			step2.m_x = 0.0f;
 			step2.m_y = 0.0f;
 			step2.m_z = -topSpeed;
-			fw(a_obj, a_objDef, a_storage, step1, step2, 2, 4);
+			TryStep(a_obj, a_objDef, a_storage, step1, step2, 2, 4);
 			break;
 		case 1:
 			step1.m_x = 0.0f;
@@ -771,7 +771,7 @@ internal static void fy(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 			step2.m_x = topSpeed;
 			step2.m_y = 0.0f;
 			step2.m_z = 0.0f;
-			fw(a_obj, a_objDef, a_storage, step1, step2, 3, 1);
+			TryStep(a_obj, a_objDef, a_storage, step1, step2, 3, 1);
 			break;
 		case 2:
 			step1.m_x = -topSpeed;
@@ -780,7 +780,7 @@ internal static void fy(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 			step2.m_x = 0.0f;
 			step2.m_y = 0.0f;
 			step2.m_z = topSpeed;
-			fw(a_obj, a_objDef, a_storage, step1, step2, 4, 2);
+			TryStep(a_obj, a_objDef, a_storage, step1, step2, 4, 2);
 			break;
 		case 3:
 			step1.m_x = 0.0f;
@@ -790,14 +790,14 @@ internal static void fy(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 			step2.m_x = negativeSpeed;
 			step2.m_y = 0.0f;
 			step2.m_z = 0.0f;
-			fw(a_obj, a_objDef, a_storage, step1, step2, 1, 3);
+			TryStep(a_obj, a_objDef, a_storage, step1, step2, 1, 3);
 			break;
 		default:
 			direction = a_obj.m_currentMovement.m_directionNSpeed;
 			direction.m_x = topSpeed;
 			direction.m_y = 0.0f;
 			direction.m_z = 0.0f;
-			if (ft(a_obj, a_objDef, a_storage) != 0)
+			if (MoveObject(a_obj, a_objDef, a_storage) != 0)
 			{
 				break;
 			}
@@ -806,11 +806,11 @@ internal static void fy(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 		}
 	}
 }
-internal static float ga(float a_val)
+internal static float InverseSqrt(float a_val)
 {
 	return (float)(1.0 / System.Math.Sqrt(a_val));
 }
-internal static unsafe void gb(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PlayerInstance a_player, float* a_dX, float* a_dY, float* a_dZ, float* a_dist)
+internal static unsafe void OffsetToPlayer(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PlayerInstance a_player, float* a_dX, float* a_dY, float* a_dZ, float* a_dist)
 {
 	BackEndXNA.Vector playerPos;
 	BackEndXNA.Vector objPos;
@@ -837,7 +837,7 @@ internal static unsafe void gb(BackEndXNA.ObjectInstance a_obj, BackEndXNA.Objec
 	dZ = (*a_dZ);
 	(*a_dist) = (float)(dY * dY + dX * dX + dZ * dZ);
 }
-internal static unsafe void gc(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage, float a_away = 1.0f)
+internal static unsafe void MoveAwayFromPlayer(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage, float a_away = 1.0f)
 {
 	float dX = 0.0f;
 	float dY = 0.0f;
@@ -845,27 +845,27 @@ internal static unsafe void gc(BackEndXNA.ObjectInstance a_obj, BackEndXNA.Objec
 	float dist = 0.0f;
 	float speed = 0.0f;
 	BackEndXNA.Vector direction;
-	gb(a_obj, a_objDef, a_storage.m_players[1], &dX, &dY, &dZ, &dist);
-	speed = (float)((double)a_away * (double)a_obj.m_currentAccumulatedCaps.m_topSpeed * (double)ga(dist));
+	OffsetToPlayer(a_obj, a_objDef, a_storage.m_players[1], &dX, &dY, &dZ, &dist);
+	speed = (float)((double)a_away * (double)a_obj.m_currentAccumulatedCaps.m_topSpeed * (double)InverseSqrt(dist));
 	direction = a_obj.m_currentMovement.m_directionNSpeed;
 	direction.m_x = dX * speed;
 	direction.m_y = 0.0f;
 	direction.m_z = dZ * speed;
-	ft(a_obj, a_objDef, a_storage);
+	MoveObject(a_obj, a_objDef, a_storage);
 }
-internal static void gd(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
+internal static void HoldPosition(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
 {
-	fx(0.0f, 0.0f, 0.0f, a_obj.m_currentMovement.m_directionNSpeed);
+	SetVector(0.0f, 0.0f, 0.0f, a_obj.m_currentMovement.m_directionNSpeed);
 }
-internal static void ge(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
+internal static void MoveStraight(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
 {
-	ft(a_obj, a_objDef, a_storage);
+	MoveObject(a_obj, a_objDef, a_storage);
 }
-internal static void gf(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
+internal static void MoveTowardsPlayer(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
 {
-	gc(a_obj, a_objDef, a_storage, -1.0f);
+	MoveAwayFromPlayer(a_obj, a_objDef, a_storage, -1.0f);
 }
-internal static void gg(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
+internal static void CircleMovement(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, BackEndXNA.PreAllocatedStorage a_storage)
 {
 	BackEndXNA.MovementValues movement;
 	BackEndXNA.Vector position;
@@ -883,60 +883,60 @@ internal static void gg(BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefini
 	angle = a_obj.m_xtraByte;
 	radius = a_obj.m_xtraInt;
 	center = a_obj.m_startPosition;
-	targetX = (float)((double)bz(angle) * (double)radius + center.m_x);
+	targetX = (float)((double)CosByteAngle(angle) * (double)radius + center.m_x);
 	target.m_x = targetX;
-	cosine = bz((byte)(angle + 64));
+	cosine = CosByteAngle((byte)(angle + 64));
 	target.m_z = (float)(center.m_z + (double)radius * (double)cosine);
 	direction.m_x = (float)((double)targetX - (double)position.m_x);
 	direction.m_z = (float)((double)target.m_z - (double)position.m_z);
-	if (ft(a_obj, a_objDef, a_storage) != 0)
+	if (MoveObject(a_obj, a_objDef, a_storage) != 0)
 	{
 		a_obj.m_xtraByte = (byte)(a_obj.m_xtraByte + 2);
 	}
 }
-internal static void gh(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+internal static void UpdateMovementPattern(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
 {
 	switch (a_obj.m_movementPattern - 1)
 	{
 	case 0:
-		fv(a_obj, a_objDef, a_storage, 1);
+		SentryMovement(a_obj, a_objDef, a_storage, 1);
 		break;
 	case 1:
-		fv(a_obj, a_objDef, a_storage, 0);
+		SentryMovement(a_obj, a_objDef, a_storage, 0);
 		break;
 	case 2:
-		fy(a_obj, a_objDef, a_storage, 1);
+		FollowWallMovement(a_obj, a_objDef, a_storage, 1);
 		break;
 	case 3:
-		fy(a_obj, a_objDef, a_storage, 0);
+		FollowWallMovement(a_obj, a_objDef, a_storage, 0);
 		break;
 	case 4:
-		gc(a_obj, a_objDef, a_storage);
+		MoveAwayFromPlayer(a_obj, a_objDef, a_storage);
 		break;
 	case 5:
-		gd(a_obj, a_objDef, a_storage);
+		HoldPosition(a_obj, a_objDef, a_storage);
 		break;
 	case 6:
-		ft(a_obj, a_objDef, a_storage);
+		MoveObject(a_obj, a_objDef, a_storage);
 		break;
 	case 7:
-		gf(a_obj, a_objDef, a_storage);
+		MoveTowardsPlayer(a_obj, a_objDef, a_storage);
 		break;
 	case 8:
-		ft(a_obj, a_objDef, a_storage);
+		MoveObject(a_obj, a_objDef, a_storage);
 		break;
 	case 9:
-		gg(a_obj, a_objDef, a_storage);
+		CircleMovement(a_obj, a_objDef, a_storage);
 		break;
 	case 10:
-		fv(a_obj, a_objDef, a_storage, 3);
+		SentryMovement(a_obj, a_objDef, a_storage, 3);
 		break;
 	case 11:
-		fv(a_obj, a_objDef, a_storage, 2);
+		SentryMovement(a_obj, a_objDef, a_storage, 2);
 		break;
 	}
 }
-internal static float gi(BackEndXNA.Vector a_lhs, BackEndXNA.Vector a_rhs)
+internal static float DistanceSquared(BackEndXNA.Vector a_lhs, BackEndXNA.Vector a_rhs)
 {
 	double dX = 0.0;
 	double dY = 0.0;
@@ -952,7 +952,7 @@ internal static float gi(BackEndXNA.Vector a_lhs, BackEndXNA.Vector a_rhs)
 	dZ = deltaZ;
 	return (float)(dX * dX + dY * dY + dZ * dZ);
 }
-internal static float gj(BackEndXNA.PreAllocatedStorage a_storage, float a_lifeToAffect, BackEndXNA.ObjectCaps a_lifeOwnersCaps, BackEndXNA.ObjectCaps a_attackersCaps)
+internal static float ApplyAttackDamage(BackEndXNA.PreAllocatedStorage a_storage, float a_lifeToAffect, BackEndXNA.ObjectCaps a_lifeOwnersCaps, BackEndXNA.ObjectCaps a_attackersCaps)
 {
 	int i = 0;
 	float damage = 0.0f;
@@ -967,7 +967,7 @@ internal static float gj(BackEndXNA.PreAllocatedStorage a_storage, float a_lifeT
 	} while (i != 11);
 	return (float)((double)a_lifeToAffect - (double)damage);
 }
-internal static float gk(BackEndXNA.PreAllocatedStorage a_storage, float a_lifeToAffect, BackEndXNA.ObjectCaps a_lifeOwnersCaps, BackEndXNA.ObjectCaps a_attackersCaps)
+internal static float ApplyCollisionDamage(BackEndXNA.PreAllocatedStorage a_storage, float a_lifeToAffect, BackEndXNA.ObjectCaps a_lifeOwnersCaps, BackEndXNA.ObjectCaps a_attackersCaps)
 {
 	int i = 0;
 	float damage = 0.0f;

@@ -1,6 +1,6 @@
 partial class Module1
 {
-    internal static void gl(BackEndXNA.PreAllocatedStorage a_storage, int a_tx, int a_ty, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void DamageObjectsOnTile(BackEndXNA.PreAllocatedStorage a_storage, int a_tx, int a_ty, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
         int currentObjectInstanceLinkInstanceId = GetTile(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
 
@@ -19,9 +19,9 @@ partial class Module1
                     {
                         if ((l_levelFlags & 16) == 16)
                         {
-                            if (fr(a_obj.m_currentMovement.m_pos, a_objDef.m_collissionBox, l_curObj.m_currentMovement.m_pos, l_objDef.m_collissionBox) != 0)
+                            if (BoxesOverlap(a_obj.m_currentMovement.m_pos, a_objDef.m_collissionBox, l_curObj.m_currentMovement.m_pos, l_objDef.m_collissionBox) != 0)
                             {
-                                l_curObj.m_currentLifeLevels = gj(a_storage, l_curObj.m_currentLifeLevels, l_curObj.m_currentAccumulatedCaps, a_obj.m_currentAccumulatedCaps);
+                                l_curObj.m_currentLifeLevels = ApplyAttackDamage(a_storage, l_curObj.m_currentLifeLevels, l_curObj.m_currentAccumulatedCaps, a_obj.m_currentAccumulatedCaps);
                             }
                         }
                     }
@@ -32,7 +32,7 @@ partial class Module1
         }
     }
 
-    internal static void gm(BackEndXNA.PreAllocatedStorage a_storage, int a_tx, int a_ty, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void CollideWithObjectsOnTile(BackEndXNA.PreAllocatedStorage a_storage, int a_tx, int a_ty, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
         int currentObjectInstanceLinkInstanceId = GetTile(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
 
@@ -53,11 +53,11 @@ partial class Module1
                         {
                             if ((l_levelFlags & 16) == 16)
                             {
-                                if (fr(a_obj.m_currentMovement.m_pos, a_objDef.m_collissionBox, l_curObj.m_currentMovement.m_pos, l_objDef.m_collissionBox) != 0)
+                                if (BoxesOverlap(a_obj.m_currentMovement.m_pos, a_objDef.m_collissionBox, l_curObj.m_currentMovement.m_pos, l_objDef.m_collissionBox) != 0)
                                 {
                                     BackEndXNA.ObjectCaps l_objCaps = l_curObj.m_currentAccumulatedCaps;
-                                    l_curObj.m_currentLifeLevels = gk(a_storage, l_curObj.m_currentLifeLevels, l_objCaps, a_obj.m_currentAccumulatedCaps);
-                                    a_obj.m_currentLifeLevels = gk(a_storage, a_obj.m_currentLifeLevels, a_obj.m_currentAccumulatedCaps, l_objCaps);
+                                    l_curObj.m_currentLifeLevels = ApplyCollisionDamage(a_storage, l_curObj.m_currentLifeLevels, l_objCaps, a_obj.m_currentAccumulatedCaps);
+                                    a_obj.m_currentLifeLevels = ApplyCollisionDamage(a_storage, a_obj.m_currentLifeLevels, a_obj.m_currentAccumulatedCaps, l_objCaps);
                                 }
                             }
                         }
@@ -69,7 +69,7 @@ partial class Module1
         }
     }
 
-    internal static void gn(BackEndXNA.PlayerInstance a_player, float a_lifeLevels)
+    internal static void SetPlayerLife(BackEndXNA.PlayerInstance a_player, float a_lifeLevels)
     {
         if (a_player != null)
         {
@@ -93,7 +93,7 @@ partial class Module1
         }
     }
 
-    internal static void go(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void UpdateCollisionsAndRegeneration(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
         BackEndXNA.PlayerInstance l_player;
         BackEndXNA.ObjectCaps l_currentObjectCaps;
@@ -103,13 +103,13 @@ partial class Module1
         {
             l_player = a_storage.m_players[1];
 
-            if (fr(l_player.m_currentMovement.m_pos, a_storage.m_shipTypes[l_player.m_shipTypeId].m_collissionBox, a_obj.m_currentMovement.m_pos, a_objDef.m_collissionBox) != 0)
+            if (BoxesOverlap(l_player.m_currentMovement.m_pos, a_storage.m_shipTypes[l_player.m_shipTypeId].m_collissionBox, a_obj.m_currentMovement.m_pos, a_objDef.m_collissionBox) != 0)
             {
-                Module1.gn(l_player, gk(a_storage, l_player.m_currentLifeLevels, l_player.m_currentAccumulatedCaps, a_obj.m_currentAccumulatedCaps));
+                Module1.SetPlayerLife(l_player, ApplyCollisionDamage(a_storage, l_player.m_currentLifeLevels, l_player.m_currentAccumulatedCaps, a_obj.m_currentAccumulatedCaps));
 
                 if ((byte)(a_obj.m_flags & 1) == 1 || (a_storage.m_gameStateFlags & 2) == 2)
                 {
-                    a_obj.m_currentLifeLevels = gk(a_storage, a_obj.m_currentLifeLevels, a_obj.m_currentAccumulatedCaps, l_player.m_currentAccumulatedCaps);
+                    a_obj.m_currentLifeLevels = ApplyCollisionDamage(a_storage, a_obj.m_currentLifeLevels, a_obj.m_currentAccumulatedCaps, l_player.m_currentAccumulatedCaps);
                 }
             }
         }
@@ -120,10 +120,10 @@ partial class Module1
             BackEndXNA.Vector v = a_obj.m_currentMovement.m_pos;
             l_tx = (int)((double)v.m_x * 0.0078125);
             l_ty = (int)((double)v.m_z * 0.0078125);
-            gm(a_storage, l_tx, l_ty, a_obj, a_objDef);
-            gm(a_storage, l_tx + 1, l_ty, a_obj, a_objDef);
-            gm(a_storage, l_tx, l_ty + 1, a_obj, a_objDef);
-            gm(a_storage, l_tx + 1, l_ty + 1, a_obj, a_objDef);
+            CollideWithObjectsOnTile(a_storage, l_tx, l_ty, a_obj, a_objDef);
+            CollideWithObjectsOnTile(a_storage, l_tx + 1, l_ty, a_obj, a_objDef);
+            CollideWithObjectsOnTile(a_storage, l_tx, l_ty + 1, a_obj, a_objDef);
+            CollideWithObjectsOnTile(a_storage, l_tx + 1, l_ty + 1, a_obj, a_objDef);
         }
         if ((double)a_obj.m_currentLifeLevels < (double)a_objDef.m_startLifeLevels)
         {
@@ -143,7 +143,7 @@ partial class Module1
         }
     }
 
-    internal static int gp(BackEndXNA.ObjectInstance a_obj, byte a_newPattern)
+    internal static int SetMovementPattern(BackEndXNA.ObjectInstance a_obj, byte a_newPattern)
     {
         byte l_oldPattern = a_obj.m_movementPattern;
 
@@ -156,54 +156,54 @@ partial class Module1
         return 0;
     }
 
-    internal static void gq(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void StraightBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
-        gp(a_obj, 7);
+        SetMovementPattern(a_obj, 7);
     }
 
-    internal static void gr(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void ShotBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
-        gp(a_obj, 9);
+        SetMovementPattern(a_obj, 9);
     }
 
-    internal static void gs(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void FollowRightWallBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
-        gp(a_obj, 4);
+        SetMovementPattern(a_obj, 4);
     }
 
-    internal static void gt(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void FollowLeftWallBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
-        gp(a_obj, 3);
+        SetMovementPattern(a_obj, 3);
     }
 
-    internal static void gu(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void HoldPositionBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
-        gp(a_obj, 6);
+        SetMovementPattern(a_obj, 6);
     }
 
-    internal static void gv(BackEndXNA.Vector a_destVector, BackEndXNA.Vector a_vector)
+    internal static void CopyVector(BackEndXNA.Vector a_destVector, BackEndXNA.Vector a_vector)
     {
         a_destVector.m_x = a_vector.m_x;
         a_destVector.m_y = a_vector.m_y;
         a_destVector.m_z = a_vector.m_z;
     }
 
-    internal static void gw(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void WanderBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
         if (a_storage.m_currentTime >= a_obj.m_nextInteractionTime)
         {
-            byte l_angle = hm(a_storage, 255);
+            byte l_angle = NextRandom(a_storage, 255);
             float l_topSpeed = a_obj.m_currentAccumulatedCaps.m_topSpeed;
             BackEndXNA.Vector l_direction = a_obj.m_currentMovement.m_directionNSpeed;
-            l_direction.m_x = bz(l_angle) * l_topSpeed;
+            l_direction.m_x = CosByteAngle(l_angle) * l_topSpeed;
             l_direction.m_y = 0.0f;
-            l_direction.m_z = bz((byte)(l_angle + 64)) * l_topSpeed;
+            l_direction.m_z = CosByteAngle((byte)(l_angle + 64)) * l_topSpeed;
             a_obj.m_nextInteractionTime = (int)(a_storage.m_currentTime + a_objDef.xtraFloat);
         }
-        gp(a_obj, 9);
+        SetMovementPattern(a_obj, 9);
     }
 
-    internal static void gx(BackEndXNA.ObjectInstance a_obj)
+    internal static void SetCirclePattern(BackEndXNA.ObjectInstance a_obj)
     {
         byte obj_movementPattern = a_obj.m_movementPattern;
         if (obj_movementPattern != 10)
@@ -213,7 +213,7 @@ partial class Module1
         }
     }
 
-    internal static void gy(BackEndXNA.ObjectInstance a_obj)
+    internal static void CircleHereBehaviour(BackEndXNA.ObjectInstance a_obj)
     {
         byte obj_movementPattern = a_obj.m_movementPattern;
         if (obj_movementPattern != 10)
@@ -228,7 +228,7 @@ partial class Module1
         }
     }
 
-    internal static void gz(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void ChaseBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
         byte obj_movementPattern = a_obj.m_movementPattern;
         if (obj_movementPattern != 8)
@@ -238,7 +238,7 @@ partial class Module1
         }
     }
 
-    internal static void ha(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void FleeBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
         byte obj_movementPattern = a_obj.m_movementPattern;
         if (obj_movementPattern != 5)
@@ -248,54 +248,54 @@ partial class Module1
         }
     }
 
-    internal static void hb(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void CircleBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
-        gx(a_obj);
+        SetCirclePattern(a_obj);
     }
 
-    internal static void hd(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
+    internal static void PatrolBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
     {
         switch (a_enemyType - 1)
         {
             case 0:
             {
-                gp(a_obj, 1);
+                SetMovementPattern(a_obj, 1);
                 break;
             }
             case 1:
             {
-                gp(a_obj, 2);
+                SetMovementPattern(a_obj, 2);
                 break;
             }
             case 2:
             {
-                gp(a_obj, 3);
+                SetMovementPattern(a_obj, 3);
                 break;
             }
             case 3:
             {
-                gp(a_obj, 4);
+                SetMovementPattern(a_obj, 4);
                 break;
             }
             case 10:
             {
-                gp(a_obj, 11);
+                SetMovementPattern(a_obj, 11);
                 break;
             }
             case 11:
             {
-                gp(a_obj, 12);
+                SetMovementPattern(a_obj, 12);
                 break;
             }
         }
     }
 
-    internal static void he(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
+    internal static void ChaseWhenNearBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
     {
         float l_distToPlayer;
         float l_interactionRadius;
 
-        l_distToPlayer = gi(a_obj.m_currentMovement.m_pos, a_storage.m_players[1].m_currentMovement.m_pos);
+        l_distToPlayer = DistanceSquared(a_obj.m_currentMovement.m_pos, a_storage.m_players[1].m_currentMovement.m_pos);
         l_interactionRadius = a_objDef.m_interactionRadius2;
         if (l_distToPlayer < (double)l_interactionRadius * l_interactionRadius)
         {
@@ -304,16 +304,16 @@ partial class Module1
             {
                 a_obj.m_previousPattern = obj_movementPattern;
                 a_obj.m_movementPattern = 8;
-                fk(a_obj);
+                StoreStartMovement(a_obj);
             }
         }
         else
         {
-            Module1.hd(a_storage, a_obj, a_objDef, a_enemyType);
+            Module1.PatrolBehaviour(a_storage, a_obj, a_objDef, a_enemyType);
         }
     }
 
-    internal static void hf(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
+    internal static void SetStraightPattern(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
     {
         byte obj_movementPattern = a_obj.m_movementPattern;
         if (obj_movementPattern != 7)
@@ -323,15 +323,15 @@ partial class Module1
         }
     }
 
-    internal static void hg(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
+    internal static void TargetShotBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
     {
         if (a_obj.m_movementPattern != 7)
         {
-            hh(a_storage, a_obj);
+            HomingShotBehaviour(a_storage, a_obj);
         }
     }
 
-    internal static void hh(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
+    internal static void HomingShotBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
     {
         BackEndXNA.ObjectInstance l_target = null;
         float l_closestDist = 0.0f;
@@ -343,7 +343,7 @@ partial class Module1
             int l_flags = a_storage.m_objectDefinitions[l_curObj.m_objectDefId].m_flags;
             if (l_curObj.m_instanceId != 0 && l_curObj.m_objectDefId > 149 && (l_flags & 16) == 16 && (l_flags & 1024) == 0)
             {
-                float l_dist = gi(l_curObj.m_currentMovement.m_pos, l_pos);
+                float l_dist = DistanceSquared(l_curObj.m_currentMovement.m_pos, l_pos);
                 if (l_target == null || l_dist < l_closestDist)
                 {
                     l_target = l_curObj;
@@ -354,13 +354,13 @@ partial class Module1
         if (l_target != null)
         {
             BackEndXNA.Vector l_targetPos = l_target.m_currentMovement.m_pos;
-            float l_speed = a_obj.m_currentAccumulatedCaps.m_topSpeed * ga(l_closestDist);
-            fx((l_targetPos.m_x - l_pos.m_x) * l_speed, (l_targetPos.m_y - l_pos.m_y) * l_speed, (l_targetPos.m_z - l_pos.m_z) * l_speed, a_obj.m_currentMovement.m_directionNSpeed);
+            float l_speed = a_obj.m_currentAccumulatedCaps.m_topSpeed * InverseSqrt(l_closestDist);
+            SetVector((l_targetPos.m_x - l_pos.m_x) * l_speed, (l_targetPos.m_y - l_pos.m_y) * l_speed, (l_targetPos.m_z - l_pos.m_z) * l_speed, a_obj.m_currentMovement.m_directionNSpeed);
         }
-        gp(a_obj, 7);
+        SetMovementPattern(a_obj, 7);
     }
 
-    internal static void hi(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
+    internal static void FleeWhenWeakBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
     {
         if (a_obj.m_currentLifeLevels < 175.0f)
         {
@@ -373,17 +373,17 @@ partial class Module1
         }
         else
         {
-            Module1.he(a_storage, a_obj, a_objDef, a_enemyType);
+            Module1.ChaseWhenNearBehaviour(a_storage, a_obj, a_objDef, a_enemyType);
         }
     }
 
-    internal static void hj(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
+    internal static void HoldOrChaseBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
     {
         float l_distToPlayer;
         float l_weaponInteractionRadius;
         float l_defenseInteractionRadius;
 
-        l_distToPlayer = gi(a_obj.m_currentMovement.m_pos, a_storage.m_players[1].m_currentMovement.m_pos);
+        l_distToPlayer = DistanceSquared(a_obj.m_currentMovement.m_pos, a_storage.m_players[1].m_currentMovement.m_pos);
         l_weaponInteractionRadius = a_objDef.m_interactionRadius;
         l_defenseInteractionRadius = a_objDef.m_interactionRadius2;
         if (l_distToPlayer < (l_weaponInteractionRadius * l_weaponInteractionRadius) * 0.800000011920929)
@@ -402,21 +402,21 @@ partial class Module1
             {
                 a_obj.m_previousPattern = obj_movementPattern;
                 a_obj.m_movementPattern = 8;
-                fk(a_obj);
+                StoreStartMovement(a_obj);
             }
         }
         else
         {
-            Module1.hd(a_storage, a_obj, a_objDef, a_enemyType);
+            Module1.PatrolBehaviour(a_storage, a_obj, a_objDef, a_enemyType);
         }
     }
 
-    internal static void hk(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
+    internal static void FleeWhenCloseBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef, int a_enemyType)
     {
         float l_distToPlayer;
         float l_weaponInteractionRadius;
 
-        l_distToPlayer = gi(a_obj.m_currentMovement.m_pos, a_storage.m_players[1].m_currentMovement.m_pos);
+        l_distToPlayer = DistanceSquared(a_obj.m_currentMovement.m_pos, a_storage.m_players[1].m_currentMovement.m_pos);
         l_weaponInteractionRadius = a_objDef.m_interactionRadius;
         if (l_distToPlayer < (l_weaponInteractionRadius *  l_weaponInteractionRadius) * 0.6000000238418579)
         {
@@ -429,11 +429,11 @@ partial class Module1
         }
         else
         {
-            Module1.hj(a_storage, a_obj, a_objDef, a_enemyType);
+            Module1.HoldOrChaseBehaviour(a_storage, a_obj, a_objDef, a_enemyType);
         }
     }
 
-    internal static void hl(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void UpdateBehaviour(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
         if (a_obj.m_behaviourPattern == 0)
         {
@@ -443,127 +443,127 @@ partial class Module1
         switch (a_obj.m_behaviourPattern - 1)
         {
             case 0:
-                hd(a_storage, a_obj, a_objDef, 1);
+                PatrolBehaviour(a_storage, a_obj, a_objDef, 1);
                 return;
             case 1:
-                hd(a_storage, a_obj, a_objDef, 2);
+                PatrolBehaviour(a_storage, a_obj, a_objDef, 2);
                 return;
             case 2:
-                he(a_storage, a_obj, a_objDef, 1);
+                ChaseWhenNearBehaviour(a_storage, a_obj, a_objDef, 1);
                 return;
             case 3:
-                he(a_storage, a_obj, a_objDef, 2);
+                ChaseWhenNearBehaviour(a_storage, a_obj, a_objDef, 2);
                 return;
             case 4:
-                hi(a_storage, a_obj, a_objDef, 1);
+                FleeWhenWeakBehaviour(a_storage, a_obj, a_objDef, 1);
                 return;
             case 5:
-                hi(a_storage, a_obj, a_objDef, 2);
+                FleeWhenWeakBehaviour(a_storage, a_obj, a_objDef, 2);
                 return;
             case 6:
-                hj(a_storage, a_obj, a_objDef, 1);
+                HoldOrChaseBehaviour(a_storage, a_obj, a_objDef, 1);
                 return;
             case 7:
-                hj(a_storage, a_obj, a_objDef, 2);
+                HoldOrChaseBehaviour(a_storage, a_obj, a_objDef, 2);
                 return;
             case 8:
-                hk(a_storage, a_obj, a_objDef, 1);
+                FleeWhenCloseBehaviour(a_storage, a_obj, a_objDef, 1);
                 return;
             case 9:
-                hk(a_storage, a_obj, a_objDef, 2);
+                FleeWhenCloseBehaviour(a_storage, a_obj, a_objDef, 2);
                 return;
             case 10:
-                hd(a_storage, a_obj, a_objDef, 3);
+                PatrolBehaviour(a_storage, a_obj, a_objDef, 3);
                 return;
             case 11:
-                hd(a_storage, a_obj, a_objDef, 4);
+                PatrolBehaviour(a_storage, a_obj, a_objDef, 4);
                 return;
             case 12:
-                he(a_storage, a_obj, a_objDef, 3);
+                ChaseWhenNearBehaviour(a_storage, a_obj, a_objDef, 3);
                 return;
             case 13:
-                he(a_storage, a_obj, a_objDef, 4);
+                ChaseWhenNearBehaviour(a_storage, a_obj, a_objDef, 4);
                 return;
             case 14:
-                hi(a_storage, a_obj, a_objDef, 3);
+                FleeWhenWeakBehaviour(a_storage, a_obj, a_objDef, 3);
                 return;
             case 15:
-                hi(a_storage, a_obj, a_objDef, 4);
+                FleeWhenWeakBehaviour(a_storage, a_obj, a_objDef, 4);
                 return;
             case 16:
-                hj(a_storage, a_obj, a_objDef, 3);
+                HoldOrChaseBehaviour(a_storage, a_obj, a_objDef, 3);
                 return;
             case 17:
-                hj(a_storage, a_obj, a_objDef, 4);
+                HoldOrChaseBehaviour(a_storage, a_obj, a_objDef, 4);
                 return;
             case 18:
-                hk(a_storage, a_obj, a_objDef, 3);
+                FleeWhenCloseBehaviour(a_storage, a_obj, a_objDef, 3);
                 return;
             case 19:
-                hk(a_storage, a_obj, a_objDef, 4);
+                FleeWhenCloseBehaviour(a_storage, a_obj, a_objDef, 4);
                 return;
             case 20:
-                gq(a_storage, a_obj, a_objDef);
+                StraightBehaviour(a_storage, a_obj, a_objDef);
                 return;
             case 21:
-                gr(a_storage, a_obj, a_objDef);
+                ShotBehaviour(a_storage, a_obj, a_objDef);
                 return;
             case 22:
             case 23:
                 return;
             case 24:
-                gt(a_storage, a_obj, a_objDef);
+                FollowLeftWallBehaviour(a_storage, a_obj, a_objDef);
                 return;
             case 25:
-                gs(a_storage, a_obj, a_objDef);
+                FollowRightWallBehaviour(a_storage, a_obj, a_objDef);
                 return;
             case 26:
-                gu(a_storage, a_obj, a_objDef);
+                HoldPositionBehaviour(a_storage, a_obj, a_objDef);
                 return;
             case 27:
-                hb(a_storage, a_obj, a_objDef);
+                CircleBehaviour(a_storage, a_obj, a_objDef);
                 return;
             case 28:
-                gy(a_obj);
+                CircleHereBehaviour(a_obj);
                 return;
             case 29:
-                gz(a_storage, a_obj, a_objDef);
+                ChaseBehaviour(a_storage, a_obj, a_objDef);
                 return;
             case 30:
-                gw(a_storage, a_obj, a_objDef);
+                WanderBehaviour(a_storage, a_obj, a_objDef);
                 return;
             case 31:
-                ha(a_storage, a_obj, a_objDef);
+                FleeBehaviour(a_storage, a_obj, a_objDef);
                 return;
             case 32:
-                hd(a_storage, a_obj, a_objDef, 11);
+                PatrolBehaviour(a_storage, a_obj, a_objDef, 11);
                 return;
             case 33:
-                hd(a_storage, a_obj, a_objDef, 12);
+                PatrolBehaviour(a_storage, a_obj, a_objDef, 12);
                 return;
             case 34:
-                he(a_storage, a_obj, a_objDef, 11);
+                ChaseWhenNearBehaviour(a_storage, a_obj, a_objDef, 11);
                 return;
             case 35:
-                he(a_storage, a_obj, a_objDef, 12);
+                ChaseWhenNearBehaviour(a_storage, a_obj, a_objDef, 12);
                 return;
             case 36:
-                hi(a_storage, a_obj, a_objDef, 11);
+                FleeWhenWeakBehaviour(a_storage, a_obj, a_objDef, 11);
                 return;
             case 37:
-                hi(a_storage, a_obj, a_objDef, 12);
+                FleeWhenWeakBehaviour(a_storage, a_obj, a_objDef, 12);
                 return;
             case 38:
-                hj(a_storage, a_obj, a_objDef, 11);
+                HoldOrChaseBehaviour(a_storage, a_obj, a_objDef, 11);
                 return;
             case 39:
-                hj(a_storage, a_obj, a_objDef, 12);
+                HoldOrChaseBehaviour(a_storage, a_obj, a_objDef, 12);
                 return;
             case 40:
-                hk(a_storage, a_obj, a_objDef, 11);
+                FleeWhenCloseBehaviour(a_storage, a_obj, a_objDef, 11);
                 return;
             case 41:
-                hk(a_storage, a_obj, a_objDef, 12);
+                FleeWhenCloseBehaviour(a_storage, a_obj, a_objDef, 12);
                 return;
             case 42:
             case 43:
@@ -575,7 +575,7 @@ partial class Module1
             case 49:
             case 50:
             case 51:
-                hf(a_storage, a_obj);
+                SetStraightPattern(a_storage, a_obj);
                 return;
             case 52:
             case 53:
@@ -587,7 +587,7 @@ partial class Module1
             case 59:
             case 60:
             case 61:
-                hg(a_storage, a_obj);
+                TargetShotBehaviour(a_storage, a_obj);
                 return;
             case 62:
             case 63:
@@ -599,12 +599,12 @@ partial class Module1
             case 69:
             case 70:
             case 71:
-                hh(a_storage, a_obj);
+                HomingShotBehaviour(a_storage, a_obj);
                 return;
         }
     }
 
-    internal static byte hm(BackEndXNA.PreAllocatedStorage a_storage, byte a_maxNumber)
+    internal static byte NextRandom(BackEndXNA.PreAllocatedStorage a_storage, byte a_maxNumber)
     {
         int rand1;
         int rand2;
@@ -619,7 +619,7 @@ partial class Module1
         return (byte)((rand1 % a_maxNumber) + (l_newSeed1 * 0x10000));
     }
 
-    internal static byte hn(BackEndXNA.PreAllocatedStorage a_storage, byte a_playerId)
+    internal static byte AllocateBonus(BackEndXNA.PreAllocatedStorage a_storage, byte a_playerId)
     {
         BackEndXNA.BonusDefinition l_bonus;
         byte upperBonusDefMemoryPos;
@@ -634,12 +634,12 @@ partial class Module1
         return l_bonus.m_bonusId;
     }
 
-    internal static BackEndXNA.BonusDefinition ho(BackEndXNA.PreAllocatedStorage a_storage, byte a_bonusId)
+    internal static BackEndXNA.BonusDefinition GetBonus(BackEndXNA.PreAllocatedStorage a_storage, byte a_bonusId)
     {
         return a_storage.m_bonuses[a_bonusId];
     }
 
-    internal static void hp(BackEndXNA.PreAllocatedStorage a_storage, byte a_capsToAddTo, byte a_capsToAdd)
+    internal static void AppendCapsLinks(BackEndXNA.PreAllocatedStorage a_storage, byte a_capsToAddTo, byte a_capsToAdd)
     {
         BackEndXNA.ObjectCapsLinkInstance[] m_objectCaps;
         byte l_tempLinkId;
@@ -664,9 +664,9 @@ partial class Module1
         {
             do
             {
-                if (ep(a_storage) != 0)
+                if (AllocateObjectCaps(a_storage) != 0)
                 {
-                    l_tempLinkId = eq(a_storage, l_tempLinkToAdd.m_objectCapsId);
+                    l_tempLinkId = CreateObjectCapsLink(a_storage, l_tempLinkToAdd.m_objectCapsId);
                     if (l_tempLinkId != 0)
                     {
                         l_tempLinkInstance.m_nextLinkInstance = l_tempLinkId;
@@ -684,7 +684,7 @@ partial class Module1
         }
     }
 
-    internal static void hq(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.PlayerInstance a_player, byte a_bonusId)
+    internal static void ApplyBonus(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.PlayerInstance a_player, byte a_bonusId)
     {
         BackEndXNA.PlayerInstance l_bonusesPlayer;
         byte l_curShipTypeId;
@@ -697,13 +697,13 @@ partial class Module1
             a_player.m_shipTypeId = l_curShipTypeId;
         }
 
-        Module1.gn(a_player, (l_bonusesPlayer.m_currentLifeLevels + a_player.m_currentLifeLevels));
+        Module1.SetPlayerLife(a_player, (l_bonusesPlayer.m_currentLifeLevels + a_player.m_currentLifeLevels));
 
-        Module1.hp(a_storage, a_player.m_objectCapsLinkInstanceId, l_bonusesPlayer.m_objectCapsLinkInstanceId);
-        fg(a_storage, a_player.m_currentAccumulatedCaps, a_player.m_objectCapsLinkInstanceId, (byte)0);
+        Module1.AppendCapsLinks(a_storage, a_player.m_objectCapsLinkInstanceId, l_bonusesPlayer.m_objectCapsLinkInstanceId);
+        AccumulateCaps(a_storage, a_player.m_currentAccumulatedCaps, a_player.m_objectCapsLinkInstanceId, (byte)0);
     }
 
-    internal static sbyte hr(BackEndXNA.PlayerInstance a_player, int a_objInstanceId)
+    internal static sbyte AddToInventory(BackEndXNA.PlayerInstance a_player, int a_objInstanceId)
     {
         int l_inventoryCount;
 
@@ -726,7 +726,7 @@ partial class Module1
         return 0;
     }
 
-    internal static int hs(BackEndXNA.PreAllocatedStorage a_storage, int a_keyType, int a_keyCount)
+    internal static int HasKeys(BackEndXNA.PreAllocatedStorage a_storage, int a_keyType, int a_keyCount)
     {
         BackEndXNA.PlayerInstance l_player;
         int l_inventoryId;
@@ -755,7 +755,7 @@ partial class Module1
         return a_keyCount <= 0 ? 1 : 0;
     }
 
-    internal static void ht(BackEndXNA.PreAllocatedStorage a_storage, int a_keyType, int a_keyCount)
+    internal static void UseKeys(BackEndXNA.PreAllocatedStorage a_storage, int a_keyType, int a_keyCount)
     {
         int l_reqCount;
         int l_reqType;
@@ -783,7 +783,7 @@ partial class Module1
                 if ((byte)l_neededObjExtendedTypeId == l_reqType)
                 {
                     l_reqCount -= 1;
-                    iy(a_storage, l_inventoryPos);
+                    UseInventoryItem(a_storage, l_inventoryPos);
                     if (l_reqCount == 0)
                     {
                         break;
@@ -798,7 +798,7 @@ partial class Module1
         }
     }
 
-    internal static void hu(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void CheckDeath(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
         int l_objInstanceId;
         float l_currentLifeLevels;
@@ -834,13 +834,13 @@ partial class Module1
                     l_exCurObjCell = a_objDef.m_extendedTypeId;
                     l_numberOfCells = l_exCurObjCell & 15;
                     l_objCells = l_exCurObjCell >> 4;
-                    if (hs(a_storage, (int)l_objCells, (int)l_numberOfCells) == 0)
+                    if (HasKeys(a_storage, (int)l_objCells, (int)l_numberOfCells) == 0)
                     {
                         a_obj.m_currentLifeLevels = a_objDef.m_startLifeLevels;
                         a_obj.m_instanceId = l_i;
                         return;
                     }
-                    ht(a_storage, (int)l_objCells, (int)l_numberOfCells);
+                    UseKeys(a_storage, (int)l_objCells, (int)l_numberOfCells);
                 }
                 a_storage.m_deadObjectInstanceIds[a_storage.m_deadObjectCount] = l_i;
                 a_storage.m_deadObjectCount = a_storage.m_deadObjectCount + 1;
@@ -856,7 +856,7 @@ partial class Module1
                     }
                     if ((byte)(l_objDefId & 8) == 8)
                     {
-                        l_objInListPosition = hr(a_storage.m_players[1], l_i);
+                        l_objInListPosition = AddToInventory(a_storage.m_players[1], l_i);
                         if (l_objInListPosition != 0)
                         {
                             return;
@@ -870,10 +870,10 @@ partial class Module1
                 l_numberOfBonusIdsInList = a_objDef.m_numberOfBonusIdsInList;
                 if (l_numberOfBonusIdsInList > 0)
                 {
-                    l_gfxId = a_objDef.m_possibleBonusIdToLeave[((uint)Module1.hm(a_storage, l_numberOfBonusIdsInList))];
+                    l_gfxId = a_objDef.m_possibleBonusIdToLeave[((uint)Module1.NextRandom(a_storage, l_numberOfBonusIdsInList))];
                     if (l_gfxId != 0)
                     {
-                        Module1.hq(a_storage, a_storage.m_players[1], l_gfxId);
+                        Module1.ApplyBonus(a_storage, a_storage.m_players[1], l_gfxId);
                     }
                 }
                 l_numberOfCells = a_objDef.m_numberOfDropObjects;
@@ -887,17 +887,17 @@ partial class Module1
                             l_dropObjectId = a_objDef.m_dropObjectIds[l_objInListPosition];
                             if (l_dropObjectId != 0)
                             {
-                                l_dropObjInstanceId = Module1.fe(a_storage, l_dropObjectId);
+                                l_dropObjInstanceId = Module1.AllocateObjectInstance(a_storage, l_dropObjectId);
                                 if (l_dropObjInstanceId != 0)
                                 {
                                     l_dropObj = a_storage.m_objectInstances[l_dropObjInstanceId].m_objectInstance;
-                                    Module1.fh(a_storage, l_dropObj);
+                                    Module1.ResetObjectInstance(a_storage, l_dropObj);
                                     l_curObjMovementPos2 = a_obj.m_currentMovement.m_pos;
                                     l_curObjStartPosition = l_dropObj.m_startPosition;
                                     l_curObjStartPosition.m_x = l_curObjMovementPos2.m_x;
                                     l_curObjStartPosition.m_y = l_curObjMovementPos2.m_y;
                                     l_curObjStartPosition.m_z = l_curObjMovementPos2.m_z;
-                                    gv(l_dropObj.m_currentMovement.m_pos, l_curObjStartPosition);
+                                    CopyVector(l_dropObj.m_currentMovement.m_pos, l_curObjStartPosition);
                                 }
                             }
                             l_objInListPosition = l_objInListPosition + 1;
@@ -906,12 +906,12 @@ partial class Module1
                     }
                 }
                 a_obj.m_instanceId = l_i;
-                Module1.fj(a_storage, a_obj);
+                Module1.FreeObjectInstance(a_storage, a_obj);
             }
         }
     }
 
-    internal static void hv(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void ShootAtPlayer(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
         int l_objInstanceId;
         BackEndXNA.Vector l_newDirVector;
@@ -928,13 +928,13 @@ partial class Module1
         {
             if (a_storage.m_currentTime - a_obj.m_lastShotTime > l_objCurCaps.m_shotIntervalInTicks)
             {
-                l_objInstanceId = fe(a_storage, l_objShotTypeId);
+                l_objInstanceId = AllocateObjectInstance(a_storage, l_objShotTypeId);
                 if (l_objInstanceId != 0)
                 {
                     a_obj.m_lastShotTime = a_storage.m_currentTime;
-                    fh(a_storage, a_storage.m_objectInstances[l_objInstanceId].m_objectInstance);
+                    ResetObjectInstance(a_storage, a_storage.m_objectInstances[l_objInstanceId].m_objectInstance);
                     l_newInstance = a_storage.m_objectInstances[l_objInstanceId].m_objectInstance;
-                    gv(l_newInstance.m_currentMovement.m_pos, a_obj.m_currentMovement.m_pos);
+                    CopyVector(l_newInstance.m_currentMovement.m_pos, a_obj.m_currentMovement.m_pos);
                     l_objDefCurMovementPos = a_storage.m_players[1].m_currentMovement.m_pos;
                     l_objCurMovementPos = a_obj.m_currentMovement.m_pos;
                     l_objDestMovementPos.m_x = l_objDefCurMovementPos.m_x - l_objCurMovementPos.m_x;
@@ -945,7 +945,7 @@ partial class Module1
                     float l_newTopSpeed;
                     float l_newSpeedX;
                     l_newTopSpeed = (float)((double)l_newInstance.m_currentAccumulatedCaps.m_topSpeed *
-                            (double)ga((float)((double)l_objDestMovementPos.m_x * (double)l_objDestMovementPos.m_x +
+                            (double)InverseSqrt((float)((double)l_objDestMovementPos.m_x * (double)l_objDestMovementPos.m_x +
                             (double)l_objDestMovementPos.m_y * (double)l_objDestMovementPos.m_y +
                             (double)l_objDestMovementPos.m_z * (double)l_objDestMovementPos.m_z)));
                     l_newSpeedX = l_objDestMovementPos.m_x * l_newTopSpeed;
@@ -962,19 +962,19 @@ partial class Module1
     }
 
 
-    internal static void hw(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void HitPlayer(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
         BackEndXNA.PlayerInstance l_player;
 
         l_player = a_storage.m_players[1];
-        Module1.gn(l_player, gj(a_storage, l_player.m_currentLifeLevels, l_player.m_currentAccumulatedCaps, a_obj.m_currentAccumulatedCaps));
+        Module1.SetPlayerLife(l_player, ApplyAttackDamage(a_storage, l_player.m_currentLifeLevels, l_player.m_currentAccumulatedCaps, a_obj.m_currentAccumulatedCaps));
         if ((byte)(a_obj.m_flags & 1) == 1 || (a_storage.m_gameStateFlags & 2) == 2)
         {
-            a_obj.m_currentLifeLevels = gj(a_storage, a_obj.m_currentLifeLevels, a_obj.m_currentAccumulatedCaps, l_player.m_currentAccumulatedCaps);
+            a_obj.m_currentLifeLevels = ApplyAttackDamage(a_storage, a_obj.m_currentLifeLevels, a_obj.m_currentAccumulatedCaps, l_player.m_currentAccumulatedCaps);
         }
     }
 
-    internal static void hx(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
+    internal static void UpdateAttacks(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
         int l_tx;
         int l_ty;
@@ -984,7 +984,7 @@ partial class Module1
         float l_enemyInteractionRadiusIsquared;
 
         l_player = a_storage.m_players[1];
-        l_distanceToPlayer = gi(a_obj.m_currentMovement.m_pos, l_player.m_currentMovement.m_pos);
+        l_distanceToPlayer = DistanceSquared(a_obj.m_currentMovement.m_pos, l_player.m_currentMovement.m_pos);
         l_objLevelFlags = a_objDef.m_flags;
         if (((byte)(l_objLevelFlags & 16) == 16) || ((byte)(l_objLevelFlags & 1) == 1))
         {
@@ -993,12 +993,12 @@ partial class Module1
                 l_enemyInteractionRadiusIsquared = a_objDef.m_interactionRadius2;
                 if (l_distanceToPlayer < (double)l_enemyInteractionRadiusIsquared * l_enemyInteractionRadiusIsquared)
                 {
-                    hv(a_storage, a_obj, a_objDef);
+                    ShootAtPlayer(a_storage, a_obj, a_objDef);
                 }
             }
-            if (fr(l_player.m_currentMovement.m_pos, a_storage.m_shipTypes[l_player.m_shipTypeId].m_collissionBox, a_obj.m_currentMovement.m_pos, a_objDef.m_collissionBox) != 0)
+            if (BoxesOverlap(l_player.m_currentMovement.m_pos, a_storage.m_shipTypes[l_player.m_shipTypeId].m_collissionBox, a_obj.m_currentMovement.m_pos, a_objDef.m_collissionBox) != 0)
             {
-                hw(a_storage, a_obj, a_objDef);
+                HitPlayer(a_storage, a_obj, a_objDef);
             }
         }
         if ((byte)(l_objLevelFlags & 32) == 32)
@@ -1007,14 +1007,14 @@ partial class Module1
             vt34 = a_obj.m_currentMovement.m_pos;
             l_tx = (int)((double)vt34.m_x * 0.0078125);
             l_ty = (int)((double)vt34.m_z * 0.0078125);
-            Module1.gl(a_storage, l_tx, l_ty, a_obj, a_objDef);
-            Module1.gl(a_storage, l_tx + 1, l_ty, a_obj, a_objDef);
-            Module1.gl(a_storage, l_tx, l_ty + 1, a_obj, a_objDef);
-            Module1.gl(a_storage, l_tx + 1, l_ty + 1, a_obj, a_objDef);
+            Module1.DamageObjectsOnTile(a_storage, l_tx, l_ty, a_obj, a_objDef);
+            Module1.DamageObjectsOnTile(a_storage, l_tx + 1, l_ty, a_obj, a_objDef);
+            Module1.DamageObjectsOnTile(a_storage, l_tx, l_ty + 1, a_obj, a_objDef);
+            Module1.DamageObjectsOnTile(a_storage, l_tx + 1, l_ty + 1, a_obj, a_objDef);
         }
     }
 
-    internal static void hy(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
+    internal static void UpdateObject(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj)
     {
         if (a_obj.m_instanceId != 0)
         {
@@ -1030,22 +1030,22 @@ partial class Module1
                 a_storage.m_exitDirectionY = a_obj.m_currentMovement.m_pos.m_y - l_playerStartPosV.m_y;
                 a_storage.m_exitDirectionZ = a_obj.m_currentMovement.m_pos.m_z - l_playerStartPosV.m_z;
             }
-            Module1.gh(a_storage, a_obj, l_objDef);
-            Module1.hx(a_storage, a_obj, l_objDef);
-            Module1.go(a_storage, a_obj, l_objDef);
-            Module1.hl(a_storage, a_obj, l_objDef);
-            Module1.hu(a_storage, a_obj, l_objDef);
+            Module1.UpdateMovementPattern(a_storage, a_obj, l_objDef);
+            Module1.UpdateAttacks(a_storage, a_obj, l_objDef);
+            Module1.UpdateCollisionsAndRegeneration(a_storage, a_obj, l_objDef);
+            Module1.UpdateBehaviour(a_storage, a_obj, l_objDef);
+            Module1.CheckDeath(a_storage, a_obj, l_objDef);
         }
     }
 
-    internal static void hz(BackEndXNA.PreAllocatedStorage a_storage, int a_objId)
+    internal static void PushFreeObjectInstanceId(BackEndXNA.PreAllocatedStorage a_storage, int a_objId)
     {
         int pos = a_storage.m_objectInstanceFreeStackPos;
         a_storage.m_objectInstanceFreeStack[pos] = a_objId;
         a_storage.m_objectInstanceFreeStackPos = pos + 1;
     }
 
-    internal static void ia(BackEndXNA.PreAllocatedStorage a_storage)
+    internal static void PopulateTestWorld(BackEndXNA.PreAllocatedStorage a_storage)
     {
     }
 }

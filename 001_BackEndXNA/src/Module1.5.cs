@@ -2,7 +2,7 @@ using BackEndXNA;
 
 static partial class Module1
 {
-    internal static void ib(PreAllocatedStorage a_storage)
+    internal static void UpdateGems(PreAllocatedStorage a_storage)
     {        double t = a_storage.m_currentTime;
         double closestGemDist = 1E+12;
         
@@ -29,7 +29,7 @@ static partial class Module1
                 {
                     if (t - a_storage.m_gemsRemoveTime[index] > 1000.0)
                     {
-                        int id = fe(a_storage, a_storage.m_gemDef);
+                        int id = AllocateObjectInstance(a_storage, a_storage.m_gemDef);
                         ObjectInstance temp = a_storage.m_objectInstances[id].m_objectInstance;
 
                         temp.m_behaviourPattern = 0;
@@ -42,7 +42,7 @@ static partial class Module1
                         temp.m_xtraByte = 0;
                         temp.m_xtraInt = index;
                         temp.m_flags = 0;
-                        fh(a_storage, temp);
+                        ResetObjectInstance(a_storage, temp);
 
                         ClearMovement(temp.m_currentMovement);
                         Vector temp2 = a_storage.m_gemPos[index];
@@ -62,7 +62,7 @@ static partial class Module1
                         PlayerInstance playerOne = a_storage.m_players[1];
                         Vector gemVec = a_storage.m_gemPos[index];
                         Vector playerPos = playerOne.m_currentMovement.m_pos;
-                        double gemDist = gi(gemVec, playerPos);
+                        double gemDist = DistanceSquared(gemVec, playerPos);
 
                         if (gemDist < closestGemDist)
                         {
@@ -80,7 +80,7 @@ static partial class Module1
         }
     }
 
-    internal static void ic(PreAllocatedStorage a_storage)
+    internal static void UpdateObjects(PreAllocatedStorage a_storage)
     {
         int upperMemoryPos = a_storage.m_upperObjectInstanceMemoryPos;
         int id = 1;
@@ -89,12 +89,12 @@ static partial class Module1
         {
             do
             {
-                hy(a_storage, a_storage.m_objectInstances[id].m_objectInstance);
+                UpdateObject(a_storage, a_storage.m_objectInstances[id].m_objectInstance);
                 ++id;
             } while (id != upperMemoryPos);
         }
 
-        ib(a_storage);
+        UpdateGems(a_storage);
 
         id  = 1;
 
@@ -108,7 +108,7 @@ static partial class Module1
         }
     }
 
-    internal static void ie(PreAllocatedStorage a_storage)
+    internal static void ClearTileObjectLists(PreAllocatedStorage a_storage)
     {
         for (int i = 0; i < 3969; i++)
         {
@@ -121,7 +121,7 @@ static partial class Module1
         }
     }
 
-    internal static void ig(PreAllocatedStorage a_storage, int x, int y, int a_instanceId)
+    internal static void AddObjectToTile(PreAllocatedStorage a_storage, int x, int y, int a_instanceId)
     {
         int div;
         int mod;
@@ -151,7 +151,7 @@ static partial class Module1
         }
     }
 
-    internal static void ih(PreAllocatedStorage a_storage)
+    internal static void LinkObjectsToTiles(PreAllocatedStorage a_storage)
     {
         int mod;
         int div;
@@ -206,7 +206,7 @@ static partial class Module1
         }
     }
 
-    internal static void ii(PreAllocatedStorage a_storage, PlayerInstance a_player)
+    internal static void CheckPlayerDeath(PreAllocatedStorage a_storage, PlayerInstance a_player)
     {
         if (a_player.m_currentLifeLevels <= 0.20000000298023224)
         {
@@ -214,7 +214,7 @@ static partial class Module1
         }
     }
 
-    internal static void ij(PreAllocatedStorage a_storage, PlayerInstance a_player)
+    internal static void RegeneratePlayerLife(PreAllocatedStorage a_storage, PlayerInstance a_player)
     {
         double currentTime = a_storage.m_currentTime;
 
@@ -226,7 +226,7 @@ static partial class Module1
         a_player.m_lastPlayerUpdateTime = currentTime;
     }
 
-    internal static void ik(PlayerInstance a_player)
+    internal static void LimitPlayerSpeed(PlayerInstance a_player)
     {
         Vector dir = a_player.m_currentMovement.m_directionNSpeed;
         float topSpeed = a_player.m_currentAccumulatedCaps.m_topSpeed;
@@ -234,7 +234,7 @@ static partial class Module1
 
         if (length2 > topSpeed * topSpeed)
         {
-            float scale = topSpeed * ga(length2);
+            float scale = topSpeed * InverseSqrt(length2);
 
             dir.m_x *= scale;
             dir.m_y *= scale;
@@ -246,7 +246,7 @@ static partial class Module1
         }
     }
 
-    internal static int il(PreAllocatedStorage a_storage, Vector pos, Vector box, int gridX, int gridY)
+    internal static int BlockedByObjects(PreAllocatedStorage a_storage, Vector pos, Vector box, int gridX, int gridY)
     {
         int id = GetTile(a_storage, gridX, gridY).m_objectInstanceLinkId;
 
@@ -266,7 +266,7 @@ static partial class Module1
 
                 int flags = objDefinition.m_flags;
 
-                if ((flags & 512) == 512 && fr(pos, box, objInstance.m_currentMovement.m_pos, objDefinition.m_collissionBox) != 0)
+                if ((flags & 512) == 512 && BoxesOverlap(pos, box, objInstance.m_currentMovement.m_pos, objDefinition.m_collissionBox) != 0)
                 {
                     if ((flags & 256) != 256)
                     {
@@ -275,7 +275,7 @@ static partial class Module1
 
                     int num = (int)objDefinition.m_extendedTypeId;
 
-                    if (hs(a_storage, (byte)(num >> 4), (byte)(num & 15)) == 0)
+                    if (HasKeys(a_storage, (byte)(num >> 4), (byte)(num & 15)) == 0)
                     {
                         return 1;
                     }
@@ -288,7 +288,7 @@ static partial class Module1
         return 0;
     }
 
-    internal static int im(PreAllocatedStorage a_storage, Vector a_box, int a_tileX, int a_tileY, PlayerInstance a_player)
+    internal static int ApplyPushTile(PreAllocatedStorage a_storage, Vector a_box, int a_tileX, int a_tileY, PlayerInstance a_player)
     {
         Vector playerBox = new Vector();
         Vector playerPos;
@@ -308,7 +308,7 @@ static partial class Module1
         playerValues = a_player.m_currentMovement;
         playerPos = playerValues.m_pos;
 
-        if (fr(playerPos, a_box, playerBox, TileBox) == 0)
+        if (BoxesOverlap(playerPos, a_box, playerBox, TileBox) == 0)
         {
             return 0;
         }
@@ -341,34 +341,34 @@ static partial class Module1
         return 0;
     }
 
-    internal static int io(PreAllocatedStorage a_storage, PlayerInstance a_player)
+    internal static int ApplyPushTiles(PreAllocatedStorage a_storage, PlayerInstance a_player)
     {
         Vector playerBox = a_player.m_currentMovement.m_pos;
         int tX = (int)((double)playerBox.m_x * 0.0078125 - 0.5);
         int tY = (int)((double)playerBox.m_z * 0.0078125 - 0.5);
         ShipType shipType = a_storage.m_shipTypes[(int)a_player.m_shipTypeId];
-        int wasPushed = im(a_storage, shipType.m_collissionBox, tX, tY, a_player);
-        int colTile = im(a_storage, shipType.m_collissionBox, tX + 1, tY, a_player);
+        int wasPushed = ApplyPushTile(a_storage, shipType.m_collissionBox, tX, tY, a_player);
+        int colTile = ApplyPushTile(a_storage, shipType.m_collissionBox, tX + 1, tY, a_player);
         colTile = colTile | wasPushed;
-        colTile = colTile | im(a_storage, shipType.m_collissionBox, tX, tY + 1, a_player);
-        return im(a_storage, shipType.m_collissionBox, tX + 1, tY + 1, a_player) | colTile;
+        colTile = colTile | ApplyPushTile(a_storage, shipType.m_collissionBox, tX, tY + 1, a_player);
+        return ApplyPushTile(a_storage, shipType.m_collissionBox, tX + 1, tY + 1, a_player) | colTile;
     }
 
-    internal static int ip(PreAllocatedStorage a_storage, Vector a_pos, Vector a_box, int gridX, int gridY, int playerWasPushed)
+    internal static int PlayerCollides(PreAllocatedStorage a_storage, Vector a_pos, Vector a_box, int gridX, int gridY, int playerWasPushed)
     {
-        int pushed = fs(a_storage, a_pos, a_box, gridX, gridY, 1, playerWasPushed);
-        pushed = pushed | fs(a_storage, a_pos, a_box, gridX + 1, gridY, 1, playerWasPushed);
-        pushed = pushed | fs(a_storage, a_pos, a_box, gridX, gridY + 1, 1, playerWasPushed);
-        pushed = pushed | fs(a_storage, a_pos, a_box, gridX + 1, gridY + 1, 1, playerWasPushed);
-        return il(a_storage, a_pos, a_box, gridX, gridY + 1) | il(a_storage, a_pos, a_box, gridX + 1, gridY + 1) | il(a_storage, a_pos, a_box, gridX, gridY) | il(a_storage, a_pos, a_box, gridX + 1, gridY) | pushed;
+        int pushed = CollidesWithTile(a_storage, a_pos, a_box, gridX, gridY, 1, playerWasPushed);
+        pushed = pushed | CollidesWithTile(a_storage, a_pos, a_box, gridX + 1, gridY, 1, playerWasPushed);
+        pushed = pushed | CollidesWithTile(a_storage, a_pos, a_box, gridX, gridY + 1, 1, playerWasPushed);
+        pushed = pushed | CollidesWithTile(a_storage, a_pos, a_box, gridX + 1, gridY + 1, 1, playerWasPushed);
+        return BlockedByObjects(a_storage, a_pos, a_box, gridX, gridY + 1) | BlockedByObjects(a_storage, a_pos, a_box, gridX + 1, gridY + 1) | BlockedByObjects(a_storage, a_pos, a_box, gridX, gridY) | BlockedByObjects(a_storage, a_pos, a_box, gridX + 1, gridY) | pushed;
     }
 
-    internal static int iq(PreAllocatedStorage a_storage, PlayerInstance a_player, int playerWasPushed)
+    internal static int MovePlayer(PreAllocatedStorage a_storage, PlayerInstance a_player, int playerWasPushed)
     {
         Vector playerBox = new Vector();
         float lastTime = (float)(a_storage.m_currentTime - (double)a_player.m_lastPlayerUpdateTime);
 
-        ik(a_player);
+        LimitPlayerSpeed(a_player);
 
         if ((byte)(a_player.m_flags & 2) == 2)
         {
@@ -404,7 +404,7 @@ static partial class Module1
 
         int tX = (int)((double)playerBox.m_x * 0.0078125 - 0.5);
         int tY = (int)((double)playerBox.m_z * 0.0078125 - 0.5);
-        int wasPushed = ip(a_storage, playerBox, shipType.m_collissionBox, tX, tY, playerWasPushed);
+        int wasPushed = PlayerCollides(a_storage, playerBox, shipType.m_collissionBox, tX, tY, playerWasPushed);
 
         if (wasPushed != 0 && a_storage.m_editorMode == 0)
         {
@@ -413,13 +413,13 @@ static partial class Module1
             playerBox.m_x = a_player.m_currentMovement.m_pos.m_x;
             tX = (int)((double)playerBox.m_x * 0.0078125 - 0.5);
             tY = (int)((double)playerBox.m_z * 0.0078125 - 0.5);
-            wasPushed = ip(a_storage, playerBox, shipType.m_collissionBox, tX, tY, playerWasPushed);
+            wasPushed = PlayerCollides(a_storage, playerBox, shipType.m_collissionBox, tX, tY, playerWasPushed);
 
             if (wasPushed == 0)
             {
                 Vector pos = a_player.m_currentMovement.m_pos;
 
-                gv(pos, playerBox);
+                CopyVector(pos, playerBox);
                 return 0;
             }
             else
@@ -428,7 +428,7 @@ static partial class Module1
                 playerBox.m_z = a_player.m_currentMovement.m_pos.m_z;
                 tX = (int)((double)playerBox.m_x * 0.0078125 - 0.5);
                 tY = (int)((double)playerBox.m_z * 0.0078125 - 0.5);
-                wasPushed = ip(a_storage, playerBox, shipType.m_collissionBox, tX, tY, playerWasPushed);
+                wasPushed = PlayerCollides(a_storage, playerBox, shipType.m_collissionBox, tX, tY, playerWasPushed);
 
                 if (wasPushed != 0)
                 {
@@ -437,7 +437,7 @@ static partial class Module1
 
                 Vector pos = a_player.m_currentMovement.m_pos;
 
-                gv(pos, playerBox);
+                CopyVector(pos, playerBox);
                 return 0;
             }
         }
@@ -458,7 +458,7 @@ static partial class Module1
         return 0;
     }
 
-    internal static void ir(float[] a_destFloats, float[] a_floats, int a_size)
+    internal static void CopyFloats(float[] a_destFloats, float[] a_floats, int a_size)
     {
         int index = 0;
 
@@ -472,7 +472,7 @@ static partial class Module1
         }
     }
 
-    internal static void it(int[] a_destBytes, int[] a_bytes, int a_size)
+    internal static void CopyInts(int[] a_destBytes, int[] a_bytes, int a_size)
     {
         int pos = 0;
 
@@ -486,7 +486,7 @@ static partial class Module1
         }
     }
 
-    internal static void iu(byte[] a_destBytes, byte[] a_bytes, int a_size)
+    internal static void CopyBytes(byte[] a_destBytes, byte[] a_bytes, int a_size)
     {
         int pos = 0;
         
@@ -500,7 +500,7 @@ static partial class Module1
         }
     }
 
-    internal static void iv(ObjectCaps a_destcaps, ObjectCaps a_caps)
+    internal static void CopyObjectCaps(ObjectCaps a_destcaps, ObjectCaps a_caps)
     {
         int index;
 
@@ -544,7 +544,7 @@ static partial class Module1
         a_destcaps.m_topSpeed = a_caps.m_topSpeed;
     }
 
-    internal static void iw(MovementValues a_destVals, MovementValues a_vals)
+    internal static void CopyMovementValues(MovementValues a_destVals, MovementValues a_vals)
     {
         a_destVals.m_acceleration = a_vals.m_acceleration;
         
@@ -566,7 +566,7 @@ static partial class Module1
         pos2.m_z = pos3.m_z;
     }
 
-    internal static int ix(PreAllocatedStorage a_storage, int a_tx, int a_ty, float a_x, float a_y)
+    internal static int ToggleAllObjectsSelectionAtTile(PreAllocatedStorage a_storage, int a_tx, int a_ty, float a_x, float a_y)
     {
         int amountOfObjectsFound = 0;
         int id = GetTile(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
@@ -597,7 +597,7 @@ static partial class Module1
         return amountOfObjectsFound;
     }
 
-    internal static void iy(PreAllocatedStorage a_storage, int a_inventoryPos)
+    internal static void UseInventoryItem(PreAllocatedStorage a_storage, int a_inventoryPos)
     {
         PlayerInstance playerOne = a_storage.m_players[1];
 
@@ -613,16 +613,16 @@ static partial class Module1
 
                 if (numOfBonusIds > 0)
                 {
-                    int id = objDefinition.m_possibleBonusIdToLeave[(int)hm(a_storage, numOfBonusIds)];
+                    int id = objDefinition.m_possibleBonusIdToLeave[(int)NextRandom(a_storage, numOfBonusIds)];
                     
                     if(id != 0)
                     {
-                        hq(a_storage, playerOne, (byte)id);
+                        ApplyBonus(a_storage, playerOne, (byte)id);
                     }
                 }
 
                 objInstance.m_instanceId = playerOne.m_inventory[a_inventoryPos];
-                fj(a_storage, objInstance);
+                FreeObjectInstance(a_storage, objInstance);
                 
                 playerOne.m_inventory[a_inventoryPos] = 0;
 
@@ -636,12 +636,12 @@ static partial class Module1
         }
     }
 
-    internal static void iz(PreAllocatedStorage a_storage, PlayerInstance a_player)
+    internal static void AccumulatePlayerCaps(PreAllocatedStorage a_storage, PlayerInstance a_player)
     {
-        fg(a_storage, a_player.m_currentAccumulatedCaps, a_player.m_objectCapsLinkInstanceId, 1);
+        AccumulateCaps(a_storage, a_player.m_currentAccumulatedCaps, a_player.m_objectCapsLinkInstanceId, 1);
     }
 
-    internal static void ja(PreAllocatedStorage a_storage, PlayerInstance a_player)
+    internal static void UpdatePlayerShooting(PreAllocatedStorage a_storage, PlayerInstance a_player)
     {
         Vector temp = new Vector();
         
@@ -669,21 +669,21 @@ static partial class Module1
 
             for (int index = 0; index != simShotCount; ++index)
             {
-                id = fe(a_storage, shotId);
+                id = AllocateObjectInstance(a_storage, shotId);
 
                 if (id != 0)
                 {
                     a_player.m_lastShotTime = a_storage.m_currentTime;
                     objInstance = a_storage.m_objectInstances[id].m_objectInstance;
-                    fh(a_storage, objInstance);
-                    fg(a_storage, objInstance.m_currentAccumulatedCaps, a_storage.m_objectDefinitions[(int)shotId].m_objectCapsLinkInstance, 1);
-                    gv(objInstance.m_currentMovement.m_pos, a_player.m_currentMovement.m_pos);
-                    gv(temp, a_player.m_shotDirection);
+                    ResetObjectInstance(a_storage, objInstance);
+                    AccumulateCaps(a_storage, objInstance.m_currentAccumulatedCaps, a_storage.m_objectDefinitions[(int)shotId].m_objectCapsLinkInstance, 1);
+                    CopyVector(objInstance.m_currentMovement.m_pos, a_player.m_currentMovement.m_pos);
+                    CopyVector(temp, a_player.m_shotDirection);
 
                     double y = temp.m_y;
                     double x = temp.m_x;
                     double z = temp.m_z;
-                    double tempCalc = ga((float)(x * x + y * y + z * z));
+                    double tempCalc = InverseSqrt((float)(x * x + y * y + z * z));
                     float locX = (float)((double)temp.m_x * tempCalc);
 
                     temp.m_x = locX;
@@ -717,7 +717,7 @@ static partial class Module1
         }
     }
 
-    internal static void jb(PlayerInstance a_actualPlayer, float a_x, float a_y, float a_z, int a_calcShotDir)
+    internal static void UpdatePlayerMovement(PlayerInstance a_actualPlayer, float a_x, float a_y, float a_z, int a_calcShotDir)
     {
         Vector actualPos;
         Vector dir;
@@ -742,7 +742,7 @@ static partial class Module1
         a_actualPlayer.m_flags = (byte)(a_actualPlayer.m_flags & 253u);
     }
 
-    internal static unsafe int jc(sbyte* a_description, int* a_currentPos, sbyte** a_ptr1, sbyte* a_length)
+    internal static unsafe int NextLine(sbyte* a_description, int* a_currentPos, sbyte** a_ptr1, sbyte* a_length)
     {
         int curPos = *a_currentPos;
         sbyte* temp1 = a_description + curPos;
@@ -775,7 +775,7 @@ static partial class Module1
         return 1;
     }
 
-    internal static unsafe int jd(sbyte* a_ptr, sbyte a_length, sbyte* a_key)
+    internal static unsafe int MatchesKey(sbyte* a_ptr, sbyte a_length, sbyte* a_key)
     {
         if (a_length != (sbyte)0)
         {
@@ -816,7 +816,7 @@ static partial class Module1
         return result;
     }
 
-    internal static byte je(sbyte a_char)
+    internal static byte DigitValue(sbyte a_char)
     {
         byte unsigneda_char = (byte)a_char;
         byte temp = (byte)((int)unsigneda_char - 48);
@@ -834,7 +834,7 @@ static partial class Module1
         return result;
     }
 
-    internal static unsafe byte jg(sbyte *a_ptr, sbyte a_length, sbyte a_sep)
+    internal static unsafe byte ParseByteValue(sbyte *a_ptr, sbyte a_length, sbyte a_sep)
     {
         sbyte temp1;
         sbyte tempId;
@@ -893,7 +893,7 @@ static partial class Module1
         return 0;
     }
 
-    internal static unsafe float jh(sbyte* a_ptr, sbyte a_length)
+    internal static unsafe float ParseFloatValue(sbyte* a_ptr, sbyte a_length)
     {
         sbyte y;
         sbyte temp1;
@@ -967,7 +967,7 @@ static partial class Module1
         return 0.0f;
     }
 
-    internal static unsafe void ji(sbyte* a_out, sbyte[] a_input)
+    internal static unsafe void CopyString(sbyte* a_out, sbyte[] a_input)
     {
         int index = 0;
         sbyte temp1;
@@ -987,28 +987,28 @@ static partial class Module1
         }
     }
 
-    internal static byte jj(PreAllocatedStorage a_storage)
+    internal static byte RandomNextObjectTypeId(PreAllocatedStorage a_storage)
     {
-        return (byte)((uint)hm(a_storage, 13) + 10u);
+        return (byte)((uint)NextRandom(a_storage, 13) + 10u);
     }
 
-    internal static byte jl(PreAllocatedStorage a_storage, byte a_shotTypeId, float a_shotTickSpeed, byte a_shotSpreadCnt, float a_lifeIncrease, float a_topSpeed)
+    internal static byte CreateBonus(PreAllocatedStorage a_storage, byte a_shotTypeId, float a_shotTickSpeed, byte a_shotSpreadCnt, float a_lifeIncrease, float a_topSpeed)
     {
         int temp1;
-        byte capsLinkId = eq(a_storage, ep(a_storage));
+        byte capsLinkId = CreateObjectCapsLink(a_storage, AllocateObjectCaps(a_storage));
 
         ObjectCaps temp2 = a_storage.m_objectCapsDefs[(int)a_storage.m_objectCaps[(int)capsLinkId].m_objectCapsId];
         
-        ew(temp2, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f);
-        ev(temp2, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
-        ex(temp2, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+        SetCapsArmorLevels(temp2, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f);
+        SetCapsDamage(temp2, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+        SetCapsCollisionDamage(temp2, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
         temp2.m_nameOfCaps = 0;
         temp2.m_shotTypeId = a_shotTypeId;
         temp2.m_shotIntervalInTicks = a_shotTickSpeed;
         temp2.m_simShotCount = a_shotSpreadCnt;
         temp2.m_regenlifeLevels = 0.0f;
         temp2.m_topSpeed = a_topSpeed;
-        byte playerId = ez(a_storage);
+        byte playerId = AllocatePlayer(a_storage);
         PlayerInstance player = a_storage.m_players[(int)playerId];
         MovementValues movement = player.m_currentMovement;
 
@@ -1034,19 +1034,19 @@ static partial class Module1
         accumulatedCaps.m_topSpeed = 0.0f;
         player.m_flags = 0;
 
-        fg(a_storage, accumulatedCaps, capsLinkId, 1);
+        AccumulateCaps(a_storage, accumulatedCaps, capsLinkId, 1);
 
-        return hn(a_storage, player.m_instanceId);
+        return AllocateBonus(a_storage, player.m_instanceId);
     }
 
-    internal static byte jm(PreAllocatedStorage a_storage)
+    internal static byte CreateBonusDropCaps(PreAllocatedStorage a_storage)
     {
-        byte capsLinkId = eq(a_storage, ep(a_storage));
+        byte capsLinkId = CreateObjectCapsLink(a_storage, AllocateObjectCaps(a_storage));
         ObjectCaps caps = a_storage.m_objectCapsDefs[(int)a_storage.m_objectCaps[(int)capsLinkId].m_objectCapsId];
 
-        ew(caps, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f);
-        ev(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
-        ex(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+        SetCapsArmorLevels(caps, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f);
+        SetCapsDamage(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+        SetCapsCollisionDamage(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
         caps.m_nameOfCaps = 0;
         caps.m_shotTypeId = 0;
         caps.m_shotIntervalInTicks = 0.0;

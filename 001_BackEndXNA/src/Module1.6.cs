@@ -2,7 +2,7 @@ internal partial class Module1
 {
   internal static byte CreateBonusDropDefinition(BackEndXNA.PreAllocatedStorage storage, byte dropObjectCapsLinkId, byte bonusId)
   {
-    BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[(int)fb(storage)];
+    BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[(int)AllocateObjectDefinition(storage)];
     BackEndXNA.Vector box = definition.m_collissionBox;
     box.m_x = 16f;
     box.m_y = 16f;
@@ -29,17 +29,17 @@ internal partial class Module1
 
   internal static byte CreateBlockDefinition(BackEndXNA.PreAllocatedStorage storage)
   {
-    byte capsLink = eq(storage, ep(storage));
+    byte capsLink = CreateObjectCapsLink(storage, AllocateObjectCaps(storage));
     BackEndXNA.ObjectCaps caps = storage.m_objectCapsDefs[(int)storage.m_objectCaps[(int)capsLink].m_objectCapsId];
-    ew(caps, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f);
-    ex(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
-    ev(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
+    SetCapsArmorLevels(caps, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f);
+    SetCapsCollisionDamage(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
+    SetCapsDamage(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
     caps.m_nameOfCaps = 0;
     caps.m_shotTypeId = 0;
     caps.m_shotIntervalInTicks = 0d;
     caps.m_regenlifeLevels = 0f;
     caps.m_topSpeed = 20f;
-    byte defIndex = fb(storage);
+    byte defIndex = AllocateObjectDefinition(storage);
     BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[(int)defIndex];
     BackEndXNA.Vector box = definition.m_collissionBox;
     box.m_x = 64f;
@@ -67,17 +67,17 @@ internal partial class Module1
 
   internal static byte CreateKeyedDefinition(BackEndXNA.PreAllocatedStorage storage, int keyCount, byte dropObjectDefId, float size)
   {
-    byte capsLink = eq(storage, ep(storage));
+    byte capsLink = CreateObjectCapsLink(storage, AllocateObjectCaps(storage));
     BackEndXNA.ObjectCaps caps = storage.m_objectCapsDefs[(int)storage.m_objectCaps[(int)capsLink].m_objectCapsId];
-    ew(caps, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f);
-    ex(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
-    ev(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
+    SetCapsArmorLevels(caps, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f);
+    SetCapsCollisionDamage(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
+    SetCapsDamage(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
     caps.m_nameOfCaps = 0;
     caps.m_shotTypeId = 0;
     caps.m_shotIntervalInTicks = 0d;
     caps.m_regenlifeLevels = 0f;
     caps.m_topSpeed = 20f;
-    byte defIndex = fb(storage);
+    byte defIndex = AllocateObjectDefinition(storage);
     BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[(int)defIndex];
     BackEndXNA.Vector box = definition.m_collissionBox;
     box.m_x = size;
@@ -120,10 +120,10 @@ internal partial class Module1
 
   internal static byte CreateShotDefinition(BackEndXNA.PreAllocatedStorage storage, float armorLevel, byte damageType, float damageAmount, float topSpeed, float shotSize, byte explosionId, int behaviour, int playerShot)
   {
-    byte capsLink = eq(storage, ep(storage));
+    byte capsLink = CreateObjectCapsLink(storage, AllocateObjectCaps(storage));
     BackEndXNA.ObjectCaps caps = storage.m_objectCapsDefs[(int)storage.m_objectCaps[(int)capsLink].m_objectCapsId];
-    ew(caps, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel);
-    ex(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
+    SetCapsArmorLevels(caps, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel);
+    SetCapsCollisionDamage(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
     float absSum2 = DamageIfType(damageType, 9, damageAmount);
     float absSum1 = DamageIfType(damageType, 8, damageAmount);
     float armorValueSum = DamageIfType(damageType, 7, damageAmount);
@@ -134,13 +134,13 @@ internal partial class Module1
     float damageThroughExplosionArmorSum_ = DamageIfType(damageType, 2, damageAmount);
     float lives = DamageIfType(damageType, 1, damageAmount);
     float shotils = DamageIfType(damageType, 0, damageAmount);
-    ev(caps, shotils, lives, damageThroughExplosionArmorSum_, damageThroughPenetrationArmorSum_, damageThroughPlasmaArmorSum, armorInExplosionSum_, armorInPenetrationSum_, armorValueSum, absSum1, absSum2);
+    SetCapsDamage(caps, shotils, lives, damageThroughExplosionArmorSum_, damageThroughPenetrationArmorSum_, damageThroughPlasmaArmorSum, armorInExplosionSum_, armorInPenetrationSum_, armorValueSum, absSum1, absSum2);
     caps.m_nameOfCaps = 0;
     caps.m_shotTypeId = 0;
     caps.m_shotIntervalInTicks = 0d;
     caps.m_regenlifeLevels = 0f;
     caps.m_topSpeed = topSpeed;
-    byte defIndex = fb(storage);
+    byte defIndex = AllocateObjectDefinition(storage);
     BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[(int)defIndex];
     BackEndXNA.Vector box = definition.m_collissionBox;
     box.m_x = shotSize;

@@ -1,6 +1,6 @@
     internal partial class Module1
     {
-        internal static void js(BackEndXNA.PreAllocatedStorage a_storage, int a_skipInstanceCreation)
+        internal static void PopulateTestMap(BackEndXNA.PreAllocatedStorage a_storage, int a_skipInstanceCreation)
         {
             byte[] shotTypes = new byte[100];
             byte[] bonusIds = new byte[100];
@@ -46,9 +46,9 @@
             i = 0;
             do
             {
-                capsLink = Module1.eq(a_storage, Module1.ep(a_storage));
-                Module1.et(a_storage, capsLink).m_regenlifeLevels = -0.1f;
-                definition = Module1.fc(a_storage, Module1.fb(a_storage));
+                capsLink = Module1.CreateObjectCapsLink(a_storage, Module1.AllocateObjectCaps(a_storage));
+                Module1.GetLinkedObjectCaps(a_storage, capsLink).m_regenlifeLevels = -0.1f;
+                definition = Module1.GetObjectDefinition(a_storage, Module1.AllocateObjectDefinition(a_storage));
                 box = definition.m_collissionBox;
                 box.m_x = 32.0f;
                 box.m_y = 0.0f;
@@ -131,87 +131,87 @@
             shotTypes[57] = Module1.CreateShotDefinition(a_storage, 1.0f, 7, 10.0f, 40.0f, 12.0f, projectileDefs[7], 63, 1);
             shotTypes[58] = Module1.CreateShotDefinition(a_storage, 1.0f, 8, 10.0f, 40.0f, 12.0f, projectileDefs[8], 63, 1);
             shotTypes[59] = Module1.CreateShotDefinition(a_storage, 1.0f, 9, 10.0f, 40.0f, 12.0f, projectileDefs[9], 63, 1);
-            bonusGroup = Module1.jm(a_storage);
-            bonusIds[0] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[30], 10.0f, 1, 20.0f, 0.0f));
-            bonusIds[1] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[30], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[2] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[31], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[3] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[32], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[4] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[33], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[5] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[34], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[6] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[35], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[7] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[36], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[8] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[37], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[9] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[30], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[10] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[31], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[11] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[32], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[12] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[33], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[13] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[34], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[14] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[35], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[15] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[36], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[16] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[37], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[17] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[30], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[18] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[31], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[19] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[32], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[20] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[33], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[21] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[34], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[22] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[35], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[23] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[36], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[24] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[37], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[25] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[40], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[26] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[41], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[27] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[42], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[28] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[43], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[29] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[44], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[30] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[45], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[31] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[46], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[32] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[47], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[33] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[40], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[34] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[41], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[35] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[42], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[36] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[43], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[37] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[44], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[38] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[45], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[39] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[46], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[40] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[47], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[41] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[40], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[42] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[41], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[43] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[42], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[44] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[43], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[45] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[44], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[46] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[45], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[47] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[46], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[48] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[47], 10.0f, 8, 0.0f, 0.0f));
-            bonusIds[49] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[50], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[50] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[51], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[51] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[52], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[52] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[53], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[53] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[54], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[54] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[55], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[55] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[56], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[56] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[57], 10.0f, 1, 0.0f, 0.0f));
-            bonusIds[57] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[50], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[58] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[51], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[59] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[52], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[60] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[53], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[61] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[54], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[62] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[55], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[63] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[56], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[64] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[57], 10.0f, 2, 0.0f, 0.0f));
-            bonusIds[65] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[50], 10.0f, 4, 0.0f, 0.0f));
-            bonusIds[66] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[51], 10.0f, 4, 0.0f, 0.0f));
-            bonusIds[67] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[52], 10.0f, 4, 0.0f, 0.0f));
-            bonusIds[68] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[53], 10.0f, 4, 0.0f, 0.0f));
-            bonusIds[69] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[54], 10.0f, 4, 0.0f, 0.0f));
-            bonusIds[70] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[55], 10.0f, 4, 0.0f, 0.0f));
-            bonusIds[71] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[56], 10.0f, 4, 0.0f, 0.0f));
-            bonusIds[72] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, shotTypes[57], 10.0f, 4, 0.0f, 0.0f));
-            bonusIds[73] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, 0, 10.0f, 0, 100.0f, 0.0f));
-            bonusIds[74] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, 0, 10.0f, 0, 500.0f, 0.0f));
-            bonusIds[75] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, 0, 10.0f, 0, -200.0f, 0.0f));
-            bonusIds[76] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, 0, 10.0f, 0, 0.0f, 40.0f));
-            bonusIds[77] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, 0, 10.0f, 0, 0.0f, 80.0f));
-            bonusIds[78] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, 0, 10.0f, 0, 0.0f, 20.0f));
-            bonusIds[79] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.jl(a_storage, 0, 10.0f, 0, 0.0f, 200.0f));
+            bonusGroup = Module1.CreateBonusDropCaps(a_storage);
+            bonusIds[0] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[30], 10.0f, 1, 20.0f, 0.0f));
+            bonusIds[1] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[30], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[2] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[31], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[3] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[32], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[4] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[33], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[5] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[34], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[6] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[35], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[7] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[36], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[8] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[37], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[9] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[30], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[10] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[31], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[11] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[32], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[12] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[33], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[13] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[34], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[14] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[35], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[15] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[36], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[16] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[37], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[17] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[30], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[18] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[31], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[19] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[32], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[20] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[33], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[21] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[34], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[22] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[35], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[23] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[36], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[24] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[37], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[25] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[40], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[26] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[41], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[27] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[42], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[28] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[43], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[29] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[44], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[30] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[45], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[31] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[46], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[32] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[47], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[33] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[40], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[34] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[41], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[35] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[42], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[36] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[43], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[37] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[44], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[38] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[45], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[39] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[46], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[40] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[47], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[41] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[40], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[42] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[41], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[43] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[42], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[44] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[43], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[45] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[44], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[46] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[45], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[47] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[46], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[48] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[47], 10.0f, 8, 0.0f, 0.0f));
+            bonusIds[49] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[50], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[50] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[51], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[51] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[52], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[52] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[53], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[53] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[54], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[54] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[55], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[55] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[56], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[56] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[57], 10.0f, 1, 0.0f, 0.0f));
+            bonusIds[57] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[50], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[58] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[51], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[59] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[52], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[60] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[53], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[61] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[54], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[62] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[55], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[63] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[56], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[64] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[57], 10.0f, 2, 0.0f, 0.0f));
+            bonusIds[65] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[50], 10.0f, 4, 0.0f, 0.0f));
+            bonusIds[66] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[51], 10.0f, 4, 0.0f, 0.0f));
+            bonusIds[67] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[52], 10.0f, 4, 0.0f, 0.0f));
+            bonusIds[68] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[53], 10.0f, 4, 0.0f, 0.0f));
+            bonusIds[69] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[54], 10.0f, 4, 0.0f, 0.0f));
+            bonusIds[70] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[55], 10.0f, 4, 0.0f, 0.0f));
+            bonusIds[71] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[56], 10.0f, 4, 0.0f, 0.0f));
+            bonusIds[72] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, shotTypes[57], 10.0f, 4, 0.0f, 0.0f));
+            bonusIds[73] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, 0, 10.0f, 0, 100.0f, 0.0f));
+            bonusIds[74] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, 0, 10.0f, 0, 500.0f, 0.0f));
+            bonusIds[75] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, 0, 10.0f, 0, -200.0f, 0.0f));
+            bonusIds[76] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, 0, 10.0f, 0, 0.0f, 40.0f));
+            bonusIds[77] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, 0, 10.0f, 0, 0.0f, 80.0f));
+            bonusIds[78] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, 0, 10.0f, 0, 0.0f, 20.0f));
+            bonusIds[79] = Module1.CreateBonusDropDefinition(a_storage, bonusGroup, Module1.CreateBonus(a_storage, 0, 10.0f, 0, 0.0f, 200.0f));
             i = 0;
             do
             {
@@ -267,7 +267,7 @@
                 i = 20;
                 do
                 {
-                    stats[i] = (float)(Module1.bz((byte)(enemyIndex - 20 + i)) * 5.0 + 5.0);
+                    stats[i] = (float)(Module1.CosByteAngle((byte)(enemyIndex - 20 + i)) * 5.0 + 5.0);
                     if (stats[i] < 1.0f)
                     {
                         stats[i] = 0.0f;
@@ -282,11 +282,11 @@
                 {
                     stats[20] = 2.0f;
                 }
-                capsLink = Module1.eq(a_storage, Module1.ep(a_storage));
-                caps = Module1.et(a_storage, capsLink);
-                Module1.ew(caps, stats[10], stats[11], stats[12], stats[13], stats[14], stats[15], stats[16], stats[17], stats[18], stats[19]);
-                Module1.ev(caps, stats[0], stats[1], stats[2], stats[3], stats[4], stats[5], stats[6], stats[7], stats[8], stats[9]);
-                Module1.ex(caps, stats[20], stats[21], stats[22], stats[23], stats[24], stats[25], stats[26], stats[27], stats[28], stats[29]);
+                capsLink = Module1.CreateObjectCapsLink(a_storage, Module1.AllocateObjectCaps(a_storage));
+                caps = Module1.GetLinkedObjectCaps(a_storage, capsLink);
+                Module1.SetCapsArmorLevels(caps, stats[10], stats[11], stats[12], stats[13], stats[14], stats[15], stats[16], stats[17], stats[18], stats[19]);
+                Module1.SetCapsDamage(caps, stats[0], stats[1], stats[2], stats[3], stats[4], stats[5], stats[6], stats[7], stats[8], stats[9]);
+                Module1.SetCapsCollisionDamage(caps, stats[20], stats[21], stats[22], stats[23], stats[24], stats[25], stats[26], stats[27], stats[28], stats[29]);
                 caps.m_nameOfCaps = 0;
                 if (enemyIndex < 7)
                 {
@@ -300,7 +300,7 @@
                 caps.m_shotIntervalInTicks = 30 - interval;
                 caps.m_regenlifeLevels = interval / 15;
                 caps.m_topSpeed = 20.0f;
-                definition = Module1.fc(a_storage, Module1.fb(a_storage));
+                definition = Module1.GetObjectDefinition(a_storage, Module1.AllocateObjectDefinition(a_storage));
                 sizeFactor = interval * 0.125f + 1.0;
                 size = (float)(sizeFactor * 32.0);
                 box = definition.m_collissionBox;
@@ -334,13 +334,13 @@
                 dropIndex += 3;
             } while (startLife != 80);
             gemIndex = 49;
-            capsLink = Module1.eq(a_storage, Module1.ep(a_storage));
+            capsLink = Module1.CreateObjectCapsLink(a_storage, Module1.AllocateObjectCaps(a_storage));
             caps = a_storage.m_objectCapsDefs[a_storage.m_objectCaps[capsLink].m_objectCapsId];
             caps.m_regenlifeLevels = 0.0f;
-            Module1.ew(caps, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f);
-            Module1.ev(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
-            Module1.ex(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
-            gemDefinition = a_storage.m_objectDefinitions[Module1.fb(a_storage)];
+            Module1.SetCapsArmorLevels(caps, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f);
+            Module1.SetCapsDamage(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+            Module1.SetCapsCollisionDamage(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+            gemDefinition = a_storage.m_objectDefinitions[Module1.AllocateObjectDefinition(a_storage)];
             box = gemDefinition.m_collissionBox;
             box.m_x = 32.0f;
             box.m_y = 0.0f;
@@ -380,10 +380,10 @@
                 {
                     if ((byte)Module1.GetTile(a_storage, column, row).m_tileNo < 10)
                     {
-                        if ((uint)Module1.hm(a_storage, 10) < 2 && a_skipInstanceCreation == 0)
+                        if ((uint)Module1.NextRandom(a_storage, 10) < 2 && a_skipInstanceCreation == 0)
                         {
                             enemyType = (int)(row * 0.31746033f + column) % 19 + 1;
-                            instance = Module1.fi(a_storage, Module1.fe(a_storage, enemyDefs[enemyType]));
+                            instance = Module1.GetObjectInstance(a_storage, Module1.AllocateObjectInstance(a_storage, enemyDefs[enemyType]));
                             instance.m_behaviourPattern = 0;
                             instance.m_previousPattern = 0;
                             instance.m_movementPattern = 0;
@@ -394,15 +394,15 @@
                             instance.m_xtraByte = 0;
                             instance.m_xtraInt = 255;
                             instance.m_flags = 0;
-                            Module1.fh(a_storage, instance);
+                            Module1.ResetObjectInstance(a_storage, instance);
                             Module1.ClearMovement(movement);
                             movement.m_pos.m_x = posX;
                             movement.m_pos.m_z = posZ;
                             movement.m_acceleration = 0.0f;
-                            definition = Module1.fc(a_storage, enemyDefs[enemyType]);
+                            definition = Module1.GetObjectDefinition(a_storage, enemyDefs[enemyType]);
                             if (definition.m_startBehaviourPattern < 11)
                             {
-                                i = Module1.hm(a_storage, 10);
+                                i = Module1.NextRandom(a_storage, 10);
                                 if ((definition.m_startBehaviourPattern & 1) == 1)
                                 {
                                     speed = movement.m_directionNSpeed;
@@ -425,12 +425,12 @@
                                 speed.m_y = 0.0f;
                                 speed.m_z = 0.0f;
                             }
-                            Module1.fl(instance.m_currentMovement, movement);
-                            Module1.fg(a_storage, instance.m_currentAccumulatedCaps, Module1.fc(a_storage, instance.m_objectDefId).m_objectCapsLinkInstance, 1);
+                            Module1.CopyMovement(instance.m_currentMovement, movement);
+                            Module1.AccumulateCaps(a_storage, instance.m_currentAccumulatedCaps, Module1.GetObjectDefinition(a_storage, instance.m_objectDefId).m_objectCapsLinkInstance, 1);
                         }
-                        if ((uint)Module1.hm(a_storage, 20) < 2 && gemIndex >= 0 && a_skipInstanceCreation == 0)
+                        if ((uint)Module1.NextRandom(a_storage, 20) < 2 && gemIndex >= 0 && a_skipInstanceCreation == 0)
                         {
-                            instance = Module1.fi(a_storage, Module1.fe(a_storage, gemDefinition.m_defId));
+                            instance = Module1.GetObjectInstance(a_storage, Module1.AllocateObjectInstance(a_storage, gemDefinition.m_defId));
                             instance.m_behaviourPattern = 0;
                             instance.m_previousPattern = 0;
                             instance.m_movementPattern = 0;
@@ -441,7 +441,7 @@
                             instance.m_xtraByte = 0;
                             instance.m_xtraInt = gemIndex;
                             instance.m_flags = 0;
-                            Module1.fh(a_storage, instance);
+                            Module1.ResetObjectInstance(a_storage, instance);
                             Module1.ClearMovement(instance.m_currentMovement);
                             instance.m_currentMovement.m_pos.m_x = posX;
                             instance.m_currentMovement.m_pos.m_z = posZ;
@@ -453,10 +453,10 @@
                             a_storage.m_gems[gemIndex] = instance.m_instanceId;
                             gemIndex--;
                         }
-                        if ((uint)Module1.hm(a_storage, 20) < 2 && extrasLeft > 0 && a_skipInstanceCreation == 0)
+                        if ((uint)Module1.NextRandom(a_storage, 20) < 2 && extrasLeft > 0 && a_skipInstanceCreation == 0)
                         {
                             extrasLeft = extrasLeft - 1;
-                            instance = Module1.fi(a_storage, Module1.fe(a_storage, extraDefs[extrasLeft]));
+                            instance = Module1.GetObjectInstance(a_storage, Module1.AllocateObjectInstance(a_storage, extraDefs[extrasLeft]));
                             instance.m_behaviourPattern = 0;
                             instance.m_previousPattern = 0;
                             instance.m_movementPattern = 0;
@@ -467,7 +467,7 @@
                             instance.m_xtraByte = 0;
                             instance.m_xtraInt = 0;
                             instance.m_flags = 0;
-                            Module1.fh(a_storage, instance);
+                            Module1.ResetObjectInstance(a_storage, instance);
                             Module1.ClearMovement(instance.m_currentMovement);
                             instance.m_currentMovement.m_pos.m_x = posX;
                             instance.m_currentMovement.m_pos.m_z = posZ;
@@ -481,18 +481,18 @@
                 posZ += 128;
             } while (posZ != 8128);
             a_storage.m_gemCnt = (byte)((a_skipInstanceCreation != 0) ? 0 : 50);
-            Module1.ie(a_storage);
-            Module1.ih(a_storage);
+            Module1.ClearTileObjectLists(a_storage);
+            Module1.LinkObjectsToTiles(a_storage);
         }
 
-        internal static void jt(BackEndXNA.ObjectCaps a_val)
+        internal static void AllocateCapsArrays(BackEndXNA.ObjectCaps a_val)
         {
             a_val.m_armorFactors = new float[11];
             a_val.m_damageStatsOnCollission = new float[11];
             a_val.m_attackDamage = new float[11];
         }
 
-        internal static void ju(BackEndXNA.ObjectCaps[] a_objects)
+        internal static void AllocateObjectCapsArray(BackEndXNA.ObjectCaps[] a_objects)
         {
             int index = 0;
             if (0 != a_objects.Length)
@@ -500,13 +500,13 @@
                 do
                 {
                     a_objects[index] = new BackEndXNA.ObjectCaps();
-                    jt(a_objects[index]);
+                    AllocateCapsArrays(a_objects[index]);
                     index++;
                 } while (index != a_objects.Length);
             }
         }
 
-        internal static void jv(BackEndXNA.PlayerInstance a_player)
+        internal static void AllocatePlayerArrays(BackEndXNA.PlayerInstance a_player)
         {
             a_player.m_inventory = new int[16];
             BackEndXNA.ObjectCaps m_currentAccumulatedCaps = a_player.m_currentAccumulatedCaps;
@@ -515,7 +515,7 @@
             m_currentAccumulatedCaps.m_attackDamage = new float[11];
         }
 
-        internal static void jw(BackEndXNA.PlayerInstance[] a_players)
+        internal static void AllocatePlayers(BackEndXNA.PlayerInstance[] a_players)
         {
             int index = 0;
             if (0 != a_players.Length)
@@ -523,13 +523,13 @@
                 do
                 {
                     a_players[index] = new BackEndXNA.PlayerInstance();
-                    jv(a_players[index]);
+                    AllocatePlayerArrays(a_players[index]);
                     index++;
                 } while (index != a_players.Length);
             }
         }
 
-        internal static void jx(BackEndXNA.ObjectDefinition[] a_objects)
+        internal static void AllocateObjectDefinitions(BackEndXNA.ObjectDefinition[] a_objects)
         {
             int index = 0;
             if (0 != a_objects.Length)
@@ -545,7 +545,7 @@
             }
         }
 
-        internal static void jy(BackEndXNA.ObjectInstance a_objectInstance)
+        internal static void AllocateInstanceArrays(BackEndXNA.ObjectInstance a_objectInstance)
         {
             BackEndXNA.ObjectCaps m_currentAccumulatedCaps = a_objectInstance.m_currentAccumulatedCaps;
             m_currentAccumulatedCaps.m_armorFactors = new float[11];
@@ -553,7 +553,7 @@
             m_currentAccumulatedCaps.m_attackDamage = new float[11];
         }
 
-        internal static void jz(BackEndXNA.ObjectInstanceLink[] a_link)
+        internal static void AllocateObjectInstances(BackEndXNA.ObjectInstanceLink[] a_link)
         {
             int index = 0;
             if (0 != a_link.Length)
@@ -561,13 +561,13 @@
                 do
                 {
                     a_link[index] = new BackEndXNA.ObjectInstanceLink();
-                    jy(a_link[index].m_objectInstance);
+                    AllocateInstanceArrays(a_link[index].m_objectInstance);
                     index++;
                 } while (index != a_link.Length);
             }
         }
 
-        internal static void ka(BackEndXNA.BonusDefinition[] a_array)
+        internal static void AllocateBonuses(BackEndXNA.BonusDefinition[] a_array)
         {
             int index = 0;
             if (0 != a_array.Length)
@@ -580,7 +580,7 @@
             }
         }
 
-        internal static void kb(BackEndXNA.ShipType[] a_array)
+        internal static void AllocateShipTypes(BackEndXNA.ShipType[] a_array)
         {
             int index = 0;
             if (0 != a_array.Length)

@@ -7,19 +7,19 @@ internal partial class Module1
     }
 
     internal static float ByteCos(byte a_radius) {
-        return (float)bz((byte)(a_radius + 64));
+        return (float)CosByteAngle((byte)(a_radius + 64));
     }
 
     internal static float RotateX(float a_sX, float a_sY, byte a_radius) {
-        float rs = bz((byte)(a_radius + 64));
+        float rs = CosByteAngle((byte)(a_radius + 64));
         return
-            (float)((double)bz(a_radius) * a_sX + (double)rs * a_sY);
+            (float)((double)CosByteAngle(a_radius) * a_sX + (double)rs * a_sY);
     }
 
     internal static float RotateY(float a_sX, float a_sY, byte a_radius) {
-        float rs = bz((byte)(a_radius + 64));
+        float rs = CosByteAngle((byte)(a_radius + 64));
         return
-            (float)((double)bz(a_radius) * a_sY - (double)rs * a_sX);
+            (float)((double)CosByteAngle(a_radius) * a_sY - (double)rs * a_sX);
     }
 
     internal static double FastAtan2(double y, double x) {

@@ -1,5 +1,3 @@
-using Unmanaged = Module1;
-
 namespace BackEndXNA
 {
     public class Alloc
@@ -31,7 +29,7 @@ namespace BackEndXNA
             PlayerInstance[] tempPlayers = new PlayerInstance[DEVICE_MEM_MAX_PLAYERS];
 
             pas.m_players = tempPlayers;
-            Unmanaged.jw(tempPlayers);
+            Module1.AllocatePlayers(tempPlayers);
             pas.m_upperBonusDefMemoryPos = 0;
             #endregion
 
@@ -51,7 +49,7 @@ namespace BackEndXNA
             #region objectCapsDefinitions and Instances
             ObjectCaps[] tempObjectCapsDefs = new ObjectCaps[DEVICE_MEM_MAX_OBJECTCAPS_DEFINITIONS];
             pas.m_objectCapsDefs = tempObjectCapsDefs;
-            Unmanaged.ju(tempObjectCapsDefs);
+            Module1.AllocateObjectCapsArray(tempObjectCapsDefs);
 
             pas.m_upperObjectCapsDefsMemoryPos = 0;
 
@@ -70,13 +68,13 @@ namespace BackEndXNA
             ObjectDefinition[] tempObjectDefinitions = new ObjectDefinition[DEVICE_MEM_MAX_OBJECTDEFINITIONS];
 
             pas.m_objectDefinitions = tempObjectDefinitions;
-            Unmanaged.jx(tempObjectDefinitions);
+            Module1.AllocateObjectDefinitions(tempObjectDefinitions);
             pas.m_upperObjectDefinitionMemoryPos = 0;
             #region objectInstances
 
             ObjectInstanceLink[] tempObjectInstances = new ObjectInstanceLink[DEVICE_MEM_MAX_OBJECT_COUNT];
             pas.m_objectInstances = tempObjectInstances;
-            Unmanaged.jz(tempObjectInstances);
+            Module1.AllocateObjectInstances(tempObjectInstances);
             pas.m_upperObjectInstanceMemoryPos = 0;
             
             pas.m_objectInstanceFreeStack = new int[DEVICE_MEM_MAX_OBJECT_COUNT];

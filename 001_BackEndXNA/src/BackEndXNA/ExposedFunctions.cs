@@ -1,5 +1,3 @@
-using Unmanaged = Module1;
-
 namespace BackEndXNA
 {
     public class ExposedFunctions
@@ -32,23 +30,23 @@ namespace BackEndXNA
 
 
             a_storage.m_deadObjectCount = 0;
-            Unmanaged.jb(a_storage.m_players[1], a_x, a_y, a_z, a_calcShotDir);
+            Module1.UpdatePlayerMovement(a_storage.m_players[1], a_x, a_y, a_z, a_calcShotDir);
             if (a_storage.m_editorMode == 0)
             {
-                Unmanaged.ic(a_storage);
+                Module1.UpdateObjects(a_storage);
             }
 
-            Unmanaged.ie(a_storage);
-            Unmanaged.ih(a_storage);
-            l_pointedObjectInstanceId = Unmanaged.io(a_storage, a_storage.m_players[1]);
-            Unmanaged.iq(a_storage, a_storage.m_players[1], l_pointedObjectInstanceId);
+            Module1.ClearTileObjectLists(a_storage);
+            Module1.LinkObjectsToTiles(a_storage);
+            l_pointedObjectInstanceId = Module1.ApplyPushTiles(a_storage, a_storage.m_players[1]);
+            Module1.MovePlayer(a_storage, a_storage.m_players[1], l_pointedObjectInstanceId);
 
-            Unmanaged.fg(a_storage,
+            Module1.AccumulateCaps(a_storage,
                 a_storage.m_players[1].m_currentAccumulatedCaps,
                 a_storage.m_players[1].m_objectCapsLinkInstanceId, 1);
 
-            Unmanaged.ij(a_storage, a_storage.m_players[1]);
-            Unmanaged.ja(a_storage, a_storage.m_players[1]);
+            Module1.RegeneratePlayerLife(a_storage, a_storage.m_players[1]);
+            Module1.UpdatePlayerShooting(a_storage, a_storage.m_players[1]);
             if (a_storage.m_players[1].m_currentLifeLevels <= 0.2f)
             {
                 a_storage.m_gameStateFlags = a_storage.m_gameStateFlags | GameState_GameOver;
@@ -60,7 +58,7 @@ namespace BackEndXNA
         public static void MockCode(PreAllocatedStorage a_storage, int a_skipInstanceCreation)
         {
 
-            Unmanaged.ClearStorage(a_storage);
+            Module1.ClearStorage(a_storage);
             a_storage.m_randSeed1 = 55;
             a_storage.m_randSeed2 = 55123;
 
@@ -71,14 +69,14 @@ namespace BackEndXNA
             sbyte[] l_temp2 = new sbyte[10];
 
 
-            l_defId = Unmanaged.ez(a_storage);
+            l_defId = Module1.AllocatePlayer(a_storage);
 
-            var l_procText1 = Unmanaged.ey(a_storage, -0.4f, 0.01f, 1.0f, 51, 0.0f, l_temp2);
-            var l_caps = Unmanaged.eo(a_storage, l_temp1, 100.0f, l_procText1);
+            var l_procText1 = Module1.CreateObjectCaps(a_storage, -0.4f, 0.01f, 1.0f, 51, 0.0f, l_temp2);
+            var l_caps = Module1.CreateShipType(a_storage, l_temp1, 100.0f, l_procText1);
 
-            Unmanaged.fa(a_storage.m_players[l_defId],
+            Module1.SetPlayerInstanceAttributes(a_storage.m_players[l_defId],
                 l_caps,
-                Unmanaged.ey(a_storage, 1.0f, 1000.1f, 10.01f, 0, 0.1f, l_temp),
+                Module1.CreateObjectCaps(a_storage, 1.0f, 1000.1f, 10.01f, 0, 0.1f, l_temp),
                 1000.0f);
 
             //Set the speed for player to be something.
@@ -98,22 +96,22 @@ namespace BackEndXNA
 
             if (a_skipInstanceCreation == 0)
             {
-                Unmanaged.ia(a_storage);
+                Module1.PopulateTestWorld(a_storage);
             }
 
-            Unmanaged.js(a_storage, a_skipInstanceCreation);
+            Module1.PopulateTestMap(a_storage, a_skipInstanceCreation);
             a_storage.m_gameStateFlags = GameState_Started | GameState_GameOngoing;
         }
 
         public static int GetTileNo(PreAllocatedStorage a_storage, int a_x, int a_y)
         {
-            Tile l_tile = Unmanaged.GetTile(a_storage, a_x, a_y);
+            Tile l_tile = Module1.GetTile(a_storage, a_x, a_y);
             return l_tile.m_tileNo;
         }
 
         public static int GetTileObjectInstanceLinkId(PreAllocatedStorage a_storage, int a_x, int a_y)
         {
-            Tile l_tile = Unmanaged.GetTile(a_storage, a_x, a_y);
+            Tile l_tile = Module1.GetTile(a_storage, a_x, a_y);
             return l_tile.m_objectInstanceLinkId;
         }
 
@@ -132,11 +130,11 @@ namespace BackEndXNA
 
             l_tileX = (int)((a_x / 128.0f) - 0.5f);
             l_tileY = (int)((a_y / 128.0f) - 0.5f);
-            l_retVal = Unmanaged.ix(a_storage, l_tileX, l_tileY, a_x, a_y);
-            l_retVal += Unmanaged.ix(a_storage, l_tileX + 1, l_tileY, a_x, a_y);
+            l_retVal = Module1.ToggleAllObjectsSelectionAtTile(a_storage, l_tileX, l_tileY, a_x, a_y);
+            l_retVal += Module1.ToggleAllObjectsSelectionAtTile(a_storage, l_tileX + 1, l_tileY, a_x, a_y);
             l_tileY++;
-            l_retVal += Unmanaged.ix(a_storage, l_tileX, l_tileY, a_x, a_y);
-            l_retVal += Unmanaged.ix(a_storage, l_tileX + 1, l_tileY, a_x, a_y);
+            l_retVal += Module1.ToggleAllObjectsSelectionAtTile(a_storage, l_tileX, l_tileY, a_x, a_y);
+            l_retVal += Module1.ToggleAllObjectsSelectionAtTile(a_storage, l_tileX + 1, l_tileY, a_x, a_y);
             return l_retVal;
         }
 
@@ -195,7 +193,7 @@ namespace BackEndXNA
                 {
                     if (a_storage.m_objectInstances[l_instanceId].m_objectInstance.m_objectDefId != a_storage.m_gemDef)
                     {
-                        Unmanaged.iy(a_storage, a_inventoryPos);
+                        Module1.UseInventoryItem(a_storage, a_inventoryPos);
                         return 1;
                     }
                 }
@@ -357,12 +355,12 @@ namespace BackEndXNA
 
         public static void ResetStorage(PreAllocatedStorage a_storage)
         {
-            Unmanaged.ClearStorage(a_storage);
+            Module1.ClearStorage(a_storage);
         }
 
         public static void SetTileNo(PreAllocatedStorage a_storage, int a_x, int a_z, byte a_tileNo)
         {
-            Unmanaged.GetTile(a_storage, a_x, a_z).m_tileNo = (sbyte)a_tileNo;
+            Module1.GetTile(a_storage, a_x, a_z).m_tileNo = (sbyte)a_tileNo;
         }
 
         public static void SetEditorMode(PreAllocatedStorage a_storage, int a_editorMode)
@@ -379,7 +377,7 @@ namespace BackEndXNA
 
 
             byte l_def_id = (byte)a_defId;
-            int l_objId = Unmanaged.fe(a_storage, l_def_id);
+            int l_objId = Module1.AllocateObjectInstance(a_storage, l_def_id);
 
             l_inst = a_storage.m_objectInstances[l_objId].m_objectInstance;
             l_inst.m_behaviourPattern = ObjectInstanceBehaviourPattern_None;
@@ -393,9 +391,9 @@ namespace BackEndXNA
             l_inst.m_xtraInt = 0xFF;
             l_inst.m_flags = 0;
 
-            Unmanaged.fh(a_storage, l_inst);
+            Module1.ResetObjectInstance(a_storage, l_inst);
             MovementValues l_mov = l_inst.m_currentMovement;
-            Unmanaged.ClearMovement(l_mov);
+            Module1.ClearMovement(l_mov);
 
             Vector l_pos = l_mov.m_pos;
             l_pos.m_x = (float)a_x;
@@ -406,7 +404,7 @@ namespace BackEndXNA
             l_mov.m_directionNSpeed.m_z = 0.0f;
 
 
-            Unmanaged.fk(l_inst);
+            Module1.StoreStartMovement(l_inst);
             ObjectDefinition l_def = a_storage.m_objectDefinitions[l_def_id];
             byte l_pattern = l_def.m_startBehaviourPattern;
 
@@ -451,7 +449,7 @@ namespace BackEndXNA
 
 
 
-            Unmanaged.fg(a_storage, l_inst.m_currentAccumulatedCaps,
+            Module1.AccumulateCaps(a_storage, l_inst.m_currentAccumulatedCaps,
                 a_storage.m_objectDefinitions[l_inst.m_objectDefId].m_objectCapsLinkInstance, 1);
 
 
@@ -472,7 +470,7 @@ namespace BackEndXNA
         public static void DeleteObjectInstance(PreAllocatedStorage a_storage, int a_instance)
         {
             ObjectInstance l_inst = a_storage.m_objectInstances[a_instance].m_objectInstance;
-            Unmanaged.fj(a_storage, l_inst);
+            Module1.FreeObjectInstance(a_storage, l_inst);
         }
 
 
@@ -481,7 +479,7 @@ namespace BackEndXNA
             ByteIter l_iter = new ByteIter();
             l_iter.m_data = a_inData;
             l_iter.m_pos = 0;
-            Unmanaged.ef(a_storage, l_iter);
+            Module1.ReadTileMap(a_storage, l_iter);
             return l_iter.m_pos;
         }
 
@@ -491,7 +489,7 @@ namespace BackEndXNA
             ByteIter l_iter = new ByteIter();
             l_iter.m_data = a_inData;
             l_iter.m_pos = 0;
-            Unmanaged.ea(a_storage, l_iter);
+            Module1.ReadObjectInstances(a_storage, l_iter);
             return l_iter.m_pos;
         }
 
@@ -502,36 +500,36 @@ namespace BackEndXNA
             ByteIter l_iter = new ByteIter();
             l_iter.m_data = a_inData;
             l_iter.m_pos = 0;
-            Unmanaged.ea(a_storage, l_iter);
-            Unmanaged.eg(a_storage, l_iter);
-            Unmanaged.ej(a_storage, l_iter);
-            Unmanaged.eh(a_storage, l_iter);
-            Unmanaged.ei(a_storage, l_iter);
-            Unmanaged.ee(a_storage, l_iter);
-            Unmanaged.ef(a_storage, l_iter);
+            Module1.ReadObjectInstances(a_storage, l_iter);
+            Module1.ReadBonuses(a_storage, l_iter);
+            Module1.ReadShipTypes(a_storage, l_iter);
+            Module1.ReadObjectCapsDefs(a_storage, l_iter);
+            Module1.ReadObjectDefinitions(a_storage, l_iter);
+            Module1.ReadGameState(a_storage, l_iter);
+            Module1.ReadTileMap(a_storage, l_iter);
             return l_iter.m_pos;
         }
 
         public static int SerializeTiles(PreAllocatedStorage a_storage, byte[] a_outData)
         {
-            return Unmanaged.dq(a_storage, a_outData, 0);
+            return Module1.WriteTileMap(a_storage, a_outData, 0);
         }
 
         public static int SerializeInstances(PreAllocatedStorage a_storage, byte[] a_outData)
         {
-            return Unmanaged.WriteObjectInstances(a_storage, a_outData, 0);
+            return Module1.WriteObjectInstances(a_storage, a_outData, 0);
         }
         public static int SerializeAll(PreAllocatedStorage a_storage, byte[] a_outData)
         {
             int l_pos;
 
-            l_pos = Unmanaged.WriteObjectInstances(a_storage, a_outData, 0);
-            l_pos = Unmanaged.WriteBonuses(a_storage, a_outData, l_pos);
-            l_pos = Unmanaged.dm(a_storage, a_outData, l_pos);
-            l_pos = Unmanaged.WriteObjectCapsDefs(a_storage, a_outData, l_pos);
-            l_pos = Unmanaged.dl(a_storage, a_outData, l_pos);
-            l_pos = Unmanaged.dp(a_storage, a_outData, l_pos);
-            return Unmanaged.dq(a_storage, a_outData, l_pos);
+            l_pos = Module1.WriteObjectInstances(a_storage, a_outData, 0);
+            l_pos = Module1.WriteBonuses(a_storage, a_outData, l_pos);
+            l_pos = Module1.WriteShipTypes(a_storage, a_outData, l_pos);
+            l_pos = Module1.WriteObjectCapsDefs(a_storage, a_outData, l_pos);
+            l_pos = Module1.WriteObjectDefinitions(a_storage, a_outData, l_pos);
+            l_pos = Module1.WriteGameState(a_storage, a_outData, l_pos);
+            return Module1.WriteTileMap(a_storage, a_outData, l_pos);
         }
 
         public static int GetLivingObjectCount(PreAllocatedStorage a_storage)
@@ -569,7 +567,7 @@ namespace BackEndXNA
 
         public static int SerializeObjectCapsStorageEx(PreAllocatedStorage a_storage, byte[] a_outData)
         {
-            return Unmanaged.dm(a_storage, a_outData, 0);
+            return Module1.WriteShipTypes(a_storage, a_outData, 0);
         }
 
 
@@ -578,7 +576,7 @@ namespace BackEndXNA
             ByteIter l_iter = new ByteIter();
             l_iter.m_data = a_inData;
             l_iter.m_pos = 0;
-            Unmanaged.ej(a_storage, l_iter);
+            Module1.ReadShipTypes(a_storage, l_iter);
         }
     }
 }
