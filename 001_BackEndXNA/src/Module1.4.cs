@@ -641,21 +641,21 @@ partial class Module1
 
     internal static void AppendCapsLinks(BackEndXNA.PreAllocatedStorage a_storage, byte a_capsToAddTo, byte a_capsToAdd)
     {
-        BackEndXNA.ObjectCapsLinkInstance[] m_objectCaps;
+        BackEndXNA.ObjectCapsLinkInstance[] l_links;
         byte l_tempLinkId;
         BackEndXNA.ObjectCapsLinkInstance l_tempLinkInstance;
         BackEndXNA.ObjectCapsLinkInstance l_tempLinkToAdd;
 
-        m_objectCaps = a_storage.m_objectCaps;
-        l_tempLinkInstance = m_objectCaps[a_capsToAddTo];
-        l_tempLinkToAdd = m_objectCaps[a_capsToAdd];
+        l_links = a_storage.m_objectCaps;
+        l_tempLinkInstance = l_links[a_capsToAddTo];
+        l_tempLinkToAdd = l_links[a_capsToAdd];
 
         l_tempLinkId = l_tempLinkInstance.m_nextLinkInstance;
         if (l_tempLinkId != 0)
         {
             do
             {
-                l_tempLinkInstance = m_objectCaps[l_tempLinkId];
+                l_tempLinkInstance = l_links[l_tempLinkId];
                 l_tempLinkId = l_tempLinkInstance.m_nextLinkInstance;
             }
             while (l_tempLinkId != 0);
@@ -677,7 +677,7 @@ partial class Module1
                 l_tempLinkId = l_tempLinkToAdd.m_nextLinkInstance;
                 if (l_tempLinkId != 0)
                 {
-                    l_tempLinkToAdd = m_objectCaps[l_tempLinkId];
+                    l_tempLinkToAdd = l_links[l_tempLinkId];
                 }
             }
             while (l_tempLinkId != 0);
@@ -802,19 +802,19 @@ partial class Module1
     {
         int l_objInstanceId;
         float l_currentLifeLevels;
-        int l_i;
-        int l_objDefId;
+        int l_instanceId;
+        int l_defFlags;
         byte l_dropObjectId;
-        int l_objInListPosition;
+        int l_index;
         int l_dropObjInstanceId;
-        BackEndXNA.Vector l_curObjMovementPos2;
-        BackEndXNA.Vector l_curObjStartPosition;
+        BackEndXNA.Vector l_deathPos;
+        BackEndXNA.Vector l_dropStartPosition;
         BackEndXNA.ObjectInstance l_dropObj;
         byte l_numberOfBonusIdsInList;
-        byte l_gfxId;
-        uint l_objCells;
-        uint l_numberOfCells;
-        uint l_exCurObjCell;
+        byte l_bonusId;
+        uint l_keyType;
+        uint l_count;
+        uint l_extendedTypeId;
 
         a_obj.m_lastUpdateTime = a_storage.m_currentTime;
         l_currentLifeLevels = a_obj.m_currentLifeLevels;
@@ -823,7 +823,7 @@ partial class Module1
             l_objInstanceId = a_obj.m_instanceId;
             if (l_objInstanceId != 0)
             {
-                l_i = l_objInstanceId;
+                l_instanceId = l_objInstanceId;
                 a_obj.m_instanceId = 0;
                 if ((byte)(a_objDef.m_flags & 128) == 128)
                 {
@@ -831,38 +831,38 @@ partial class Module1
                 }
                 if ((a_objDef.m_flags & 256) == 256)
                 {
-                    l_exCurObjCell = a_objDef.m_extendedTypeId;
-                    l_numberOfCells = l_exCurObjCell & 15;
-                    l_objCells = l_exCurObjCell >> 4;
-                    if (HasKeys(a_storage, (int)l_objCells, (int)l_numberOfCells) == 0)
+                    l_extendedTypeId = a_objDef.m_extendedTypeId;
+                    l_count = l_extendedTypeId & 15;
+                    l_keyType = l_extendedTypeId >> 4;
+                    if (HasKeys(a_storage, (int)l_keyType, (int)l_count) == 0)
                     {
                         a_obj.m_currentLifeLevels = a_objDef.m_startLifeLevels;
-                        a_obj.m_instanceId = l_i;
+                        a_obj.m_instanceId = l_instanceId;
                         return;
                     }
-                    UseKeys(a_storage, (int)l_objCells, (int)l_numberOfCells);
+                    UseKeys(a_storage, (int)l_keyType, (int)l_count);
                 }
-                a_storage.m_deadObjectInstanceIds[a_storage.m_deadObjectCount] = l_i;
+                a_storage.m_deadObjectInstanceIds[a_storage.m_deadObjectCount] = l_instanceId;
                 a_storage.m_deadObjectCount = a_storage.m_deadObjectCount + 1;
-                l_objDefId = a_objDef.m_flags;
-                if ((byte)(l_objDefId & 1) == 1)
+                l_defFlags = a_objDef.m_flags;
+                if ((byte)(l_defFlags & 1) == 1)
                 {
                     if ((byte)(a_obj.m_flags & 1) != 1 && (byte)(a_storage.m_gameStateFlags & 1) != 1)
                     {
                         a_obj.m_currentLifeLevels = a_objDef.m_startLifeLevels;
-                        a_obj.m_instanceId = l_i;
+                        a_obj.m_instanceId = l_instanceId;
                         a_storage.m_deadObjectCount = a_storage.m_deadObjectCount - 1;
                         return;
                     }
-                    if ((byte)(l_objDefId & 8) == 8)
+                    if ((byte)(l_defFlags & 8) == 8)
                     {
-                        l_objInListPosition = AddToInventory(a_storage.m_players[1], l_i);
-                        if (l_objInListPosition != 0)
+                        l_index = AddToInventory(a_storage.m_players[1], l_instanceId);
+                        if (l_index != 0)
                         {
                             return;
                         }
                         a_obj.m_currentLifeLevels = a_objDef.m_startLifeLevels;
-                        a_obj.m_instanceId = l_i;
+                        a_obj.m_instanceId = l_instanceId;
                         a_storage.m_deadObjectCount = a_storage.m_deadObjectCount - 1;
                         return;
                     }
@@ -870,21 +870,21 @@ partial class Module1
                 l_numberOfBonusIdsInList = a_objDef.m_numberOfBonusIdsInList;
                 if (l_numberOfBonusIdsInList > 0)
                 {
-                    l_gfxId = a_objDef.m_possibleBonusIdToLeave[((uint)Module1.NextRandom(a_storage, l_numberOfBonusIdsInList))];
-                    if (l_gfxId != 0)
+                    l_bonusId = a_objDef.m_possibleBonusIdToLeave[((uint)Module1.NextRandom(a_storage, l_numberOfBonusIdsInList))];
+                    if (l_bonusId != 0)
                     {
-                        Module1.ApplyBonus(a_storage, a_storage.m_players[1], l_gfxId);
+                        Module1.ApplyBonus(a_storage, a_storage.m_players[1], l_bonusId);
                     }
                 }
-                l_numberOfCells = a_objDef.m_numberOfDropObjects;
-                if (l_numberOfCells > 0)
+                l_count = a_objDef.m_numberOfDropObjects;
+                if (l_count > 0)
                 {
-                    l_objInListPosition = 0;
-                    if (0 != l_numberOfCells)
+                    l_index = 0;
+                    if (0 != l_count)
                     {
                         do
                         {
-                            l_dropObjectId = a_objDef.m_dropObjectIds[l_objInListPosition];
+                            l_dropObjectId = a_objDef.m_dropObjectIds[l_index];
                             if (l_dropObjectId != 0)
                             {
                                 l_dropObjInstanceId = Module1.AllocateObjectInstance(a_storage, l_dropObjectId);
@@ -892,20 +892,20 @@ partial class Module1
                                 {
                                     l_dropObj = a_storage.m_objectInstances[l_dropObjInstanceId].m_objectInstance;
                                     Module1.ResetObjectInstance(a_storage, l_dropObj);
-                                    l_curObjMovementPos2 = a_obj.m_currentMovement.m_pos;
-                                    l_curObjStartPosition = l_dropObj.m_startPosition;
-                                    l_curObjStartPosition.m_x = l_curObjMovementPos2.m_x;
-                                    l_curObjStartPosition.m_y = l_curObjMovementPos2.m_y;
-                                    l_curObjStartPosition.m_z = l_curObjMovementPos2.m_z;
-                                    CopyVector(l_dropObj.m_currentMovement.m_pos, l_curObjStartPosition);
+                                    l_deathPos = a_obj.m_currentMovement.m_pos;
+                                    l_dropStartPosition = l_dropObj.m_startPosition;
+                                    l_dropStartPosition.m_x = l_deathPos.m_x;
+                                    l_dropStartPosition.m_y = l_deathPos.m_y;
+                                    l_dropStartPosition.m_z = l_deathPos.m_z;
+                                    CopyVector(l_dropObj.m_currentMovement.m_pos, l_dropStartPosition);
                                 }
                             }
-                            l_objInListPosition = l_objInListPosition + 1;
+                            l_index = l_index + 1;
                         }
-                        while (l_objInListPosition != a_objDef.m_numberOfDropObjects);
+                        while (l_index != a_objDef.m_numberOfDropObjects);
                     }
                 }
-                a_obj.m_instanceId = l_i;
+                a_obj.m_instanceId = l_instanceId;
                 Module1.FreeObjectInstance(a_storage, a_obj);
             }
         }
@@ -913,11 +913,11 @@ partial class Module1
 
     internal static void ShootAtPlayer(BackEndXNA.PreAllocatedStorage a_storage, BackEndXNA.ObjectInstance a_obj, BackEndXNA.ObjectDefinition a_objDef)
     {
-        int l_objInstanceId;
+        int l_shotInstanceId;
         BackEndXNA.Vector l_newDirVector;
-        BackEndXNA.Vector l_objDefCurMovementPos;
-        BackEndXNA.Vector l_objCurMovementPos;
-        BackEndXNA.Vector l_objDestMovementPos = new BackEndXNA.Vector();
+        BackEndXNA.Vector l_playerPos;
+        BackEndXNA.Vector l_objPos;
+        BackEndXNA.Vector l_toPlayer = new BackEndXNA.Vector();
         BackEndXNA.ObjectInstance l_newInstance;
         BackEndXNA.ObjectCaps l_objCurCaps;
         byte l_objShotTypeId;
@@ -928,34 +928,34 @@ partial class Module1
         {
             if (a_storage.m_currentTime - a_obj.m_lastShotTime > l_objCurCaps.m_shotIntervalInTicks)
             {
-                l_objInstanceId = AllocateObjectInstance(a_storage, l_objShotTypeId);
-                if (l_objInstanceId != 0)
+                l_shotInstanceId = AllocateObjectInstance(a_storage, l_objShotTypeId);
+                if (l_shotInstanceId != 0)
                 {
                     a_obj.m_lastShotTime = a_storage.m_currentTime;
-                    ResetObjectInstance(a_storage, a_storage.m_objectInstances[l_objInstanceId].m_objectInstance);
-                    l_newInstance = a_storage.m_objectInstances[l_objInstanceId].m_objectInstance;
+                    ResetObjectInstance(a_storage, a_storage.m_objectInstances[l_shotInstanceId].m_objectInstance);
+                    l_newInstance = a_storage.m_objectInstances[l_shotInstanceId].m_objectInstance;
                     CopyVector(l_newInstance.m_currentMovement.m_pos, a_obj.m_currentMovement.m_pos);
-                    l_objDefCurMovementPos = a_storage.m_players[1].m_currentMovement.m_pos;
-                    l_objCurMovementPos = a_obj.m_currentMovement.m_pos;
-                    l_objDestMovementPos.m_x = l_objDefCurMovementPos.m_x - l_objCurMovementPos.m_x;
-                    l_objDestMovementPos.m_y = l_objDefCurMovementPos.m_y - l_objCurMovementPos.m_y;
-                    l_objDestMovementPos.m_z = l_objDefCurMovementPos.m_z - l_objCurMovementPos.m_z;
+                    l_playerPos = a_storage.m_players[1].m_currentMovement.m_pos;
+                    l_objPos = a_obj.m_currentMovement.m_pos;
+                    l_toPlayer.m_x = l_playerPos.m_x - l_objPos.m_x;
+                    l_toPlayer.m_y = l_playerPos.m_y - l_objPos.m_y;
+                    l_toPlayer.m_z = l_playerPos.m_z - l_objPos.m_z;
 
                     // new speed along the direction to the player
                     float l_newTopSpeed;
                     float l_newSpeedX;
                     l_newTopSpeed = (float)((double)l_newInstance.m_currentAccumulatedCaps.m_topSpeed *
-                            (double)InverseSqrt((float)((double)l_objDestMovementPos.m_x * (double)l_objDestMovementPos.m_x +
-                            (double)l_objDestMovementPos.m_y * (double)l_objDestMovementPos.m_y +
-                            (double)l_objDestMovementPos.m_z * (double)l_objDestMovementPos.m_z)));
-                    l_newSpeedX = l_objDestMovementPos.m_x * l_newTopSpeed;
-                    l_objDestMovementPos.m_x = l_newSpeedX;
-                    l_objDestMovementPos.m_y *= l_newTopSpeed;
-                    l_objDestMovementPos.m_z *= l_newTopSpeed;
+                            (double)InverseSqrt((float)((double)l_toPlayer.m_x * (double)l_toPlayer.m_x +
+                            (double)l_toPlayer.m_y * (double)l_toPlayer.m_y +
+                            (double)l_toPlayer.m_z * (double)l_toPlayer.m_z)));
+                    l_newSpeedX = l_toPlayer.m_x * l_newTopSpeed;
+                    l_toPlayer.m_x = l_newSpeedX;
+                    l_toPlayer.m_y *= l_newTopSpeed;
+                    l_toPlayer.m_z *= l_newTopSpeed;
                     l_newDirVector = l_newInstance.m_currentMovement.m_directionNSpeed;
                     l_newDirVector.m_x = l_newSpeedX;
-                    l_newDirVector.m_y = l_objDestMovementPos.m_y;
-                    l_newDirVector.m_z = l_objDestMovementPos.m_z;
+                    l_newDirVector.m_y = l_toPlayer.m_y;
+                    l_newDirVector.m_z = l_toPlayer.m_z;
                 }
             }
         }
@@ -979,19 +979,19 @@ partial class Module1
         int l_tx;
         int l_ty;
         BackEndXNA.PlayerInstance l_player;
-        int l_objLevelFlags;
+        int l_defFlags;
         float l_distanceToPlayer;
-        float l_enemyInteractionRadiusIsquared;
+        float l_interactionRadius;
 
         l_player = a_storage.m_players[1];
         l_distanceToPlayer = DistanceSquared(a_obj.m_currentMovement.m_pos, l_player.m_currentMovement.m_pos);
-        l_objLevelFlags = a_objDef.m_flags;
-        if (((byte)(l_objLevelFlags & 16) == 16) || ((byte)(l_objLevelFlags & 1) == 1))
+        l_defFlags = a_objDef.m_flags;
+        if (((byte)(l_defFlags & 16) == 16) || ((byte)(l_defFlags & 1) == 1))
         {
             if (a_obj.m_currentAccumulatedCaps.m_shotTypeId != 0)
             {
-                l_enemyInteractionRadiusIsquared = a_objDef.m_interactionRadius2;
-                if (l_distanceToPlayer < (double)l_enemyInteractionRadiusIsquared * l_enemyInteractionRadiusIsquared)
+                l_interactionRadius = a_objDef.m_interactionRadius2;
+                if (l_distanceToPlayer < (double)l_interactionRadius * l_interactionRadius)
                 {
                     ShootAtPlayer(a_storage, a_obj, a_objDef);
                 }
@@ -1001,12 +1001,12 @@ partial class Module1
                 HitPlayer(a_storage, a_obj, a_objDef);
             }
         }
-        if ((byte)(l_objLevelFlags & 32) == 32)
+        if ((byte)(l_defFlags & 32) == 32)
         {
-            BackEndXNA.Vector vt34;
-            vt34 = a_obj.m_currentMovement.m_pos;
-            l_tx = (int)((double)vt34.m_x * 0.0078125);
-            l_ty = (int)((double)vt34.m_z * 0.0078125);
+            BackEndXNA.Vector l_pos;
+            l_pos = a_obj.m_currentMovement.m_pos;
+            l_tx = (int)((double)l_pos.m_x * 0.0078125);
+            l_ty = (int)((double)l_pos.m_z * 0.0078125);
             Module1.DamageObjectsOnTile(a_storage, l_tx, l_ty, a_obj, a_objDef);
             Module1.DamageObjectsOnTile(a_storage, l_tx + 1, l_ty, a_obj, a_objDef);
             Module1.DamageObjectsOnTile(a_storage, l_tx, l_ty + 1, a_obj, a_objDef);

@@ -23,41 +23,41 @@ static partial class Module1
 
             do
             {
-                int gemPos = a_storage.m_gems[index];
+                int gemId = a_storage.m_gems[index];
 
-                if (gemPos == 0)
+                if (gemId == 0)
                 {
                     if (t - a_storage.m_gemsRemoveTime[index] > 1000.0)
                     {
                         int id = AllocateObjectInstance(a_storage, a_storage.m_gemDef);
-                        ObjectInstance temp = a_storage.m_objectInstances[id].m_objectInstance;
+                        ObjectInstance gem = a_storage.m_objectInstances[id].m_objectInstance;
 
-                        temp.m_behaviourPattern = 0;
-                        temp.m_previousPattern = 0;
-                        temp.m_movementPattern = 0;
-                        temp.m_creationTime = 0.0;
-                        temp.m_currentLifeLevels = 100.0f;
-                        temp.m_nextInteractionTime = 0;
-                        temp.m_lastUpdateTime = 0.0;
-                        temp.m_xtraByte = 0;
-                        temp.m_xtraInt = index;
-                        temp.m_flags = 0;
-                        ResetObjectInstance(a_storage, temp);
+                        gem.m_behaviourPattern = 0;
+                        gem.m_previousPattern = 0;
+                        gem.m_movementPattern = 0;
+                        gem.m_creationTime = 0.0;
+                        gem.m_currentLifeLevels = 100.0f;
+                        gem.m_nextInteractionTime = 0;
+                        gem.m_lastUpdateTime = 0.0;
+                        gem.m_xtraByte = 0;
+                        gem.m_xtraInt = index;
+                        gem.m_flags = 0;
+                        ResetObjectInstance(a_storage, gem);
 
-                        ClearMovement(temp.m_currentMovement);
-                        Vector temp2 = a_storage.m_gemPos[index];
-                        MovementValues currentMo = temp.m_currentMovement;
-                        Vector currentPos = currentMo.m_pos;
-                        currentPos.m_x = temp2.m_x;
-                        currentPos.m_z = temp2.m_z;
-                        currentMo.m_acceleration = 0.0f;
-                        a_storage.m_gems[index] = temp.m_instanceId;
+                        ClearMovement(gem.m_currentMovement);
+                        Vector gemStartPos = a_storage.m_gemPos[index];
+                        MovementValues movement = gem.m_currentMovement;
+                        Vector currentPos = movement.m_pos;
+                        currentPos.m_x = gemStartPos.m_x;
+                        currentPos.m_z = gemStartPos.m_z;
+                        movement.m_acceleration = 0.0f;
+                        a_storage.m_gems[index] = gem.m_instanceId;
                         
                     }                   
                 }
                 else
                 {
-                    if (a_storage.m_objectInstances[gemPos].m_objectInstance.m_instanceId != 0)
+                    if (a_storage.m_objectInstances[gemId].m_objectInstance.m_instanceId != 0)
                     {
                         PlayerInstance playerOne = a_storage.m_players[1];
                         Vector gemVec = a_storage.m_gemPos[index];
@@ -123,13 +123,13 @@ static partial class Module1
 
     internal static void AddObjectToTile(PreAllocatedStorage a_storage, int x, int y, int a_instanceId)
     {
-        int div;
-        int mod;
+        int lastId;
+        int index;
         
         if (x >= 0 && y >= 0)
         {
-            mod = (x / -63 - y / 63 * 63 + y) * 63 + x;
-            int id = a_storage.m_tileMap[mod].m_objectInstanceLinkId;
+            index = (x / -63 - y / 63 * 63 + y) * 63 + x;
+            int id = a_storage.m_tileMap[index].m_objectInstanceLinkId;
 
             if (id != 0)
             {
@@ -137,24 +137,24 @@ static partial class Module1
 
                 do
                 {
-                    div = id;
-                    id = f[div].m_nextObjectInstance;
+                    lastId = id;
+                    id = f[lastId].m_nextObjectInstance;
                 }
                 while (id != 0);
 
-                f[div].m_nextObjectInstance = a_instanceId;
+                f[lastId].m_nextObjectInstance = a_instanceId;
             }
             else
             {
-                a_storage.m_tileMap[mod].m_objectInstanceLinkId = a_instanceId;
+                a_storage.m_tileMap[index].m_objectInstanceLinkId = a_instanceId;
             }
         }
     }
 
     internal static void LinkObjectsToTiles(PreAllocatedStorage a_storage)
     {
-        int mod;
-        int div;
+        int tileX;
+        int tileZ;
         int index;
 
         int upperMemoryPos = a_storage.m_upperObjectInstanceMemoryPos;
@@ -167,37 +167,36 @@ static partial class Module1
             do
             {
                 ObjectInstanceLink[] arr = a_storage.m_objectInstances;
-                ObjectInstance temp = arr[id].m_objectInstance;
-                int tempId = temp.m_instanceId;
+                ObjectInstance obj = arr[id].m_objectInstance;
+                int instanceId = obj.m_instanceId;
 
-                if (tempId != 0)
+                if (instanceId != 0)
                 {
-                    vec = temp.m_currentMovement.m_pos;
-                    mod = (int)(vec.m_x * 0.0078125);
-                    div = (int)(vec.m_z * 0.0078125);
-                    int tempId2 = tempId;
+                    vec = obj.m_currentMovement.m_pos;
+                    tileX = (int)(vec.m_x * 0.0078125);
+                    tileZ = (int)(vec.m_z * 0.0078125);
 
-                    if (mod >= 0 && div >= 0)
+                    if (tileX >= 0 && tileZ >= 0)
                     {
-                        index = (mod / -63 - div / 63 * 63 + div) * 63 + mod;
-                        int tempId3 = a_storage.m_tileMap[index].m_objectInstanceLinkId;
+                        index = (tileX / -63 - tileZ / 63 * 63 + tileZ) * 63 + tileX;
+                        int linkedId = a_storage.m_tileMap[index].m_objectInstanceLinkId;
 
-                        if (tempId3 != 0)
+                        if (linkedId != 0)
                         {
-                            ObjectInstanceLink tempLink;
+                            ObjectInstanceLink lastLink;
 
                             do
                             {
-                                tempLink = arr[tempId3];
-                                tempId3 = tempLink.m_nextObjectInstance;
+                                lastLink = arr[linkedId];
+                                linkedId = lastLink.m_nextObjectInstance;
                             }
-                            while (tempId3 != 0);
+                            while (linkedId != 0);
 
-                            tempLink.m_nextObjectInstance = tempId2;
+                            lastLink.m_nextObjectInstance = instanceId;
                         }
                         else
                         {
-                            a_storage.m_tileMap[index].m_objectInstanceLinkId = tempId2;
+                            a_storage.m_tileMap[index].m_objectInstanceLinkId = instanceId;
                         }
                     }
                 }
@@ -290,25 +289,25 @@ static partial class Module1
 
     internal static int ApplyPushTile(PreAllocatedStorage a_storage, Vector a_box, int a_tileX, int a_tileY, PlayerInstance a_player)
     {
-        Vector playerBox = new Vector();
+        Vector tilePos = new Vector();
         Vector playerPos;
         MovementValues playerValues;
-        Vector TileBox = new Vector();
+        Vector tileBox = new Vector();
 
-        playerBox.m_x = (float)(((float)a_tileX + 0.5) * 128.0);
-        playerBox.m_y = 0.0f;
-        playerBox.m_z = (float)(((float)a_tileY + 0.5) * 128.0);
-        TileBox.m_x = 128.0f;
-        TileBox.m_y = 1000.0f;
-        TileBox.m_z = 128.0f;
+        tilePos.m_x = (float)(((float)a_tileX + 0.5) * 128.0);
+        tilePos.m_y = 0.0f;
+        tilePos.m_z = (float)(((float)a_tileY + 0.5) * 128.0);
+        tileBox.m_x = 128.0f;
+        tileBox.m_y = 1000.0f;
+        tileBox.m_z = 128.0f;
 
-        float tileX = playerBox.m_x;
-        float tileZ = playerBox.m_z;
+        float tileX = tilePos.m_x;
+        float tileZ = tilePos.m_z;
 
         playerValues = a_player.m_currentMovement;
         playerPos = playerValues.m_pos;
 
-        if (BoxesOverlap(playerPos, a_box, playerBox, TileBox) == 0)
+        if (BoxesOverlap(playerPos, a_box, tilePos, tileBox) == 0)
         {
             return 0;
         }
@@ -317,24 +316,24 @@ static partial class Module1
         switch (tileType)
         {
             case 2:
-                Vector temp1 = playerValues.m_directionNSpeed;
-                temp1.m_x = 100.0f;
-                temp1.m_z = (float)((double)tileZ - (double)playerPos.m_z) * 0.5f;
+                Vector directionRight = playerValues.m_directionNSpeed;
+                directionRight.m_x = 100.0f;
+                directionRight.m_z = (float)((double)tileZ - (double)playerPos.m_z) * 0.5f;
                 return 1;
             case 3:
-                Vector temp2 = playerValues.m_directionNSpeed;
-                temp2.m_x = -100.0f;
-                temp2.m_z = (float)((double)tileZ - (double)playerPos.m_z) * 0.5f;
+                Vector directionLeft = playerValues.m_directionNSpeed;
+                directionLeft.m_x = -100.0f;
+                directionLeft.m_z = (float)((double)tileZ - (double)playerPos.m_z) * 0.5f;
                 return 1;
             case 4:
-                Vector temp3 = playerValues.m_directionNSpeed;
-                temp3.m_z = 100.0f;
-                temp3.m_x = (float)((double)tileX - (double)playerPos.m_x) * 0.5f;
+                Vector directionDown = playerValues.m_directionNSpeed;
+                directionDown.m_z = 100.0f;
+                directionDown.m_x = (float)((double)tileX - (double)playerPos.m_x) * 0.5f;
                 return 1;
             case 5:
-                Vector temp4 = playerValues.m_directionNSpeed;
-                temp4.m_z = -100.0f;
-                temp4.m_x = (float)((double)tileX - (double)playerPos.m_x) * 0.5f;
+                Vector directionUp = playerValues.m_directionNSpeed;
+                directionUp.m_z = -100.0f;
+                directionUp.m_x = (float)((double)tileX - (double)playerPos.m_x) * 0.5f;
                 return 1;
         }
 
@@ -343,15 +342,15 @@ static partial class Module1
 
     internal static int ApplyPushTiles(PreAllocatedStorage a_storage, PlayerInstance a_player)
     {
-        Vector playerBox = a_player.m_currentMovement.m_pos;
-        int tX = (int)((double)playerBox.m_x * 0.0078125 - 0.5);
-        int tY = (int)((double)playerBox.m_z * 0.0078125 - 0.5);
+        Vector playerPos = a_player.m_currentMovement.m_pos;
+        int tX = (int)((double)playerPos.m_x * 0.0078125 - 0.5);
+        int tY = (int)((double)playerPos.m_z * 0.0078125 - 0.5);
         ShipType shipType = a_storage.m_shipTypes[(int)a_player.m_shipTypeId];
         int wasPushed = ApplyPushTile(a_storage, shipType.m_collissionBox, tX, tY, a_player);
-        int colTile = ApplyPushTile(a_storage, shipType.m_collissionBox, tX + 1, tY, a_player);
-        colTile = colTile | wasPushed;
-        colTile = colTile | ApplyPushTile(a_storage, shipType.m_collissionBox, tX, tY + 1, a_player);
-        return ApplyPushTile(a_storage, shipType.m_collissionBox, tX + 1, tY + 1, a_player) | colTile;
+        int pushed = ApplyPushTile(a_storage, shipType.m_collissionBox, tX + 1, tY, a_player);
+        pushed = pushed | wasPushed;
+        pushed = pushed | ApplyPushTile(a_storage, shipType.m_collissionBox, tX, tY + 1, a_player);
+        return ApplyPushTile(a_storage, shipType.m_collissionBox, tX + 1, tY + 1, a_player) | pushed;
     }
 
     internal static int PlayerCollides(PreAllocatedStorage a_storage, Vector a_pos, Vector a_box, int gridX, int gridY, int playerWasPushed)
@@ -365,8 +364,8 @@ static partial class Module1
 
     internal static int MovePlayer(PreAllocatedStorage a_storage, PlayerInstance a_player, int playerWasPushed)
     {
-        Vector playerBox = new Vector();
-        float lastTime = (float)(a_storage.m_currentTime - (double)a_player.m_lastPlayerUpdateTime);
+        Vector target = new Vector();
+        float elapsed = (float)(a_storage.m_currentTime - (double)a_player.m_lastPlayerUpdateTime);
 
         LimitPlayerSpeed(a_player);
 
@@ -375,81 +374,81 @@ static partial class Module1
             return 1;
         }
 
-        MovementValues currentMo = a_player.m_currentMovement;
+        MovementValues movement = a_player.m_currentMovement;
 
-        playerBox.m_x = (float)((double)currentMo.m_directionNSpeed.m_x * (double)lastTime + (double)currentMo.m_pos.m_x);
+        target.m_x = (float)((double)movement.m_directionNSpeed.m_x * (double)elapsed + (double)movement.m_pos.m_x);
         
-        currentMo = a_player.m_currentMovement;
+        movement = a_player.m_currentMovement;
 
-        playerBox.m_y = (float)((double)currentMo.m_directionNSpeed.m_y * (double)lastTime + (double)currentMo.m_pos.m_y);
+        target.m_y = (float)((double)movement.m_directionNSpeed.m_y * (double)elapsed + (double)movement.m_pos.m_y);
 
-        currentMo = a_player.m_currentMovement;
+        movement = a_player.m_currentMovement;
 
-        playerBox.m_z = (float)((double)currentMo.m_directionNSpeed.m_z * (double)lastTime + (double)currentMo.m_pos.m_z);
+        target.m_z = (float)((double)movement.m_directionNSpeed.m_z * (double)elapsed + (double)movement.m_pos.m_z);
 
-        if (playerBox.m_x < 0.0f || playerBox.m_x > 8064.0)
+        if (target.m_x < 0.0f || target.m_x > 8064.0)
         {
-            playerBox.m_x = a_player.m_currentMovement.m_pos.m_x;
+            target.m_x = a_player.m_currentMovement.m_pos.m_x;
         }
-        if (playerBox.m_y < 0.0f)
+        if (target.m_y < 0.0f)
         {
-            playerBox.m_y = a_player.m_currentMovement.m_pos.m_y;
+            target.m_y = a_player.m_currentMovement.m_pos.m_y;
         }
-        if (playerBox.m_z < 0.0f || playerBox.m_z > 8064.0)
+        if (target.m_z < 0.0f || target.m_z > 8064.0)
         {
-            playerBox.m_z = a_player.m_currentMovement.m_pos.m_z;
+            target.m_z = a_player.m_currentMovement.m_pos.m_z;
         }
 
         ShipType shipType = a_storage.m_shipTypes[(int)a_player.m_shipTypeId];
 
-        int tX = (int)((double)playerBox.m_x * 0.0078125 - 0.5);
-        int tY = (int)((double)playerBox.m_z * 0.0078125 - 0.5);
-        int wasPushed = PlayerCollides(a_storage, playerBox, shipType.m_collissionBox, tX, tY, playerWasPushed);
+        int tX = (int)((double)target.m_x * 0.0078125 - 0.5);
+        int tY = (int)((double)target.m_z * 0.0078125 - 0.5);
+        int collides = PlayerCollides(a_storage, target, shipType.m_collissionBox, tX, tY, playerWasPushed);
 
-        if (wasPushed != 0 && a_storage.m_editorMode == 0)
+        if (collides != 0 && a_storage.m_editorMode == 0)
         {
-            float originalX = playerBox.m_x;
+            float originalX = target.m_x;
 
-            playerBox.m_x = a_player.m_currentMovement.m_pos.m_x;
-            tX = (int)((double)playerBox.m_x * 0.0078125 - 0.5);
-            tY = (int)((double)playerBox.m_z * 0.0078125 - 0.5);
-            wasPushed = PlayerCollides(a_storage, playerBox, shipType.m_collissionBox, tX, tY, playerWasPushed);
+            target.m_x = a_player.m_currentMovement.m_pos.m_x;
+            tX = (int)((double)target.m_x * 0.0078125 - 0.5);
+            tY = (int)((double)target.m_z * 0.0078125 - 0.5);
+            collides = PlayerCollides(a_storage, target, shipType.m_collissionBox, tX, tY, playerWasPushed);
 
-            if (wasPushed == 0)
+            if (collides == 0)
             {
                 Vector pos = a_player.m_currentMovement.m_pos;
 
-                CopyVector(pos, playerBox);
+                CopyVector(pos, target);
                 return 0;
             }
             else
             {
-                playerBox.m_x = originalX;
-                playerBox.m_z = a_player.m_currentMovement.m_pos.m_z;
-                tX = (int)((double)playerBox.m_x * 0.0078125 - 0.5);
-                tY = (int)((double)playerBox.m_z * 0.0078125 - 0.5);
-                wasPushed = PlayerCollides(a_storage, playerBox, shipType.m_collissionBox, tX, tY, playerWasPushed);
+                target.m_x = originalX;
+                target.m_z = a_player.m_currentMovement.m_pos.m_z;
+                tX = (int)((double)target.m_x * 0.0078125 - 0.5);
+                tY = (int)((double)target.m_z * 0.0078125 - 0.5);
+                collides = PlayerCollides(a_storage, target, shipType.m_collissionBox, tX, tY, playerWasPushed);
 
-                if (wasPushed != 0)
+                if (collides != 0)
                 {
                     return 1;
                 }
 
                 Vector pos = a_player.m_currentMovement.m_pos;
 
-                CopyVector(pos, playerBox);
+                CopyVector(pos, target);
                 return 0;
             }
         }
         else
         {
-            Vector temp = a_player.m_currentMovement.m_pos;
+            Vector pos = a_player.m_currentMovement.m_pos;
 
-            temp.m_x = playerBox.m_x;
-            temp.m_y = playerBox.m_y;
-            temp.m_z = playerBox.m_z;
+            pos.m_x = target.m_x;
+            pos.m_y = target.m_y;
+            pos.m_z = target.m_z;
 
-            if (wasPushed != 0)
+            if (collides != 0)
             {
                 return 1;
             }
@@ -570,7 +569,7 @@ static partial class Module1
     {
         int amountOfObjectsFound = 0;
         int id = GetTile(a_storage, a_tx, a_ty).m_objectInstanceLinkId;
-        Vector temp;
+        Vector pos;
         
         if (id != 0)
         {
@@ -582,9 +581,9 @@ static partial class Module1
                 float x = objDefBox.m_x * 0.5f;
                 float z = objDefBox.m_z * 0.5f;
 
-                temp = objInstance.m_currentMovement.m_pos;
+                pos = objInstance.m_currentMovement.m_pos;
 
-                if ((double)a_x >= (double)temp.m_x - (double)x && (double)a_x <= (double)temp.m_x + (double)x && (double)a_y >= (double)temp.m_z - (double)z && (double)a_y <= (double)temp.m_z + (double)z)
+                if ((double)a_x >= (double)pos.m_x - (double)x && (double)a_x <= (double)pos.m_x + (double)x && (double)a_y >= (double)pos.m_z - (double)z && (double)a_y <= (double)pos.m_z + (double)z)
                 {
                     objInstance.m_flags = (byte)((uint)objInstance.m_flags ^ 1U);
                     ++amountOfObjectsFound;
@@ -643,12 +642,12 @@ static partial class Module1
 
     internal static void UpdatePlayerShooting(PreAllocatedStorage a_storage, PlayerInstance a_player)
     {
-        Vector temp = new Vector();
+        Vector direction = new Vector();
         
         ObjectInstance objInstance;
 
         int id;
-        byte expectedPattern;
+        byte angle;
 
         ObjectCaps accumulatedCaps = a_player.m_currentAccumulatedCaps;
         byte shotId = accumulatedCaps.m_shotTypeId;
@@ -678,27 +677,27 @@ static partial class Module1
                     ResetObjectInstance(a_storage, objInstance);
                     AccumulateCaps(a_storage, objInstance.m_currentAccumulatedCaps, a_storage.m_objectDefinitions[(int)shotId].m_objectCapsLinkInstance, 1);
                     CopyVector(objInstance.m_currentMovement.m_pos, a_player.m_currentMovement.m_pos);
-                    CopyVector(temp, a_player.m_shotDirection);
+                    CopyVector(direction, a_player.m_shotDirection);
 
-                    double y = temp.m_y;
-                    double x = temp.m_x;
-                    double z = temp.m_z;
-                    double tempCalc = InverseSqrt((float)(x * x + y * y + z * z));
-                    float locX = (float)((double)temp.m_x * tempCalc);
+                    double y = direction.m_y;
+                    double x = direction.m_x;
+                    double z = direction.m_z;
+                    double inverseLength = InverseSqrt((float)(x * x + y * y + z * z));
+                    float locX = (float)((double)direction.m_x * inverseLength);
 
-                    temp.m_x = locX;
-                    temp.m_y = (float)((double)temp.m_y * tempCalc);
-                    float locZ = (float)((double)temp.m_z * tempCalc);
+                    direction.m_x = locX;
+                    direction.m_y = (float)((double)direction.m_y * inverseLength);
+                    float locZ = (float)((double)direction.m_z * inverseLength);
 
-                    temp.m_z = locZ;
+                    direction.m_z = locZ;
 
-                    expectedPattern = (byte)((byte)index * 64u - 1u);
-                    ObjectCaps objAccCaps = objInstance.m_currentAccumulatedCaps;
-                    Vector currentMovePos = objInstance.m_currentMovement.m_directionNSpeed;
+                    angle = (byte)((byte)index * 64u - 1u);
+                    ObjectCaps shotCaps = objInstance.m_currentAccumulatedCaps;
+                    Vector shotDirection = objInstance.m_currentMovement.m_directionNSpeed;
 
-                    currentMovePos.m_x = (float)((double)RotateX(locX, locZ, expectedPattern) * (double)objAccCaps.m_topSpeed);
-                    currentMovePos.m_y = temp.m_y;
-                    currentMovePos.m_z = (float)((double)RotateY(temp.m_x, temp.m_z, expectedPattern) * (double)objAccCaps.m_topSpeed);
+                    shotDirection.m_x = (float)((double)RotateX(locX, locZ, angle) * (double)shotCaps.m_topSpeed);
+                    shotDirection.m_y = direction.m_y;
+                    shotDirection.m_z = (float)((double)RotateY(direction.m_x, direction.m_z, angle) * (double)shotCaps.m_topSpeed);
 
                     switch (objInstance.m_behaviourPattern)
                     {
@@ -994,20 +993,20 @@ static partial class Module1
 
     internal static byte CreateBonus(PreAllocatedStorage a_storage, byte a_shotTypeId, float a_shotTickSpeed, byte a_shotSpreadCnt, float a_lifeIncrease, float a_topSpeed)
     {
-        int temp1;
+        int i;
         byte capsLinkId = CreateObjectCapsLink(a_storage, AllocateObjectCaps(a_storage));
 
-        ObjectCaps temp2 = a_storage.m_objectCapsDefs[(int)a_storage.m_objectCaps[(int)capsLinkId].m_objectCapsId];
+        ObjectCaps caps = a_storage.m_objectCapsDefs[(int)a_storage.m_objectCaps[(int)capsLinkId].m_objectCapsId];
         
-        SetCapsArmorLevels(temp2, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f);
-        SetCapsDamage(temp2, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
-        SetCapsCollisionDamage(temp2, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
-        temp2.m_nameOfCaps = 0;
-        temp2.m_shotTypeId = a_shotTypeId;
-        temp2.m_shotIntervalInTicks = a_shotTickSpeed;
-        temp2.m_simShotCount = a_shotSpreadCnt;
-        temp2.m_regenlifeLevels = 0.0f;
-        temp2.m_topSpeed = a_topSpeed;
+        SetCapsArmorLevels(caps, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f);
+        SetCapsDamage(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+        SetCapsCollisionDamage(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
+        caps.m_nameOfCaps = 0;
+        caps.m_shotTypeId = a_shotTypeId;
+        caps.m_shotIntervalInTicks = a_shotTickSpeed;
+        caps.m_simShotCount = a_shotSpreadCnt;
+        caps.m_regenlifeLevels = 0.0f;
+        caps.m_topSpeed = a_topSpeed;
         byte playerId = AllocatePlayer(a_storage);
         PlayerInstance player = a_storage.m_players[(int)playerId];
         MovementValues movement = player.m_currentMovement;
@@ -1017,13 +1016,13 @@ static partial class Module1
         direction.m_x = 0.0f;
         direction.m_y = 0.0f;
         direction.m_z = 0.0f;
-        temp1 = 0;
+        i = 0;
 
         do
         {
-            player.m_inventory[temp1] = 0;
-            ++temp1;
-        } while (temp1 != 16);
+            player.m_inventory[i] = 0;
+            ++i;
+        } while (i != 16);
 
         player.m_objectCapsLinkInstanceId = capsLinkId;
         player.m_shipTypeId = 0;

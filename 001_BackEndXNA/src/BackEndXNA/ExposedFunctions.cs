@@ -26,7 +26,7 @@ namespace BackEndXNA
 
         public static void UpdateGameState(PreAllocatedStorage a_storage, float a_x, float a_y, float a_z, int a_calcShotDir)
         {
-            int l_pointedObjectInstanceId;
+            int l_playerWasPushed;
 
 
             a_storage.m_deadObjectCount = 0;
@@ -38,8 +38,8 @@ namespace BackEndXNA
 
             Module1.ClearTileObjectLists(a_storage);
             Module1.LinkObjectsToTiles(a_storage);
-            l_pointedObjectInstanceId = Module1.ApplyPushTiles(a_storage, a_storage.m_players[1]);
-            Module1.MovePlayer(a_storage, a_storage.m_players[1], l_pointedObjectInstanceId);
+            l_playerWasPushed = Module1.ApplyPushTiles(a_storage, a_storage.m_players[1]);
+            Module1.MovePlayer(a_storage, a_storage.m_players[1], l_playerWasPushed);
 
             Module1.AccumulateCaps(a_storage,
                 a_storage.m_players[1].m_currentAccumulatedCaps,
@@ -62,21 +62,21 @@ namespace BackEndXNA
             a_storage.m_randSeed1 = 55;
             a_storage.m_randSeed2 = 55123;
 
-            byte l_defId;
-            sbyte[] l_temp = new sbyte[10];
-            sbyte[] l_temp1 = new sbyte[10];
+            byte l_playerId;
+            sbyte[] l_playerCapsName = new sbyte[10];
+            sbyte[] l_shipName = new sbyte[10];
 
-            sbyte[] l_temp2 = new sbyte[10];
+            sbyte[] l_shipCapsName = new sbyte[10];
 
 
-            l_defId = Module1.AllocatePlayer(a_storage);
+            l_playerId = Module1.AllocatePlayer(a_storage);
 
-            var l_procText1 = Module1.CreateObjectCaps(a_storage, -0.4f, 0.01f, 1.0f, 51, 0.0f, l_temp2);
-            var l_caps = Module1.CreateShipType(a_storage, l_temp1, 100.0f, l_procText1);
+            var l_shipCapsLink = Module1.CreateObjectCaps(a_storage, -0.4f, 0.01f, 1.0f, 51, 0.0f, l_shipCapsName);
+            var l_shipTypeId = Module1.CreateShipType(a_storage, l_shipName, 100.0f, l_shipCapsLink);
 
-            Module1.SetPlayerInstanceAttributes(a_storage.m_players[l_defId],
-                l_caps,
-                Module1.CreateObjectCaps(a_storage, 1.0f, 1000.1f, 10.01f, 0, 0.1f, l_temp),
+            Module1.SetPlayerInstanceAttributes(a_storage.m_players[l_playerId],
+                l_shipTypeId,
+                Module1.CreateObjectCaps(a_storage, 1.0f, 1000.1f, 10.01f, 0, 0.1f, l_playerCapsName),
                 1000.0f);
 
             //Set the speed for player to be something.
@@ -560,9 +560,9 @@ namespace BackEndXNA
             l_def.m_extendedTypeId = (byte)((a_keyCount & 0xF) | 0x10);
         }
 
-        public static int GetStartBehaviourFromDefId(PreAllocatedStorage a_storage, byte a_defIf)
+        public static int GetStartBehaviourFromDefId(PreAllocatedStorage a_storage, byte a_defId)
         {
-            return a_storage.m_objectDefinitions[a_defIf].m_startBehaviourPattern;
+            return a_storage.m_objectDefinitions[a_defId].m_startBehaviourPattern;
         }
 
         public static int SerializeObjectCapsStorageEx(PreAllocatedStorage a_storage, byte[] a_outData)
