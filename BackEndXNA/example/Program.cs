@@ -3,7 +3,7 @@ using BackEndXNA;
 
 // Example of the back end's editing and saving API: builds a small level and writes it in the format the
 // game reads ("V1.00", a zero byte, the payload length as a little-endian int32, then SerializeAll's bytes).
-// Usage: dotnet run --project 001_BackEndXNA/example -- 002_CavernsOfMimas/levels/level8.lvl
+// Usage: dotnet run --project BackEndXNA/example -- CavernsOfMimas/levels/level8.lvl
 public static class Program
 {
     public static void Main(string[] args)
