@@ -5,7 +5,7 @@ namespace CavernsOfMimas.Tests
     public class MenuTests
     {
         [Fact]
-        public void G1_StartOpensTheLargestModeAndSlidesInTheQualityPicture()
+        public void StartOpensTheLargestModeAndSlidesInTheQualityPicture()
         {
             using (var game = new RunningGame())
             {
@@ -31,7 +31,7 @@ namespace CavernsOfMimas.Tests
         [InlineData(242)]
         [InlineData(308)]
         [InlineData(375)]
-        public void G2_AQualityBandLoadsItsEffectsAndOutsideTheBandsNothingChanges(int bandY)
+        public void AQualityBandLoadsItsEffectsAndOutsideTheBandsNothingChanges(int bandY)
         {
             using (var game = new RunningGame())
             {
@@ -50,7 +50,7 @@ namespace CavernsOfMimas.Tests
         }
 
         [Fact]
-        public void G3_PanelShowsTheWorldGemsAndExitAndItsPlaySliceStartsPlay()
+        public void PanelShowsTheWorldGemsAndExitAndItsPlaySliceStartsPlay()
         {
             using (var game = RunningGame.AtPanel())
             {
@@ -64,7 +64,7 @@ namespace CavernsOfMimas.Tests
         }
 
         [Fact]
-        public void G4_InstructionsOpenFromThePanelAndAClickReturns()
+        public void InstructionsOpenFromThePanelAndAClickReturns()
         {
             using (var game = RunningGame.AtPanel())
             {
@@ -76,7 +76,7 @@ namespace CavernsOfMimas.Tests
         }
 
         [Fact]
-        public void G5_QuitPromptRightHalfReturnsLeftHalfEndsTheProgram()
+        public void QuitPromptRightHalfReturnsLeftHalfEndsTheProgram()
         {
             using (var game = RunningGame.AtPanel())
             {
@@ -93,7 +93,7 @@ namespace CavernsOfMimas.Tests
         }
 
         [Fact]
-        public void G6_GraphicsSliceGoesBackToTheQualityPicture()
+        public void GraphicsSliceGoesBackToTheQualityPicture()
         {
             using (var game = RunningGame.AtPanel())
             {

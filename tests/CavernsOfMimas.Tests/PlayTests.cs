@@ -38,7 +38,7 @@ namespace CavernsOfMimas.Tests
         }
 
         [Fact]
-        public void G7_ShipFliesWhereItIsSteeredWallsStopItPushTilesCarryIt()
+        public void ShipFliesWhereItIsSteeredWallsStopItPushTilesCarryIt()
         {
             using (var game = RunningGame.Playing())
             {
@@ -114,7 +114,7 @@ namespace CavernsOfMimas.Tests
         }
 
         [Fact]
-        public void G10_EscapeOpensThePromptRightHalfResumesLeftHalfEndsTheGame()
+        public void EscapeOpensThePromptRightHalfResumesLeftHalfEndsTheGame()
         {
             using (var game = RunningGame.Playing())
             {
@@ -133,7 +133,7 @@ namespace CavernsOfMimas.Tests
         }
 
         [Fact]
-        public void G11_GameOverShowsTheSkullThenTheSameLevelAgain()
+        public void GameOverShowsTheSkullThenTheSameLevelAgain()
         {
             using (var game = RunningGame.Playing())
             {
@@ -161,7 +161,7 @@ namespace CavernsOfMimas.Tests
         }
 
         [Fact]
-        public void G12_FourGemsOpenTheExitAndWhatItLeavesCompletesTheLevel()
+        public void FourGemsOpenTheExitAndWhatItLeavesCompletesTheLevel()
         {
             using (var game = RunningGame.Playing())
             {
@@ -293,7 +293,7 @@ namespace CavernsOfMimas.Tests
         }
 
         [Fact]
-        public void G8_EnemiesWanderShootBackAndShrinkWhenTheyDieAndAWeaponMakesTheShipShoot()
+        public void EnemiesWanderShootBackAndShrinkWhenTheyDieAndAWeaponMakesTheShipShoot()
         {
             InUpToThreeGames(game =>
             {
@@ -325,7 +325,7 @@ namespace CavernsOfMimas.Tests
         }
 
         [Fact]
-        public void G9_APickedUpBonusFillsASlotAndAClickOnTheSlotUsesIt()
+        public void APickedUpBonusFillsASlotAndAClickOnTheSlotUsesIt()
         {
             InUpToThreeGames(game =>
             {
