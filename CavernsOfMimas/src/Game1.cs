@@ -31,7 +31,7 @@ namespace CavernsOfMimas
         /// The body is empty, so the many calls to this method scattered through the class have no
         /// effect on behaviour.
         /// </summary>
-        private void __LOG__()
+        private void Log()
         {
         }
         /// <summary>
@@ -235,7 +235,7 @@ namespace CavernsOfMimas
         /// Grows by a fixed step on every in-game update. It is used as the hero's rotation angle
         /// and as a factor in the object spin pace.
         /// </summary>
-        double m_radius;
+        double m_spinAngle;
         int m_tick;
         /// <summary>
         /// Written while the in-game menus are drawn and read by the inventory hit test in
@@ -383,9 +383,9 @@ namespace CavernsOfMimas
         /// </summary>
         public Game1()
         {
-            __LOG__();
+            Log();
             Vector2 maxRes = MaxResolution();
-            __LOG__();
+            Log();
             graphics = new GraphicsDeviceManager(this);
             //Full screen
             graphics.IsFullScreen = true;
@@ -393,24 +393,24 @@ namespace CavernsOfMimas
             graphics.PreferredBackBufferWidth = (int)maxRes.X;
             graphics.PreferMultiSampling = false;
             graphics.GraphicsProfile = IsHiDefAvailable() ? GraphicsProfile.HiDef : GraphicsProfile.Reach;
-            __LOG__();
+            Log();
             m_usingShaders = GfxQuality.SimpleShaders;
             m_shaderDataDisplay = false;
-            __LOG__();
+            Log();
             Content.RootDirectory = "Content";
             m_backEndStorage = Alloc.CreateStorage();
             m_gameStartTime = DateTime.UtcNow;
             m_fakeTimer = 0.0;
-            __LOG__();
+            Log();
             m_gameState = GameState.None;
             // 4 MiB buffer for the raw level file. The other 4 MiB array is sized the same.
             m_memStorage = new byte[4194304];
             m_memStorageSize = 0;
             m_capsStorage = new byte[4194304];
             m_capsStorageSize = 0;
-            __LOG__();
+            Log();
             m_levelName = new List<string>();
-            __LOG__();
+            Log();
             // Every live-count slot starts at 255, and every inventory slot starts with its
             // fade-in not yet begun.
             for (int i = 0; i != 32; ++i)
@@ -419,7 +419,7 @@ namespace CavernsOfMimas
                 m_startGameLiveCount[i] = 255;
                 m_inventoryTickMemory[i] = 0.0;
             }
-            __LOG__();
+            Log();
         }
         /// <summary>
         /// Reloads the 64 ground textures into m_tiles[0..63] in place. File numbers come from the
@@ -449,19 +449,19 @@ namespace CavernsOfMimas
         /// </summary>
         protected override void Initialize()
         {
-            __LOG__();
+            Log();
             // Starting at -1 sends the load below to the else branch, and PreLevelGfxDisplay then
             // counts level 0 as newly started.
             m_levelsPlayed = -1;
-            __LOG__();
+            Log();
             m_mousePos = m_heroPos = Vector2.Zero;
             m_heroPos = new Vector2(0f, 0f);
             m_heroEndPos = new Vector2(0f, 0f);
             base.Initialize();
 
             ExposedFunctions.MockCode(m_backEndStorage, 0);
-            __LOG__();
-            m_radius = 0.0;
+            Log();
+            m_spinAngle = 0.0;
             m_tick = 0;
             m_previousSelectWasInventory = false;
             // Overrides the value LoadContent set during base.Initialize, so the view begins 1.5
@@ -480,12 +480,12 @@ namespace CavernsOfMimas
             m_upDownState = 0;
             m_selectedInstance = 0;
             m_shaderDataDisplay = false;
-            __LOG__();
+            Log();
             // With a single entry in the list, every m_level % m_levelName.Count lookup selects
             // this same file.
             string levelArchiveDirectory = @"levels/";
             m_levelName.Add(levelArchiveDirectory+"level8.lvl");
-            __LOG__();
+            Log();
             if(m_levelsPlayed >= 0)
             {
                 m_level = m_levelsPlayed;
@@ -498,7 +498,7 @@ namespace CavernsOfMimas
             // The level must be buffered before it is deserialized, so this call has to follow
             // LoadLevelToBuffer.
             StartBufferedGame();
-            __LOG__();
+            Log();
 
             SwitchGroundTiles();
         }
@@ -509,52 +509,52 @@ namespace CavernsOfMimas
         /// </summary>
         protected override void LoadContent()
         {
-            __LOG__();
+            Log();
             int count = 1;
 
-            __LOG__();
+            Log();
             spriteBatch = new SpriteBatch(GraphicsDevice);
-            __LOG__();
+            Log();
 
             m_tileTexture = Content.Load<Texture2D>("SpriteEffectsSample");
-            __LOG__();
+            Log();
             m_mousePointerTex = Content.Load<Texture2D>("cursor");
-            __LOG__();
+            Log();
             m_inventoryBox = Content.Load<Texture2D>("box");
-            __LOG__();
+            Log();
             m_gem = Content.Load<Texture2D>("gem");
-            __LOG__();
+            Log();
             m_exit = Content.Load<Texture2D>("exit");
-            __LOG__();
+            Log();
             m_door = Content.Load<Texture2D>("doorkeyhole3");
-            __LOG__();
+            Log();
             m_lifeCounter = Content.Load<Texture2D>("lifedisp");
-            __LOG__();
+            Log();
             m_lifeCounterBorder = Content.Load<Texture2D>("lifedispBorder");
-            __LOG__();
+            Log();
             m_skull = Content.Load<Texture2D>("skull");
-            __LOG__();
+            Log();
             m_compass = Content.Load<Texture2D>("compass");
-            __LOG__();
+            Log();
             m_pointer = Content.Load<Texture2D>("pointer");
-            __LOG__();
+            Log();
 
             m_explosions.Add(Content.Load<Texture2D>("explosions/explosion1"));
-            __LOG__();
+            Log();
             m_shots.Add(Content.Load<Texture2D>("shots/shot1"));
-            __LOG__();
+            Log();
             m_shots.Add(Content.Load<Texture2D>("shots/shot2"));
-            __LOG__();
+            Log();
             m_shots.Add(Content.Load<Texture2D>("shots/shot3"));
-            __LOG__();
+            Log();
             m_shots.Add(Content.Load<Texture2D>("shots/shot4"));
-            __LOG__();
+            Log();
             m_ships.Add(Content.Load<Texture2D>("ships/ship1t"));
-            __LOG__();
+            Log();
             m_ships.Add(Content.Load<Texture2D>("ships/ship2t"));
-            __LOG__();
+            Log();
             m_ships.Add(Content.Load<Texture2D>("ships/ship3at"));
-            __LOG__();
+            Log();
             m_ships.Add(Content.Load<Texture2D>("ships/ship3bt"));
             m_ships.Add(Content.Load<Texture2D>("ships/ship4t"));
             m_ships.Add(Content.Load<Texture2D>("ships/ship5t"));
@@ -563,7 +563,7 @@ namespace CavernsOfMimas
             m_ships.Add(Content.Load<Texture2D>("ships/ship7t"));
             m_ships.Add(Content.Load<Texture2D>("ships/ship8at"));
             m_ships.Add(Content.Load<Texture2D>("ships/ship8t"));
-            __LOG__();
+            Log();
             m_ships_BMP.Add(Content.Load<Texture2D>("ships/ship1_bmp"));
             m_ships_BMP.Add(Content.Load<Texture2D>("ships/ship2_bmp"));
             m_ships_BMP.Add(Content.Load<Texture2D>("ships/ship3a_bmp"));
@@ -575,10 +575,10 @@ namespace CavernsOfMimas
             m_ships_BMP.Add(Content.Load<Texture2D>("ships/ship7_bmp"));
             m_ships_BMP.Add(Content.Load<Texture2D>("ships/ship8a_bmp"));
             m_ships_BMP.Add(Content.Load<Texture2D>("ships/ship8_bmp"));
-            __LOG__();
+            Log();
             m_spinBonuses.Add(Content.Load<Texture2D>("bonuses/spinnBonus"));
             m_spinBonuses.Add(Content.Load<Texture2D>("bonuses/badBonus"));
-            __LOG__();
+            Log();
             m_inventoryPictures.Add(Content.Load<Texture2D>("inventory/power1"));
             m_inventoryPictures.Add(Content.Load<Texture2D>("inventory/power2"));
             m_inventoryPictures.Add(Content.Load<Texture2D>("inventory/power3"));
@@ -605,7 +605,7 @@ namespace CavernsOfMimas
             m_inventoryPictures.Add(Content.Load<Texture2D>("inventory/eight"));
             m_inventoryPictures.Add(Content.Load<Texture2D>("inventory/target"));
             m_inventoryPictures.Add(Content.Load<Texture2D>("inventory/homing"));
-            __LOG__();
+            Log();
             m_startupPictures.Add(Content.Load<Texture2D>("startleveldisplay/arrow"));
             m_startupPictures.Add(Content.Load<Texture2D>("startleveldisplay/exitShadow"));
             m_startupPictures.Add(Content.Load<Texture2D>("startleveldisplay/gemShadow"));
@@ -615,7 +615,7 @@ namespace CavernsOfMimas
             m_startupPictures.Add(Content.Load<Texture2D>("startleveldisplay/instructions"));
 
             m_startupPictures.Add(Content.Load<Texture2D>("titleLogo"));
-            __LOG__();
+            Log();
             // 8x8 grid of ground tiles added to indices 0..63 of m_tiles, using the same name
             // formula as SwitchGroundTiles.
             count = 1;
@@ -628,7 +628,7 @@ namespace CavernsOfMimas
 
                 }
             }
-            __LOG__();
+            Log();
             // Obstacle overlays at m_tiles[64..71]. DrawTileAtPos selects them as 64 + tile index
             // % 8.
             m_tiles.Add(Content.Load<Texture2D>("tiles/coneTs"));
@@ -639,7 +639,7 @@ namespace CavernsOfMimas
             m_tiles.Add(Content.Load<Texture2D>("tiles/mine2Ts"));
             m_tiles.Add(Content.Load<Texture2D>("tiles/pyramidbridge"));
             m_tiles.Add(Content.Load<Texture2D>("tiles/TorusTs"));
-            __LOG__();
+            Log();
             // Indexed by tile index minus 2 in DrawTileAtPos, so floor tiles 2..9 map onto these
             // eight entries in this order.
             m_pushTiles.Add(Content.Load<Texture2D>("tiles/pushRight"));
@@ -651,7 +651,7 @@ namespace CavernsOfMimas
             m_pushTiles.Add(Content.Load<Texture2D>("tiles/arrowLeft"));
             m_pushTiles.Add(Content.Load<Texture2D>("tiles/arrowUp"));
             m_pushTiles.Add(Content.Load<Texture2D>("tiles/arrowDown"));
-            __LOG__();
+            Log();
             // Adds 64 copies of the flat normal texture, so that m_tiles_BMP[64..] lines up with
             // the obstacle entries in m_tiles.
             count = 1;
@@ -665,7 +665,7 @@ namespace CavernsOfMimas
                 }
             }
             m_backNormal = Content.Load<Texture2D>("tiles/downNormal");
-            __LOG__();
+            Log();
             m_tiles_BMP.Add(Content.Load<Texture2D>("tiles/cone_bmp1"));
             m_tiles_BMP.Add(Content.Load<Texture2D>("tiles/cube_bmp1"));
             m_tiles_BMP.Add(Content.Load<Texture2D>("tiles/cylinder_bmp1"));
@@ -674,7 +674,7 @@ namespace CavernsOfMimas
             m_tiles_BMP.Add(Content.Load<Texture2D>("tiles/mine2_bmp1"));
             m_tiles_BMP.Add(Content.Load<Texture2D>("tiles/pyramidbridge_bmp1"));
             m_tiles_BMP.Add(Content.Load<Texture2D>("tiles/Torus_bmp1"));
-            __LOG__();
+            Log();
             // One flat normal map for each of the eight push tiles, so that both push lists have
             // the same count.
             m_pushTiles_BMP.Add(Content.Load<Texture2D>("tiles/downNormal"));
@@ -686,7 +686,7 @@ namespace CavernsOfMimas
             m_pushTiles_BMP.Add(Content.Load<Texture2D>("tiles/downNormal"));
             m_pushTiles_BMP.Add(Content.Load<Texture2D>("tiles/downNormal"));
             m_pushTiles_BMP.Add(Content.Load<Texture2D>("tiles/downNormal"));
-            __LOG__();
+            Log();
             m_graphicsSelectTexture = Content.Load<Texture2D>("qualitySelection");
             m_quitSign = Content.Load<Texture2D>("quitSign");
 
@@ -707,14 +707,14 @@ namespace CavernsOfMimas
             // Initialize sets this again to -1.5 widths right after base.Initialize returns, so
             // that later value is the one in effect.
             m_ingameScreenOffset = -graphics.GraphicsDevice.Viewport.Width;
-            __LOG__();
+            Log();
             // Music starts only when m_playMusic is true, and it then loops.
             if(m_playMusic)
             {
                 MediaPlayer.Play(song);
                 MediaPlayer.IsRepeating = true;
             }
-            __LOG__();
+            Log();
             spritefont1 = Content.Load<SpriteFont>("SpriteFont1");
         }
 
@@ -735,7 +735,7 @@ namespace CavernsOfMimas
             m_heroEndPos = new Vector2(0f, 0f);
             ExposedFunctions.ResetStorage(m_backEndStorage);
             ExposedFunctions.MockCode(m_backEndStorage, 0);
-            m_radius = 0.0;
+            m_spinAngle = 0.0;
             m_tick = 0;
             m_previousSelectWasInventory = false;
             m_gameStartTime = DateTime.UtcNow;
@@ -1293,7 +1293,7 @@ namespace CavernsOfMimas
         /// </summary>
         private GameState InGameLoop(GameTime gameTime)
         {
-            m_radius += 0.031415296;
+            m_spinAngle += 0.031415296;
             MouseState mouseState = Mouse.GetState();
             m_mousePos = new Vector2(mouseState.X, mouseState.Y);
 
@@ -1757,7 +1757,7 @@ namespace CavernsOfMimas
 
         /// <summary>
         /// The hero is always drawn at the screen centre, shifted by the slide offset, at half its
-        /// texture size and rotated by m_radius.
+        /// texture size and rotated by m_spinAngle.
         /// </summary>
         protected void DrawHero()
         {
@@ -1768,7 +1768,7 @@ namespace CavernsOfMimas
             float xPos = graphics.GraphicsDevice.Viewport.Width/2 + m_ingameScreenOffset;
             float yPos = graphics.GraphicsDevice.Viewport.Height/2;
             Texture2D shipTexture = m_ships[0];
-            float heroRotation = (float)(m_radius*1.0);
+            float heroRotation = (float)m_spinAngle;
             DrawMulti(shipTexture, m_backNormal, new Rectangle(
                 (int)xPos, 
                 (int)yPos, 
@@ -1779,7 +1779,7 @@ namespace CavernsOfMimas
         /// Queues an object for drawing. Its screen position is the world position minus the hero
         /// position plus half the viewport and the slide offset, and its size comes from the
         /// back-end collision box. Spin direction alternates with instance id parity, and the spin
-        /// pace grows with m_radius and the definition id.
+        /// pace grows with m_spinAngle and the definition id.
         /// </summary>
         protected void DrawObjectInstance(ObjectInstance a_instance, List<DeferredDraw> a_drawList)
         {
@@ -1787,7 +1787,7 @@ namespace CavernsOfMimas
             Vector pos = Axs.Pos(mov);
             int spinState = a_instance.m_flags;
             float spinDirection = ((a_instance.m_instanceId % 2) == 0) ? 1.0f : -1.0f;
-            float spinPace = spinDirection * (float)(0.1 * m_radius * (4 + a_instance.m_objectDefId % 10));
+            float spinPace = spinDirection * (float)(0.1 * m_spinAngle * (4 + a_instance.m_objectDefId % 10));
             float xPos = m_ingameScreenOffset + pos.m_x - m_heroPos.X + graphics.GraphicsDevice.Viewport.Width / 2;
             float yPos = pos.m_z - m_heroPos.Y + graphics.GraphicsDevice.Viewport.Height / 2;
             Vector collBox = new Vector();
