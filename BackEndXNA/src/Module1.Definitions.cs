@@ -2,7 +2,7 @@ internal partial class Module1
 {
   internal static byte CreateBonusDropDefinition(BackEndXNA.PreAllocatedStorage storage, byte dropObjectCapsLinkId, byte bonusId)
   {
-    BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[(int)AllocateObjectDefinition(storage)];
+    BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[AllocateObjectDefinition(storage)];
     BackEndXNA.Vector box = definition.m_collissionBox;
     box.m_x = 16f;
     box.m_y = 16f;
@@ -30,7 +30,7 @@ internal partial class Module1
   internal static byte CreateBlockDefinition(BackEndXNA.PreAllocatedStorage storage)
   {
     byte capsLink = CreateObjectCapsLink(storage, AllocateObjectCaps(storage));
-    BackEndXNA.ObjectCaps caps = storage.m_objectCapsDefs[(int)storage.m_objectCaps[(int)capsLink].m_objectCapsId];
+    BackEndXNA.ObjectCaps caps = storage.m_objectCapsDefs[storage.m_objectCaps[capsLink].m_objectCapsId];
     SetCapsArmorLevels(caps, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f);
     SetCapsCollisionDamage(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
     SetCapsDamage(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
@@ -40,7 +40,7 @@ internal partial class Module1
     caps.m_regenlifeLevels = 0f;
     caps.m_topSpeed = 20f;
     byte defIndex = AllocateObjectDefinition(storage);
-    BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[(int)defIndex];
+    BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[defIndex];
     BackEndXNA.Vector box = definition.m_collissionBox;
     box.m_x = 64f;
     box.m_y = 64f;
@@ -68,7 +68,7 @@ internal partial class Module1
   internal static byte CreateKeyedDefinition(BackEndXNA.PreAllocatedStorage storage, int keyCount, byte dropObjectDefId, float size)
   {
     byte capsLink = CreateObjectCapsLink(storage, AllocateObjectCaps(storage));
-    BackEndXNA.ObjectCaps caps = storage.m_objectCapsDefs[(int)storage.m_objectCaps[(int)capsLink].m_objectCapsId];
+    BackEndXNA.ObjectCaps caps = storage.m_objectCapsDefs[storage.m_objectCaps[capsLink].m_objectCapsId];
     SetCapsArmorLevels(caps, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f);
     SetCapsCollisionDamage(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
     SetCapsDamage(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
@@ -78,7 +78,7 @@ internal partial class Module1
     caps.m_regenlifeLevels = 0f;
     caps.m_topSpeed = 20f;
     byte defIndex = AllocateObjectDefinition(storage);
-    BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[(int)defIndex];
+    BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[defIndex];
     BackEndXNA.Vector box = definition.m_collissionBox;
     box.m_x = size;
     box.m_y = size;
@@ -121,7 +121,7 @@ internal partial class Module1
   internal static byte CreateShotDefinition(BackEndXNA.PreAllocatedStorage storage, float armorLevel, byte damageType, float damageAmount, float topSpeed, float shotSize, byte explosionId, int behaviour, int playerShot)
   {
     byte capsLink = CreateObjectCapsLink(storage, AllocateObjectCaps(storage));
-    BackEndXNA.ObjectCaps caps = storage.m_objectCapsDefs[(int)storage.m_objectCaps[(int)capsLink].m_objectCapsId];
+    BackEndXNA.ObjectCaps caps = storage.m_objectCapsDefs[storage.m_objectCaps[capsLink].m_objectCapsId];
     SetCapsArmorLevels(caps, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel, armorLevel);
     SetCapsCollisionDamage(caps, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f);
     float custom3Damage = DamageIfType(damageType, 9, damageAmount);
@@ -141,7 +141,7 @@ internal partial class Module1
     caps.m_regenlifeLevels = 0f;
     caps.m_topSpeed = topSpeed;
     byte defIndex = AllocateObjectDefinition(storage);
-    BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[(int)defIndex];
+    BackEndXNA.ObjectDefinition definition = storage.m_objectDefinitions[defIndex];
     BackEndXNA.Vector box = definition.m_collissionBox;
     box.m_x = shotSize;
     box.m_y = shotSize;

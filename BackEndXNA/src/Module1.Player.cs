@@ -217,7 +217,7 @@ static partial class Module1
     {
         double currentTime = a_storage.m_currentTime;
 
-        if ((double)a_player.m_currentLifeLevels < (double)a_storage.m_shipTypes[(int)a_player.m_shipTypeId].m_startLifeLevels && (double)a_player.m_currentLifeLevels < (double)a_player.m_startLifeLevels)
+        if ((double)a_player.m_currentLifeLevels < (double)a_storage.m_shipTypes[a_player.m_shipTypeId].m_startLifeLevels && (double)a_player.m_currentLifeLevels < (double)a_player.m_startLifeLevels)
         {
             a_player.m_currentLifeLevels = (float)((double)(float)((double)a_player.m_currentAccumulatedCaps.m_regenlifeLevels * (double)(float)(currentTime - (double)a_player.m_lastPlayerUpdateTime)) + (double)a_player.m_currentLifeLevels);
         }
@@ -261,7 +261,7 @@ static partial class Module1
             {
                 objInstanceLink = objInstanceLinkArr[id];
                 objInstance = objInstanceLink.m_objectInstance;
-                objDefinition = objDefinitionArr[(int)objInstance.m_objectDefId];
+                objDefinition = objDefinitionArr[objInstance.m_objectDefId];
 
                 int flags = objDefinition.m_flags;
 
@@ -345,7 +345,7 @@ static partial class Module1
         Vector playerPos = a_player.m_currentMovement.m_pos;
         int tX = (int)((double)playerPos.m_x * 0.0078125 - 0.5);
         int tY = (int)((double)playerPos.m_z * 0.0078125 - 0.5);
-        ShipType shipType = a_storage.m_shipTypes[(int)a_player.m_shipTypeId];
+        ShipType shipType = a_storage.m_shipTypes[a_player.m_shipTypeId];
         int wasPushed = ApplyPushTile(a_storage, shipType.m_collissionBox, tX, tY, a_player);
         int pushed = ApplyPushTile(a_storage, shipType.m_collissionBox, tX + 1, tY, a_player);
         pushed = pushed | wasPushed;
@@ -399,7 +399,7 @@ static partial class Module1
             target.m_z = a_player.m_currentMovement.m_pos.m_z;
         }
 
-        ShipType shipType = a_storage.m_shipTypes[(int)a_player.m_shipTypeId];
+        ShipType shipType = a_storage.m_shipTypes[a_player.m_shipTypeId];
 
         int tX = (int)((double)target.m_x * 0.0078125 - 0.5);
         int tY = (int)((double)target.m_z * 0.0078125 - 0.5);
@@ -577,7 +577,7 @@ static partial class Module1
             {
                 ObjectInstanceLink objInstanceLink = a_storage.m_objectInstances[id];
                 ObjectInstance objInstance = objInstanceLink.m_objectInstance;
-                Vector objDefBox = a_storage.m_objectDefinitions[(int)objInstance.m_objectDefId].m_collissionBox;
+                Vector objDefBox = a_storage.m_objectDefinitions[objInstance.m_objectDefId].m_collissionBox;
                 float x = objDefBox.m_x * 0.5f;
                 float z = objDefBox.m_z * 0.5f;
 
@@ -607,12 +607,12 @@ static partial class Module1
             if (objId != 0)
             {
                 ObjectInstance objInstance = a_storage.m_objectInstances[objId].m_objectInstance;
-                ObjectDefinition objDefinition = a_storage.m_objectDefinitions[(int)objInstance.m_objectDefId];
+                ObjectDefinition objDefinition = a_storage.m_objectDefinitions[objInstance.m_objectDefId];
                 byte numOfBonusIds = objDefinition.m_numberOfBonusIdsInList;
 
                 if (numOfBonusIds > 0)
                 {
-                    int id = objDefinition.m_possibleBonusIdToLeave[(int)NextRandom(a_storage, numOfBonusIds)];
+                    int id = objDefinition.m_possibleBonusIdToLeave[NextRandom(a_storage, numOfBonusIds)];
                     
                     if(id != 0)
                     {
@@ -675,7 +675,7 @@ static partial class Module1
                     a_player.m_lastShotTime = a_storage.m_currentTime;
                     objInstance = a_storage.m_objectInstances[id].m_objectInstance;
                     ResetObjectInstance(a_storage, objInstance);
-                    AccumulateCaps(a_storage, objInstance.m_currentAccumulatedCaps, a_storage.m_objectDefinitions[(int)shotId].m_objectCapsLinkInstance, 1);
+                    AccumulateCaps(a_storage, objInstance.m_currentAccumulatedCaps, a_storage.m_objectDefinitions[shotId].m_objectCapsLinkInstance, 1);
                     CopyVector(objInstance.m_currentMovement.m_pos, a_player.m_currentMovement.m_pos);
                     CopyVector(direction, a_player.m_shotDirection);
 
@@ -996,7 +996,7 @@ static partial class Module1
         int i;
         byte capsLinkId = CreateObjectCapsLink(a_storage, AllocateObjectCaps(a_storage));
 
-        ObjectCaps caps = a_storage.m_objectCapsDefs[(int)a_storage.m_objectCaps[(int)capsLinkId].m_objectCapsId];
+        ObjectCaps caps = a_storage.m_objectCapsDefs[a_storage.m_objectCaps[capsLinkId].m_objectCapsId];
         
         SetCapsArmorLevels(caps, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f);
         SetCapsDamage(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);
@@ -1008,7 +1008,7 @@ static partial class Module1
         caps.m_regenlifeLevels = 0.0f;
         caps.m_topSpeed = a_topSpeed;
         byte playerId = AllocatePlayer(a_storage);
-        PlayerInstance player = a_storage.m_players[(int)playerId];
+        PlayerInstance player = a_storage.m_players[playerId];
         MovementValues movement = player.m_currentMovement;
 
         movement.m_acceleration = 0.0f;
@@ -1041,7 +1041,7 @@ static partial class Module1
     internal static byte CreateBonusDropCaps(PreAllocatedStorage a_storage)
     {
         byte capsLinkId = CreateObjectCapsLink(a_storage, AllocateObjectCaps(a_storage));
-        ObjectCaps caps = a_storage.m_objectCapsDefs[(int)a_storage.m_objectCaps[(int)capsLinkId].m_objectCapsId];
+        ObjectCaps caps = a_storage.m_objectCapsDefs[a_storage.m_objectCaps[capsLinkId].m_objectCapsId];
 
         SetCapsArmorLevels(caps, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f, 1.0f);
         SetCapsDamage(caps, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f);

@@ -503,13 +503,13 @@ internal partial class Module1
 
     internal static ShipType GetShipType(PreAllocatedStorage a_storage, byte a_shipId)
     {
-        return a_storage.m_shipTypes[(int) a_shipId];
+        return a_storage.m_shipTypes[a_shipId];
     }
 
     internal static byte CreateShipType(PreAllocatedStorage a_storage, sbyte[] a_name, float a_startLifeLevels, byte a_objectCapsId)
     {
         byte shipTypeId = AllocateShipType(a_storage);
-        ShipType type = a_storage.m_shipTypes[(int) shipTypeId];
+        ShipType type = a_storage.m_shipTypes[shipTypeId];
         type.m_objectCapsLinkInstance = a_objectCapsId;
         type.m_shipName = AddString(a_name, a_storage);
         Vector vector = type.m_collissionBox;
@@ -547,17 +547,17 @@ internal partial class Module1
 
     internal static ObjectCapsLinkInstance GetObjectCapsLink(PreAllocatedStorage a_storage, byte a_linkId)
     {
-        return a_storage.m_objectCaps[(int) a_linkId];
+        return a_storage.m_objectCaps[a_linkId];
     }
 
     internal static ObjectCaps GetObjectCaps(PreAllocatedStorage a_storage, byte a_capsId)
     {
-        return a_storage.m_objectCapsDefs[(int) a_capsId];
+        return a_storage.m_objectCapsDefs[a_capsId];
     }
 
     internal static ObjectCaps GetLinkedObjectCaps(PreAllocatedStorage a_storage, byte a_linkId)
     {
-        return a_storage.m_objectCapsDefs[a_storage.m_objectCaps[(int) a_linkId].m_objectCapsId];
+        return a_storage.m_objectCapsDefs[a_storage.m_objectCaps[a_linkId].m_objectCapsId];
     }
 
     internal static void ClearFloats(float[] a_array, int a_size)

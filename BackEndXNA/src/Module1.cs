@@ -7,7 +7,7 @@ internal partial class Module1
     }
 
     internal static float ByteCos(byte a_radius) {
-        return (float)CosByteAngle((byte)(a_radius + 64));
+        return CosByteAngle((byte)(a_radius + 64));
     }
 
     internal static float RotateX(float a_sX, float a_sY, byte a_radius) {
@@ -27,7 +27,7 @@ internal partial class Module1
         double angle = x >= 0
             ? 0.7853981625 - (x - absY) / (absY + x) * 0.7853981625
             : 2.3561944875000003 - (absY + x) / (absY - x) * 0.7853981625;
-        return (double)(y < 0 ? -angle : angle);
+        return y < 0 ? -angle : angle;
     }
 
     internal static sbyte DigitToChar(int a_val) {
@@ -149,12 +149,12 @@ internal partial class Module1
     }
 
     internal static PlayerInstance GetPlayer(PreAllocatedStorage a_storage, byte a_playerId) {
-        return a_storage.m_players[(int)a_playerId];
+        return a_storage.m_players[a_playerId];
     }
 
     internal static void ClearPlayers(PreAllocatedStorage a_storage) {
         for (int i = 0; i < 127; i++) {
-            PlayerInstance player = a_storage.m_players[(int)(byte)i];
+            PlayerInstance player = a_storage.m_players[i];
             ClearMovement(player.m_currentMovement);
             player.m_instanceId = 0;
             for (int j = 0; j < 16; j++)
@@ -326,7 +326,7 @@ internal partial class Module1
         int count = a_storage.m_upperPlayerMemoryPos;
         a_cntr = WriteByte(a_storage.m_upperPlayerMemoryPos, a_outData, a_cntr);
         for (int i = 0; i < count; i++) {
-            PlayerInstance player = a_storage.m_players[(int)(byte)i];
+            PlayerInstance player = a_storage.m_players[i];
             a_cntr = WriteMovement(player.m_currentMovement, a_outData, a_cntr);
             a_cntr = WriteByte(player.m_instanceId, a_outData, a_cntr);
             a_cntr = WriteInt(16, a_outData, a_cntr);
