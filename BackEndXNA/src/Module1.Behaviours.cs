@@ -107,7 +107,7 @@ partial class Module1
             {
                 Module1.SetPlayerLife(l_player, ApplyCollisionDamage(a_storage, l_player.m_currentLifeLevels, l_player.m_currentAccumulatedCaps, a_obj.m_currentAccumulatedCaps));
 
-                if ((byte)(a_obj.m_flags & 1) == 1 || (a_storage.m_gameStateFlags & 2) == 2)
+                if ((a_obj.m_flags & 1) == 1 || (a_storage.m_gameStateFlags & 2) == 2)
                 {
                     a_obj.m_currentLifeLevels = ApplyCollisionDamage(a_storage, a_obj.m_currentLifeLevels, a_obj.m_currentAccumulatedCaps, l_player.m_currentAccumulatedCaps);
                 }
@@ -700,7 +700,7 @@ partial class Module1
         Module1.SetPlayerLife(a_player, (l_bonusesPlayer.m_currentLifeLevels + a_player.m_currentLifeLevels));
 
         Module1.AppendCapsLinks(a_storage, a_player.m_objectCapsLinkInstanceId, l_bonusesPlayer.m_objectCapsLinkInstanceId);
-        AccumulateCaps(a_storage, a_player.m_currentAccumulatedCaps, a_player.m_objectCapsLinkInstanceId, (byte)0);
+        AccumulateCaps(a_storage, a_player.m_currentAccumulatedCaps, a_player.m_objectCapsLinkInstanceId, 0);
     }
 
     internal static sbyte AddToInventory(BackEndXNA.PlayerInstance a_player, int a_objInstanceId)
@@ -825,7 +825,7 @@ partial class Module1
             {
                 l_instanceId = l_objInstanceId;
                 a_obj.m_instanceId = 0;
-                if ((byte)(a_objDef.m_flags & 128) == 128)
+                if ((a_objDef.m_flags & 128) == 128)
                 {
                     a_storage.m_gameStateFlags = a_storage.m_gameStateFlags | 0x4;
                 }
@@ -845,16 +845,16 @@ partial class Module1
                 a_storage.m_deadObjectInstanceIds[a_storage.m_deadObjectCount] = l_instanceId;
                 a_storage.m_deadObjectCount = a_storage.m_deadObjectCount + 1;
                 l_defFlags = a_objDef.m_flags;
-                if ((byte)(l_defFlags & 1) == 1)
+                if ((l_defFlags & 1) == 1)
                 {
-                    if ((byte)(a_obj.m_flags & 1) != 1 && (byte)(a_storage.m_gameStateFlags & 1) != 1)
+                    if ((a_obj.m_flags & 1) != 1 && (a_storage.m_gameStateFlags & 1) != 1)
                     {
                         a_obj.m_currentLifeLevels = a_objDef.m_startLifeLevels;
                         a_obj.m_instanceId = l_instanceId;
                         a_storage.m_deadObjectCount = a_storage.m_deadObjectCount - 1;
                         return;
                     }
-                    if ((byte)(l_defFlags & 8) == 8)
+                    if ((l_defFlags & 8) == 8)
                     {
                         l_index = AddToInventory(a_storage.m_players[1], l_instanceId);
                         if (l_index != 0)
@@ -870,7 +870,7 @@ partial class Module1
                 l_numberOfBonusIdsInList = a_objDef.m_numberOfBonusIdsInList;
                 if (l_numberOfBonusIdsInList > 0)
                 {
-                    l_bonusId = a_objDef.m_possibleBonusIdToLeave[((uint)Module1.NextRandom(a_storage, l_numberOfBonusIdsInList))];
+                    l_bonusId = a_objDef.m_possibleBonusIdToLeave[Module1.NextRandom(a_storage, l_numberOfBonusIdsInList)];
                     if (l_bonusId != 0)
                     {
                         Module1.ApplyBonus(a_storage, a_storage.m_players[1], l_bonusId);
@@ -968,7 +968,7 @@ partial class Module1
 
         l_player = a_storage.m_players[1];
         Module1.SetPlayerLife(l_player, ApplyAttackDamage(a_storage, l_player.m_currentLifeLevels, l_player.m_currentAccumulatedCaps, a_obj.m_currentAccumulatedCaps));
-        if ((byte)(a_obj.m_flags & 1) == 1 || (a_storage.m_gameStateFlags & 2) == 2)
+        if ((a_obj.m_flags & 1) == 1 || (a_storage.m_gameStateFlags & 2) == 2)
         {
             a_obj.m_currentLifeLevels = ApplyAttackDamage(a_storage, a_obj.m_currentLifeLevels, a_obj.m_currentAccumulatedCaps, l_player.m_currentAccumulatedCaps);
         }
@@ -986,7 +986,7 @@ partial class Module1
         l_player = a_storage.m_players[1];
         l_distanceToPlayer = DistanceSquared(a_obj.m_currentMovement.m_pos, l_player.m_currentMovement.m_pos);
         l_defFlags = a_objDef.m_flags;
-        if (((byte)(l_defFlags & 16) == 16) || ((byte)(l_defFlags & 1) == 1))
+        if (((l_defFlags & 16) == 16) || ((l_defFlags & 1) == 1))
         {
             if (a_obj.m_currentAccumulatedCaps.m_shotTypeId != 0)
             {
@@ -1001,7 +1001,7 @@ partial class Module1
                 HitPlayer(a_storage, a_obj, a_objDef);
             }
         }
-        if ((byte)(l_defFlags & 32) == 32)
+        if ((l_defFlags & 32) == 32)
         {
             BackEndXNA.Vector l_pos;
             l_pos = a_obj.m_currentMovement.m_pos;

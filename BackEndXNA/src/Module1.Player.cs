@@ -369,7 +369,7 @@ static partial class Module1
 
         LimitPlayerSpeed(a_player);
 
-        if ((byte)(a_player.m_flags & 2) == 2)
+        if ((a_player.m_flags & 2) == 2)
         {
             return 1;
         }
@@ -652,7 +652,7 @@ static partial class Module1
         ObjectCaps accumulatedCaps = a_player.m_currentAccumulatedCaps;
         byte shotId = accumulatedCaps.m_shotTypeId;
 
-        if ((byte)(a_player.m_flags & 1) != 0 && shotId != 0 && a_storage.m_currentTime - a_player.m_lastShotTime > accumulatedCaps.m_shotIntervalInTicks)
+        if ((a_player.m_flags & 1) != 0 && shotId != 0 && a_storage.m_currentTime - a_player.m_lastShotTime > accumulatedCaps.m_shotIntervalInTicks)
         {
             int spreadCnt = accumulatedCaps.m_simShotCount;
             int simShotCount;
@@ -988,7 +988,7 @@ static partial class Module1
 
     internal static byte RandomNextObjectTypeId(PreAllocatedStorage a_storage)
     {
-        return (byte)((uint)NextRandom(a_storage, 13) + 10u);
+        return (byte)(NextRandom(a_storage, 13) + 10);
     }
 
     internal static byte CreateBonus(PreAllocatedStorage a_storage, byte a_shotTypeId, float a_shotTickSpeed, byte a_shotSpreadCnt, float a_lifeIncrease, float a_topSpeed)

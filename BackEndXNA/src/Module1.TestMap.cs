@@ -380,7 +380,7 @@
                 {
                     if ((byte)Module1.GetTile(a_storage, column, row).m_tileNo < 10)
                     {
-                        if ((uint)Module1.NextRandom(a_storage, 10) < 2 && a_skipInstanceCreation == 0)
+                        if (Module1.NextRandom(a_storage, 10) < 2 && a_skipInstanceCreation == 0)
                         {
                             enemyType = (int)(row * 0.31746033f + column) % 19 + 1;
                             instance = Module1.GetObjectInstance(a_storage, Module1.AllocateObjectInstance(a_storage, enemyDefs[enemyType]));
@@ -428,7 +428,7 @@
                             Module1.CopyMovement(instance.m_currentMovement, movement);
                             Module1.AccumulateCaps(a_storage, instance.m_currentAccumulatedCaps, Module1.GetObjectDefinition(a_storage, instance.m_objectDefId).m_objectCapsLinkInstance, 1);
                         }
-                        if ((uint)Module1.NextRandom(a_storage, 20) < 2 && gemIndex >= 0 && a_skipInstanceCreation == 0)
+                        if (Module1.NextRandom(a_storage, 20) < 2 && gemIndex >= 0 && a_skipInstanceCreation == 0)
                         {
                             instance = Module1.GetObjectInstance(a_storage, Module1.AllocateObjectInstance(a_storage, gemDefinition.m_defId));
                             instance.m_behaviourPattern = 0;
@@ -453,7 +453,7 @@
                             a_storage.m_gems[gemIndex] = instance.m_instanceId;
                             gemIndex--;
                         }
-                        if ((uint)Module1.NextRandom(a_storage, 20) < 2 && extrasLeft > 0 && a_skipInstanceCreation == 0)
+                        if (Module1.NextRandom(a_storage, 20) < 2 && extrasLeft > 0 && a_skipInstanceCreation == 0)
                         {
                             extrasLeft = extrasLeft - 1;
                             instance = Module1.GetObjectInstance(a_storage, Module1.AllocateObjectInstance(a_storage, extraDefs[extrasLeft]));

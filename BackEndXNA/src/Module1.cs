@@ -6,20 +6,20 @@ internal partial class Module1
         return new sbyte[10];
     }
 
-    internal static float ByteCos(byte a_radius) {
-        return CosByteAngle((byte)(a_radius + 64));
+    internal static float ByteCos(byte a_angle) {
+        return CosByteAngle((byte)(a_angle + 64));
     }
 
-    internal static float RotateX(float a_sX, float a_sY, byte a_radius) {
-        float rs = CosByteAngle((byte)(a_radius + 64));
+    internal static float RotateX(float a_sX, float a_sY, byte a_angle) {
+        float rs = CosByteAngle((byte)(a_angle + 64));
         return
-            (float)((double)CosByteAngle(a_radius) * a_sX + (double)rs * a_sY);
+            (float)((double)CosByteAngle(a_angle) * a_sX + (double)rs * a_sY);
     }
 
-    internal static float RotateY(float a_sX, float a_sY, byte a_radius) {
-        float rs = CosByteAngle((byte)(a_radius + 64));
+    internal static float RotateY(float a_sX, float a_sY, byte a_angle) {
+        float rs = CosByteAngle((byte)(a_angle + 64));
         return
-            (float)((double)CosByteAngle(a_radius) * a_sY - (double)rs * a_sX);
+            (float)((double)CosByteAngle(a_angle) * a_sY - (double)rs * a_sX);
     }
 
     internal static double FastAtan2(double y, double x) {

@@ -396,8 +396,8 @@ namespace BackEndXNA
             Module1.ClearMovement(l_mov);
 
             Vector l_pos = l_mov.m_pos;
-            l_pos.m_x = (float)a_x;
-            l_pos.m_z = (float)a_z;
+            l_pos.m_x = a_x;
+            l_pos.m_z = a_z;
             l_mov.m_acceleration = 0.0f;
             l_mov.m_directionNSpeed.m_x = 0.0f;
             l_mov.m_directionNSpeed.m_y = 0.0f;
