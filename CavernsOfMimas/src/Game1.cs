@@ -429,7 +429,6 @@ namespace CavernsOfMimas
         /// </summary>
         private void SwitchGroundTiles()
         {
-            int mod = m_level % (5 * 5);
             String tileSet = "Mountain_Tile";
             int count = 1;
             for (int r = 1; r != 8 + 1; ++r)
@@ -1373,10 +1372,7 @@ namespace CavernsOfMimas
             // For example, after 10 updates m_fakeTimer is 500, so the back end receives 5.0.
             m_fakeTimer += 50.0;
 
-            double id = m_fakeTimer;
-            double id2 = id / 100.0;
-
-            ExposedFunctions.SetCurrentTime(m_backEndStorage, id2);
+            ExposedFunctions.SetCurrentTime(m_backEndStorage, m_fakeTimer / 100.0);
             // The last argument is 1 only on updates where a new target was set. Otherwise the
             // back end receives the old target with a 0 flag.
             ExposedFunctions.UpdateGameState(m_backEndStorage, m_heroEndPos.X, 0f, m_heroEndPos.Y, (setHeroTarget) ? 1 : 0);
@@ -1398,8 +1394,8 @@ namespace CavernsOfMimas
             int deadObjectCount = ExposedFunctions.DeadObjectCount(m_backEndStorage);
             for (int i = 0; i != deadObjectCount; ++i)
             {
-                int instId2 = ExposedFunctions.GetDeadObjectInstanceId(m_backEndStorage, i);
-                m_deadObjectAnimMap[instId2] = 100;
+                int deadInstanceId = ExposedFunctions.GetDeadObjectInstanceId(m_backEndStorage, i);
+                m_deadObjectAnimMap[deadInstanceId] = 100;
             }
             m_tick++;
 
@@ -2019,14 +2015,14 @@ namespace CavernsOfMimas
 
                 if (m_usingShaders == GfxQuality.SimpleShaders)
                 {
-                    float a = (float)graphics.GraphicsDevice.Viewport.Width;
+                    float screenWidth = graphics.GraphicsDevice.Viewport.Width;
                     // For example, a 96-wide rectangle at X = 480 on a 1920 screen gives
                     // WidthParam (0.05, 0.25).
-                    float width = (float)outRect.Width / a;
-                    float x = (float)outRect.X / a;
-                    float a1 = (float)graphics.GraphicsDevice.Viewport.Height;
-                    float height = (float)outRect.Height / a1;
-                    float y = (float)outRect.Y / a1;
+                    float width = outRect.Width / screenWidth;
+                    float x = outRect.X / screenWidth;
+                    float screenHeight = graphics.GraphicsDevice.Viewport.Height;
+                    float height = outRect.Height / screenHeight;
+                    float y = outRect.Y / screenHeight;
                     singleRoundEffect.Parameters["WidthParam"].SetValue(new Vector2(width, x));
                     singleRoundEffect.Parameters["HeightParam"].SetValue(new Vector2(height, y));
                 }
