@@ -133,16 +133,16 @@ static partial class Module1
 
             if (id != 0)
             {
-                ObjectInstanceLink[] f = a_storage.m_objectInstances;
+                ObjectInstanceLink[] links = a_storage.m_objectInstances;
 
                 do
                 {
                     lastId = id;
-                    id = f[lastId].m_nextObjectInstance;
+                    id = links[lastId].m_nextObjectInstance;
                 }
                 while (id != 0);
 
-                f[lastId].m_nextObjectInstance = a_instanceId;
+                links[lastId].m_nextObjectInstance = a_instanceId;
             }
             else
             {
@@ -160,21 +160,21 @@ static partial class Module1
         int upperMemoryPos = a_storage.m_upperObjectInstanceMemoryPos;
         int id = 1;
         
-        Vector vec;
+        Vector pos;
 
         if (1 != upperMemoryPos)
         {
             do
             {
-                ObjectInstanceLink[] arr = a_storage.m_objectInstances;
-                ObjectInstance obj = arr[id].m_objectInstance;
+                ObjectInstanceLink[] links = a_storage.m_objectInstances;
+                ObjectInstance obj = links[id].m_objectInstance;
                 int instanceId = obj.m_instanceId;
 
                 if (instanceId != 0)
                 {
-                    vec = obj.m_currentMovement.m_pos;
-                    tileX = (int)(vec.m_x * 0.0078125);
-                    tileZ = (int)(vec.m_z * 0.0078125);
+                    pos = obj.m_currentMovement.m_pos;
+                    tileX = (int)(pos.m_x * 0.0078125);
+                    tileZ = (int)(pos.m_z * 0.0078125);
 
                     if (tileX >= 0 && tileZ >= 0)
                     {
@@ -187,7 +187,7 @@ static partial class Module1
 
                             do
                             {
-                                lastLink = arr[linkedId];
+                                lastLink = links[linkedId];
                                 linkedId = lastLink.m_nextObjectInstance;
                             }
                             while (linkedId != 0);
@@ -272,9 +272,9 @@ static partial class Module1
                         return 1;
                     }
 
-                    int num = (int)objDefinition.m_extendedTypeId;
+                    int extendedTypeId = objDefinition.m_extendedTypeId;
 
-                    if (HasKeys(a_storage, (byte)(num >> 4), (byte)(num & 15)) == 0)
+                    if (HasKeys(a_storage, (byte)(extendedTypeId >> 4), (byte)(extendedTypeId & 15)) == 0)
                     {
                         return 1;
                     }
@@ -505,33 +505,33 @@ static partial class Module1
 
         int index2;
 
-        float[] fArr = a_caps.m_armorFactors;
-        float[] fArr2 = a_destcaps.m_armorFactors;
+        float[] armor = a_caps.m_armorFactors;
+        float[] destArmor = a_destcaps.m_armorFactors;
         index = 0;
 
         do
         {
-            fArr2[index] = fArr[index];
+            destArmor[index] = armor[index];
             ++index;
         } while (index != 11);
 
-        float[] fArr5 = a_caps.m_attackDamage;
-        float[] fArr6 = a_destcaps.m_attackDamage;
+        float[] attack = a_caps.m_attackDamage;
+        float[] destAttack = a_destcaps.m_attackDamage;
         index2 = 0;
 
         do
         {
-            fArr6[index2] = fArr5[index2];
+            destAttack[index2] = attack[index2];
             ++index2;
         } while (index2 != 11);
 
-        float[] fArr7 = a_caps.m_damageStatsOnCollission;
-        float[] fArr8 = a_destcaps.m_damageStatsOnCollission;
+        float[] collision = a_caps.m_damageStatsOnCollission;
+        float[] destCollision = a_destcaps.m_damageStatsOnCollission;
         int index3 = 0;
 
         do
         {
-            fArr8[index3] = fArr7[index3];
+            destCollision[index3] = collision[index3];
             ++index3;
         } while (index3 != 11);
 
@@ -547,22 +547,22 @@ static partial class Module1
     {
         a_destVals.m_acceleration = a_vals.m_acceleration;
         
-        Vector pos;
-        Vector pos2;
+        Vector destDirection;
+        Vector destPos;
 
-        Vector directionNSpeed = a_vals.m_directionNSpeed;
+        Vector srcDirection = a_vals.m_directionNSpeed;
         
-        pos = a_destVals.m_directionNSpeed;
-        pos.m_x = directionNSpeed.m_x;
-        pos.m_y = directionNSpeed.m_y;
-        pos.m_z = directionNSpeed.m_z;
+        destDirection = a_destVals.m_directionNSpeed;
+        destDirection.m_x = srcDirection.m_x;
+        destDirection.m_y = srcDirection.m_y;
+        destDirection.m_z = srcDirection.m_z;
 
-        Vector pos3 = a_vals.m_pos;
+        Vector srcPos = a_vals.m_pos;
 
-        pos2 = a_destVals.m_pos;
-        pos2.m_x = pos3.m_x;
-        pos2.m_y = pos3.m_y;
-        pos2.m_z = pos3.m_z;
+        destPos = a_destVals.m_pos;
+        destPos.m_x = srcPos.m_x;
+        destPos.m_y = srcPos.m_y;
+        destPos.m_z = srcPos.m_z;
     }
 
     internal static int ToggleAllObjectsSelectionAtTile(PreAllocatedStorage a_storage, int a_tx, int a_ty, float a_x, float a_y)
@@ -731,11 +731,11 @@ static partial class Module1
 
         if (a_calcShotDir != 0)
         {
-            Vector temp = a_actualPlayer.m_shotDirection;
+            Vector shotDirection = a_actualPlayer.m_shotDirection;
 
-            temp.m_x = dir.m_x;
-            temp.m_y = dir.m_y;
-            temp.m_z = dir.m_z;
+            shotDirection.m_x = dir.m_x;
+            shotDirection.m_y = dir.m_y;
+            shotDirection.m_z = dir.m_z;
         }
         
         a_actualPlayer.m_flags = (byte)(a_actualPlayer.m_flags & 253u);
@@ -744,32 +744,32 @@ static partial class Module1
     internal static unsafe int NextLine(sbyte* a_description, int* a_currentPos, sbyte** a_ptr1, sbyte* a_length)
     {
         int curPos = *a_currentPos;
-        sbyte* temp1 = a_description + curPos;
+        sbyte* lineStart = a_description + curPos;
 
-        *a_ptr1 = temp1;
+        *a_ptr1 = lineStart;
 
-        sbyte* temp2 = temp1;
-        sbyte temp3 = *temp2;
+        sbyte* cursor = lineStart;
+        sbyte current = *cursor;
 
-        if (temp3 == 0)
+        if (current == 0)
         {
             return 0;
         }
         
-        while(temp3 != 13)
+        while(current != 13)
         {
             *a_currentPos = *a_currentPos + 1;
             curPos = *a_currentPos;
-            temp2 = a_description + curPos;
-            temp3 = *temp2;
+            cursor = a_description + curPos;
+            current = *cursor;
 
-            if (temp3 == 0)
+            if (current == 0)
             {
                 break;
             }
         }
 
-        *a_length = (sbyte)(temp2 - *a_ptr1);
+        *a_length = (sbyte)(cursor - *a_ptr1);
         
         return 1;
     }
@@ -778,19 +778,19 @@ static partial class Module1
     {
         if (a_length != (sbyte)0)
         {
-            sbyte temp1;
-            long temp2 = a_ptr - a_key;
+            sbyte keyChar;
+            long offset = a_ptr - a_key;
 
             do
             {
-                temp1 = *a_key;
+                keyChar = *a_key;
 
-                if (temp1 == 0)
+                if (keyChar == 0)
                 {
                     break;
                 }
 
-                if (*(a_key + temp2) != temp1)
+                if (*(a_key + offset) != keyChar)
                 {
                     return 0;
                 }
@@ -817,13 +817,13 @@ static partial class Module1
 
     internal static byte DigitValue(sbyte a_char)
     {
-        byte unsigneda_char = (byte)a_char;
-        byte temp = (byte)((int)unsigneda_char - 48);
+        byte unsignedChar = (byte)a_char;
+        byte digit = (byte)((int)unsignedChar - 48);
         byte result;
         
-        if (10 > (uint)temp)
+        if (10 > (uint)digit)
         {
-            result = temp;
+            result = digit;
         }
         else
         {
@@ -835,15 +835,15 @@ static partial class Module1
 
     internal static unsafe byte ParseByteValue(sbyte *a_ptr, sbyte a_length, sbyte a_sep)
     {
-        sbyte temp1;
-        sbyte tempId;
+        sbyte valueChar;
+        sbyte keyChar;
         uint id = 0;
 
         while (a_length != (sbyte)0)
         {
-            tempId = *a_ptr;
+            keyChar = *a_ptr;
 
-            if (tempId == 0 || tempId == 13 || tempId == a_sep)
+            if (keyChar == 0 || keyChar == 13 || keyChar == a_sep)
             {
                 break;
             }
@@ -859,27 +859,27 @@ static partial class Module1
 
             while (0 < (int) a_length)
             {
-                temp1 = *a_ptr;
+                valueChar = *a_ptr;
 
-                if (temp1 == 0 || temp1 == 13 || temp1 == 41)
+                if (valueChar == 0 || valueChar == 13 || valueChar == 41)
                 {
                     break;
                 }
 
-                byte temp2 = (byte)((byte)((uint)temp1 - 48u));
+                byte digit = (byte)((uint)valueChar - 48u);
                 byte result;
-                byte temp3;
+                byte digitOrZero;
 
-                if (10 > temp2)
+                if (10 > digit)
                 {
-                    temp3 = temp2;
+                    digitOrZero = digit;
                 }
                 else
                 {
-                    temp3 = 0;
+                    digitOrZero = 0;
                 }
 
-                result = temp3;
+                result = digitOrZero;
                 
                 id = id * 10u + result;
                 --a_length;
@@ -894,8 +894,8 @@ static partial class Module1
 
     internal static unsafe float ParseFloatValue(sbyte* a_ptr, sbyte a_length)
     {
-        sbyte y;
-        sbyte temp1;
+        sbyte valueChar;
+        sbyte keyChar;
 
         float divider = 1.0f;
         float multiplier = 1.0f;
@@ -905,9 +905,9 @@ static partial class Module1
 
         while (a_length != (sbyte)0)
         {
-            temp1 = *a_ptr;
+            keyChar = *a_ptr;
 
-            if (temp1 == 0 || temp1 == 13 || temp1 == 61)
+            if (keyChar == 0 || keyChar == 13 || keyChar == 61)
             {
                 break;
             }
@@ -923,14 +923,14 @@ static partial class Module1
 
             while (0 < (int)a_length)
             {
-                y = *a_ptr;
+                valueChar = *a_ptr;
 
-                if (y == 0 || y == 13 || y == 61)
+                if (valueChar == 0 || valueChar == 13 || valueChar == 61)
                 {
                     break;
                 }
 
-                if(y == 46)
+                if(valueChar == 46)
                 {
                     extraMultiplier = 1.0f;
                     divider = 0.1f;
@@ -938,21 +938,19 @@ static partial class Module1
                 }
                 else
                 {
-                    byte temp2 = (byte)((byte)((uint)y - 48u));
-                    byte temp3;
+                    byte digit = (byte)((uint)valueChar - 48u);
+                    byte digitOrZero;
 
-                    if (10 > temp2)
+                    if (10 > digit)
                     {
-                        temp3 = temp2;
+                        digitOrZero = digit;
                     }
                     else
                     {
-                        temp3 = 0;
+                        digitOrZero = 0;
                     }
 
-                    byte temp4 = temp3;
-
-                    result = (float)((double)(uint)temp4 * (double)multiplier + (double)extraMultiplier * (double)result);
+                    result = (float)((double)(uint)digitOrZero * (double)multiplier + (double)extraMultiplier * (double)result);
                     multiplier = (float)((double)divider * (double)multiplier);
                 }
 
@@ -969,20 +967,20 @@ static partial class Module1
     internal static unsafe void CopyString(sbyte* a_out, sbyte[] a_input)
     {
         int index = 0;
-        sbyte temp1;
-        sbyte temp2 = a_input[0];
+        sbyte current;
+        sbyte first = a_input[0];
 
-        if (temp2 != (sbyte)0)
+        if (first != (sbyte)0)
         {
-            temp1 = temp2;
+            current = first;
 
             do
             {
-                a_out[index] = temp1;
+                a_out[index] = current;
                 index = index + 1;
-                temp1 = a_input[index];
+                current = a_input[index];
             }
-            while (temp1 != (sbyte)0);
+            while (current != (sbyte)0);
         }
     }
 
