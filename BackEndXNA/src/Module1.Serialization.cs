@@ -496,9 +496,9 @@ internal partial class Module1
         ShipType type = a_storage.m_shipTypes[upperShipTypesMemoryPos];
         upperShipTypesMemoryPos = (byte) (upperShipTypesMemoryPos + 1);
         a_storage.m_upperShipTypesMemoryPos = upperShipTypesMemoryPos;
-        byte num = (byte) (upperShipTypesMemoryPos - 1);
-        type.m_shipTypeId = num;
-        return num;
+        byte shipTypeId = (byte) (upperShipTypesMemoryPos - 1);
+        type.m_shipTypeId = shipTypeId;
+        return shipTypeId;
     }
 
     internal static ShipType GetShipType(PreAllocatedStorage a_storage, byte a_shipId)
@@ -527,9 +527,9 @@ internal partial class Module1
         upperObjectCapsDefsMemoryPos = (byte) (upperObjectCapsDefsMemoryPos + 1);
         a_storage.m_upperObjectCapsDefsMemoryPos = upperObjectCapsDefsMemoryPos;
         ClearObjectCaps(caps);
-        byte num = (byte) (a_storage.m_upperObjectCapsDefsMemoryPos - 1);
-        caps.m_capsId = num;
-        return num;
+        byte capsId = (byte) (a_storage.m_upperObjectCapsDefsMemoryPos - 1);
+        caps.m_capsId = capsId;
+        return capsId;
     }
 
     internal static byte CreateObjectCapsLink(PreAllocatedStorage a_storage, byte a_capsId)
@@ -540,9 +540,9 @@ internal partial class Module1
         a_storage.m_upperObjectCapsMemoryPos = upperObjectCapsMemoryPos;
         instance.m_nextLinkInstance = 0;
         instance.m_objectCapsId = a_capsId;
-        byte num = (byte) (a_storage.m_upperObjectCapsMemoryPos - 1);
-        instance.m_linkId = num;
-        return num;
+        byte linkId = (byte) (a_storage.m_upperObjectCapsMemoryPos - 1);
+        instance.m_linkId = linkId;
+        return linkId;
     }
 
     internal static ObjectCapsLinkInstance GetObjectCapsLink(PreAllocatedStorage a_storage, byte a_linkId)
@@ -570,39 +570,39 @@ internal partial class Module1
 
     internal static void SetCapsDamage(ObjectCaps a_caps, float a_fire, float a_electric, float a_lazer, float a_lightning, float a_phasing, float a_electroMagneticImpact, float a_electroMagneticPulse, float a_custom1, float a_custom2, float a_custom3)
     {
-        float[] destinationArray = a_caps.m_attackDamage;
+        float[] attackDamage = a_caps.m_attackDamage;
         for (int index = 0; index < 11; index++)
         {
-            destinationArray[index] = 0f;
+            attackDamage[index] = 0f;
         }
-        destinationArray[1] = a_fire;
-        destinationArray[2] = a_electric;
-        destinationArray[3] = a_lazer;
-        destinationArray[4] = a_lightning;
-        destinationArray[5] = a_phasing;
-        destinationArray[6] = a_electroMagneticImpact;
-        destinationArray[7] = a_electroMagneticPulse;
-        destinationArray[8] = a_custom1;
-        destinationArray[9] = a_custom2;
-        destinationArray[10] = a_custom3;
+        attackDamage[1] = a_fire;
+        attackDamage[2] = a_electric;
+        attackDamage[3] = a_lazer;
+        attackDamage[4] = a_lightning;
+        attackDamage[5] = a_phasing;
+        attackDamage[6] = a_electroMagneticImpact;
+        attackDamage[7] = a_electroMagneticPulse;
+        attackDamage[8] = a_custom1;
+        attackDamage[9] = a_custom2;
+        attackDamage[10] = a_custom3;
     }
 
     internal static void SetCapsArmorLevels(ObjectCaps a_caps, float a_fire, float a_electric, float a_lazer, float a_lightning, float a_phasing, float a_electroMagneticImpact, float a_electroMagneticPulse, float a_custom1, float a_custom2, float a_custom3)
     {
-        float[] destinationArray = a_caps.m_armorFactors;
+        float[] armorFactors = a_caps.m_armorFactors;
         for (int index = 0; index < 11; index++)
         {
-            destinationArray[index] = 0f;
+            armorFactors[index] = 0f;
         }
-        destinationArray[1] = a_fire;
-        destinationArray[2] = a_electric;
-        destinationArray[3] = a_lazer;
-        destinationArray[4] = a_lightning;
-        destinationArray[5] = a_phasing;
-        destinationArray[6] = a_electroMagneticImpact;
-        destinationArray[7] = a_electroMagneticPulse;
-        destinationArray[8] = a_custom1;
-        destinationArray[9] = a_custom2;
-        destinationArray[10] = a_custom3;
+        armorFactors[1] = a_fire;
+        armorFactors[2] = a_electric;
+        armorFactors[3] = a_lazer;
+        armorFactors[4] = a_lightning;
+        armorFactors[5] = a_phasing;
+        armorFactors[6] = a_electroMagneticImpact;
+        armorFactors[7] = a_electroMagneticPulse;
+        armorFactors[8] = a_custom1;
+        armorFactors[9] = a_custom2;
+        armorFactors[10] = a_custom3;
     }
 }
